@@ -1,5 +1,3 @@
-using SDK_Win_C__Sample;
-
 namespace ExportComputerWMVAddonDll
 {
     class SaveEngine
