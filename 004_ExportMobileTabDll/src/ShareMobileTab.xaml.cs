@@ -16,6 +16,7 @@ using System.Windows.Automation.Provider;
 
 using Toolbox;
 using AddonManagerLib;
+using ExportMobileTab = ExportHDFormatsTabDll.ExportHDTab;
 
 namespace ExportMobileTabDll
 {
@@ -367,6 +368,8 @@ namespace ExportMobileTabDll
                 UpdateOptionUIs();
                 UpdateEstSize();
                 UpdateAspectRatioMessage();
+                // The rows' containers exist by this second tick.
+                UpdateDisableOptions();
                 Cursor = Cursors.Arrow;
             }
             else

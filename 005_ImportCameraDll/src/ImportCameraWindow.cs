@@ -76,6 +76,22 @@ namespace ImportCameraDll
         {
             Properties.Resources.Culture = ci;
         }
+        /// <summary>
+        /// The program hands over the folder it remembers; an empty one keeps the addon's own.
+        /// </summary>
+        public void SetSaveFolder(string sSaveFolder)
+        {
+            if (String.IsNullOrEmpty(sSaveFolder))
+                return;
+            m_ImportCameraAddon.SetSaveFolder(sSaveFolder);
+            txtSaveFolder.Text = sSaveFolder;
+        }
+
+        public void GetSaveFolder(out string sSaveFolder)
+        {
+            m_ImportCameraAddon.GetSaveFolder(out sSaveFolder);
+        }
+
         public bool GetImportFlag()
         {
             return m_bImportFlag;
@@ -83,6 +99,9 @@ namespace ImportCameraDll
 
         public int GetImportedFilesCount()
         {
+            // No array is made when the import succeeded with zero files.
+            if (m_sFileArray == null)
+                return 0;
             return m_sFileArray.GetLength(0);
         }
 
@@ -146,11 +165,12 @@ namespace ImportCameraDll
             {
                 string strDeviceName = "";
                 m_ImportCameraAddon.GetDeviceNameAt(i, out strDeviceName);
-                // Devices reported with an empty name are not listed.
+                // Devices reported with an empty name are not listed; each item keeps its device index.
                 if (strDeviceName == "")
                     continue;
                 ComboBoxItem cbItem = new ComboBoxItem();
                 cbItem.Content = strDeviceName;
+                cbItem.Tag = i;
                 cboDeviceList.Items.Add(cbItem);
             }
 
@@ -195,14 +215,15 @@ namespace ImportCameraDll
 
             m_ImportCameraAddon.SetSaveFolder(strFolder);
 
-            // The combo index is passed to the addon as the device index.
-            uint nDeviceIndex = (uint)cboDeviceList.SelectedIndex;
+            // The selected item's device index is passed to the addon.
+            ComboBoxItem cbDevice = (ComboBoxItem)cboDeviceList.SelectedItem;
+            uint nDeviceIndex = (uint)cbDevice.Tag;
 
             m_ImportCameraAddon.SetSelectedDeviceByIndex(nDeviceIndex);
 
             // Remembers the chosen name for GetDeviceName. It stays the "no source" text until an
             // import is started.
-            m_sCurDeviceName = (cboDeviceList.ItemContainerGenerator.ContainerFromIndex((int)nDeviceIndex) as ComboBoxItem).Content.ToString();
+            m_sCurDeviceName = cbDevice.Content.ToString();
 
             bool bImportLatest = chkImportLatest.IsChecked.Value;
 
