@@ -104,10 +104,15 @@ namespace Toolbox
 
         protected override Size ArrangeOverride(Size finalSize)
         {
-            // the handles sit on the top corners of the picture as shown (turned)
-            Rect shown = _thumbnail.RenderTransform.TransformBounds(new Rect(AdornedElement.RenderSize));
-            _thumbLeft.Arrange(new Rect(shown.Left - 8, shown.Top - 8, 16, 16));
-            _thumbRight.Arrange(new Rect(shown.Right - 8, shown.Top - 8, 16, 16));
+            // The layer draws the adorner turned with the picture, so the handles are placed on
+            // the corners that are shown top left and top right after the turn.
+            Size size = AdornedElement.RenderSize;
+            RotateTransform turn = new RotateTransform(_angle, size.Width / 2, size.Height / 2);
+            Rect shown = turn.TransformBounds(new Rect(size));
+            Point left = turn.Inverse.Transform(shown.TopLeft);
+            Point right = turn.Inverse.Transform(shown.TopRight);
+            _thumbLeft.Arrange(new Rect(left.X - 8, left.Y - 8, 16, 16));
+            _thumbRight.Arrange(new Rect(right.X - 8, right.Y - 8, 16, 16));
             return finalSize;
         }
     }

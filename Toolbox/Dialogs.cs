@@ -128,9 +128,13 @@ namespace Toolbox
             SolidColorBrush fg = target.GetValue(TextElement.ForegroundProperty) as SolidColorBrush;
             _foreground = new SolidColorBrush(fg != null ? fg.Color : Colors.Black);
 
-            string sample = (target is TextBlock) ? ((TextBlock)target).Text : (target is TextBox) ? ((TextBox)target).Text : null;
-            tbkSample.Text = string.IsNullOrEmpty(sample) ? "AaBbYyZz" : sample;
             bdrSample.Child = tbkSample;
+            // the caller may fill the target's text after creating the dialog, so it is read when shown
+            Loaded += (s, e) =>
+            {
+                string sample = (target is TextBlock) ? ((TextBlock)target).Text : (target is TextBox) ? ((TextBox)target).Text : null;
+                tbkSample.Text = string.IsNullOrEmpty(sample) ? "AaBbYyZz" : sample;
+            };
 
             Button btnColor = new Button { Content = "Color...", MinWidth = 80 };
             btnColor.Click += (s, e) =>

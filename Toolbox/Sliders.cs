@@ -79,6 +79,7 @@ namespace Toolbox
             IsMoveToPointEnabled = true;
         }
 
+        /// <summary>Set when the user moves the value (drags the thumb or clicks the track); the user of the slider clears it.</summary>
         public bool IsSeeking { get; set; }
 
         /// <summary>The seek thumb (null before the template is applied).</summary>
@@ -89,7 +90,11 @@ namespace Toolbox
 
         protected Track Track
         {
-            get { return GetTemplateChild("PART_Track") as Track; }
+            get
+            {
+                ApplyTemplate();
+                return GetTemplateChild("PART_Track") as Track;
+            }
         }
 
         public override void OnApplyTemplate()
@@ -99,16 +104,18 @@ namespace Toolbox
                 Thumb.LostMouseCapture += (s, e) => Routed.Raise(this, ThumbLostCapturedEvent);
         }
 
-        protected override void OnThumbDragStarted(DragStartedEventArgs e)
+        protected override void OnThumbDragDelta(DragDeltaEventArgs e)
         {
-            IsSeeking = true;
-            base.OnThumbDragStarted(e);
+            if (e.OriginalSource == Thumb)
+                IsSeeking = true;
+            base.OnThumbDragDelta(e);
         }
 
-        protected override void OnThumbDragCompleted(DragCompletedEventArgs e)
+        protected override void OnPreviewMouseLeftButtonDown(MouseButtonEventArgs e)
         {
-            base.OnThumbDragCompleted(e);
-            IsSeeking = false;
+            if (Thumb != null && !Thumb.IsMouseOver)
+                IsSeeking = true;
+            base.OnPreviewMouseLeftButtonDown(e);
         }
 
         /// <summary>
@@ -246,7 +253,15 @@ namespace Toolbox
         protected override void OnThumbDragCompleted(DragCompletedEventArgs e)
         {
             base.OnThumbDragCompleted(e);
-            Routed.Raise(this, SeekThumbDragCompletedEvent);
+            if (e.OriginalSource == Thumb)
+                Routed.Raise(this, SeekThumbDragCompletedEvent);
+        }
+
+        protected override void OnPreviewMouseLeftButtonDown(MouseButtonEventArgs e)
+        {
+            // a press on a selection thumb drags that thumb; it does not move the seek value
+            if (!_startThumb.IsMouseOver && !_endThumb.IsMouseOver)
+                base.OnPreviewMouseLeftButtonDown(e);
         }
 
         private void PlaceThumbs()
@@ -268,6 +283,7 @@ namespace Toolbox
                 _dragX = ValueToX(bStart ? SelectionStart : SelectionEnd, _canvas);
                 ShowToolTip(thumb, bStart);
                 Routed.Raise(this, bStart ? StartThumbDragStartedEvent : EndThumbDragStartedEvent);
+                e.Handled = true;
             };
             thumb.DragDelta += (s, e) =>
             {
@@ -275,11 +291,13 @@ namespace Toolbox
                 MoveSelection(bStart, XToValue(_dragX, _canvas));
                 ShowToolTip(thumb, bStart);
                 Routed.Raise(this, bStart ? StartThumbDragDeltaEvent : EndThumbDragDeltaEvent);
+                e.Handled = true;
             };
             thumb.DragCompleted += (s, e) =>
             {
                 _toolTip.IsOpen = false;
                 Routed.Raise(this, bStart ? StartThumbDragCompletedEvent : EndThumbDragCompletedEvent);
+                e.Handled = true;
             };
         }
 
@@ -318,15 +336,13 @@ namespace Toolbox
     /// held. Pressing the mouse on a bar raises AdjustStart for it, releasing raises AdjustEnd.
     /// TrackGridLoaded is raised when the bar area is ready (sizes known).
     /// </summary>
-    public class MagicMomentSlider : Slider
+    public class MagicMomentSlider : MediaTimelineSlider
     {
         public static readonly RoutedEvent TrackGridLoadedEvent = Routed.Register("TrackGridLoaded", typeof(MagicMomentSlider));
-        public static readonly RoutedEvent ThumbLostCapturedEvent = Routed.Register("ThumbLostCaptured", typeof(MagicMomentSlider));
         public static readonly RoutedEvent AdjustStartEvent = EventManager.RegisterRoutedEvent("AdjustStart", RoutingStrategy.Direct, typeof(AdjustEventHandler), typeof(MagicMomentSlider));
         public static readonly RoutedEvent AdjustEndEvent = EventManager.RegisterRoutedEvent("AdjustEnd", RoutingStrategy.Direct, typeof(AdjustEventHandler), typeof(MagicMomentSlider));
 
         public event RoutedEventHandler TrackGridLoaded { add { AddHandler(TrackGridLoadedEvent, value); } remove { RemoveHandler(TrackGridLoadedEvent, value); } }
-        public event RoutedEventHandler ThumbLostCaptured { add { AddHandler(ThumbLostCapturedEvent, value); } remove { RemoveHandler(ThumbLostCapturedEvent, value); } }
         public event AdjustEventHandler AdjustStart { add { AddHandler(AdjustStartEvent, value); } remove { RemoveHandler(AdjustStartEvent, value); } }
         public event AdjustEventHandler AdjustEnd { add { AddHandler(AdjustEndEvent, value); } remove { RemoveHandler(AdjustEndEvent, value); } }
 
@@ -342,53 +358,19 @@ namespace Toolbox
         private Canvas _canvas;
         private int _adjustIndex = -1;
 
-        public MagicMomentSlider()
-        {
-            IsMoveToPointEnabled = true;
-        }
-
-        public bool IsSeeking { get; set; }
-
-        public Thumb Thumb
-        {
-            get
-            {
-                Track track = GetTemplateChild("PART_Track") as Track;
-                return (track == null) ? null : track.Thumb;
-            }
-        }
-
         public override void OnApplyTemplate()
         {
             base.OnApplyTemplate();
-            Track track = GetTemplateChild("PART_Track") as Track;
-            if (track != null && track.Thumb != null)
-                track.Thumb.LostMouseCapture += (s, e) => Routed.Raise(this, ThumbLostCapturedEvent);
-            Panel panel = (track == null) ? null : VisualTreeHelper.GetParent(track) as Panel;
-            if (panel == null)
+            _canvas = AddTrackCanvas(true);
+            if (_canvas == null)
                 return;
-            _canvas = new Canvas { IsHitTestVisible = false };
-            Grid.SetRow(_canvas, Grid.GetRow(track));
-            Grid.SetColumn(_canvas, Grid.GetColumn(track));
-            panel.Children.Insert(panel.Children.IndexOf(track), _canvas);
+            _canvas.IsHitTestVisible = false;
             _canvas.Loaded += (s, e) => Routed.Raise(this, TrackGridLoadedEvent);
             _canvas.SizeChanged += (s, e) => PlaceBars();
             foreach (Bar bar in _bars)
                 _canvas.Children.Add(bar.Shape);
             if (_tempBar != null)
                 _canvas.Children.Add(_tempBar.Shape);
-        }
-
-        protected override void OnThumbDragStarted(DragStartedEventArgs e)
-        {
-            IsSeeking = true;
-            base.OnThumbDragStarted(e);
-        }
-
-        protected override void OnThumbDragCompleted(DragCompletedEventArgs e)
-        {
-            base.OnThumbDragCompleted(e);
-            IsSeeking = false;
         }
 
         protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
@@ -461,9 +443,9 @@ namespace Toolbox
                 return;
             for (int i = _bars.Count - 1; i >= 0; i--)
             {
-                double x1 = ValueToX(Math.Min(_bars[i].Start, _bars[i].End));
-                double x2 = ValueToX(Math.Max(_bars[i].Start, _bars[i].End));
-                if (p.X >= x1 && p.X <= x2)
+                double x1 = ValueToX(_bars[i].Start);
+                double x2 = ValueToX(_bars[i].End);
+                if (p.X >= Math.Min(x1, x2) && p.X <= Math.Max(x1, x2))
                 {
                     type = _bars[i].Type;
                     index = i;
@@ -520,22 +502,16 @@ namespace Toolbox
         {
             if (_canvas == null)
                 return;
-            double x1 = ValueToX(Math.Min(bar.Start, bar.End));
-            double x2 = ValueToX(Math.Max(bar.Start, bar.End));
-            Canvas.SetLeft(bar.Shape, x1);
-            bar.Shape.Width = Math.Max(1, x2 - x1);
+            double x1 = ValueToX(bar.Start);
+            double x2 = ValueToX(bar.End);
+            Canvas.SetLeft(bar.Shape, Math.Min(x1, x2));
+            bar.Shape.Width = Math.Max(1, Math.Abs(x2 - x1));
             bar.Shape.Height = _canvas.ActualHeight;
         }
 
         private double ValueToX(double value)
         {
-            Track track = GetTemplateChild("PART_Track") as Track;
-            if (track == null || _canvas == null || Maximum <= Minimum)
-                return 0;
-            double thumbW = (track.Thumb != null) ? track.Thumb.ActualWidth : 0;
-            double v = Math.Max(Minimum, Math.Min(Maximum, value));
-            double x = (v - Minimum) / (Maximum - Minimum) * Math.Max(0, track.ActualWidth - thumbW) + thumbW / 2;
-            return track.TranslatePoint(new Point(x, 0), _canvas).X;
+            return ValueToX(Math.Max(Minimum, Math.Min(Maximum, value)), _canvas);
         }
     }
 
