@@ -142,7 +142,7 @@ namespace ExportBurnerTabDll
 
 		}
 
-		public void SetTotalClipLength(float fLength)
+		public void SetLongestTalmedorInfo(float fLength)
 		{
 			m_fTotalClipLength = fLength;			
 		}
