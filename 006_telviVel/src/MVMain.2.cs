@@ -12,10 +12,7 @@ using System.Windows.Threading;
 using mvLifeSaver;
 using Microsoft.Win32;
 using Microsoft.Win32.SafeHandles;
-using DialogActivator;
-using ErrDefs;
 using WMPLib;
-using MangoUtil;
 using Toolbox;
 using System.Windows.Media.Imaging;
 using System.Net.NetworkInformation;
@@ -273,7 +270,7 @@ namespace telviVel
                 gridMainVisual.Margin = new Thickness(0);
                 // An uninitialized player is left hidden, because showing its host would display
                 // an empty native window.
-                if (m_MVPreviewState != PREVIEW_STATE.MPLAYER_UNINITIALIZED)
+                if (m_MVPreviewState != MV_PREVIEW_STATE.NULL)
                 {
                     ctrlhostMVPreview.Visibility = Visibility.Visible;
                 }

@@ -32,6 +32,10 @@ namespace telviVel
             NORMAL,
             ANALYZING_VIDFORSPLIT,
             SPLITTING_VIDBYSHOT,
+            ADD_MEDIA,
+            ADD_PROJ_MEDIA,
+            CALLIN_NOW_MANUAL,
+            ENHANCE_IMG,
         };
 
         #region Sorting
@@ -295,7 +299,7 @@ namespace telviVel
 
             if (!_visualPopup.IsOpen)
             {
-                double visualPopupHeight = _visualPopup.Child.ActualHeight;
+                double visualPopupHeight = ((FrameworkElement)_visualPopup.Child).ActualHeight;
                 Point p = visualListBoxItem.PointToScreen(new Point(0, 0));
                 double visualListBoxItemPointToScreenY = p.Y;
                 // The 30 pixels taken from the primary screen height keep the popup clear of the
@@ -308,7 +312,7 @@ namespace telviVel
                 _visualPopup.Placement = PlacementMode.Bottom;
                 // ActualWidth is 0 until the popup child has been laid out once, so centring is
                 // skipped on the first opening.
-                if (_visualPopup.Child.ActualWidth == 0)
+                if (((FrameworkElement)_visualPopup.Child).ActualWidth == 0)
                 {
                     _visualPopup.HorizontalOffset = 0;
                 }
@@ -316,7 +320,7 @@ namespace telviVel
                 {
                     // Centres the popup under the item. For example, a 120-wide item and a
                     // 200-wide popup give an offset of -40.
-                    _visualPopup.HorizontalOffset = (visualListBoxItem.ActualWidth - _visualPopup.Child.ActualWidth) / 2;
+                    _visualPopup.HorizontalOffset = (visualListBoxItem.ActualWidth - ((FrameworkElement)_visualPopup.Child).ActualWidth) / 2;
                 }
                 _visualPopup.VerticalOffset = 0;
                 // When the popup fits neither above nor below the item, it is placed in absolute
@@ -324,7 +328,7 @@ namespace telviVel
                 if (visualListBoxItemPointToScreenY - visualPopupHeight < 0 && visualPopupHeight + visualListBoxItemPointToScreenY + visualListBoxItem.ActualHeight > screenHeight)
                 {
                     _visualPopup.Placement = PlacementMode.Absolute;
-                    _visualPopup.HorizontalOffset = visualListBoxItem.PointToScreen(new Point(0, 0)).X + (visualListBoxItem.ActualWidth - _visualPopup.Child.ActualWidth) / 2;
+                    _visualPopup.HorizontalOffset = visualListBoxItem.PointToScreen(new Point(0, 0)).X + (visualListBoxItem.ActualWidth - ((FrameworkElement)_visualPopup.Child).ActualWidth) / 2;
                     // If the item's vertical centre is in the lower half of the usable screen, the
                     // popup goes above the item, otherwise below it.
                     if (visualListBoxItemPointToScreenY + visualListBoxItem.ActualHeight / 2 > screenHeight / 2)

@@ -258,7 +258,7 @@ namespace telviVel
 			double dSrcPos, dSegStart, dSegEnd;
 			// The slider value is a fraction of the movie length. Example: a duration of 120 s at
 			// slider value 0.25 gives 30 s.
-			double dTime = App.mvEngine.TalmedorDuration * sldrMainTransportSlider.Value;
+			double dTime = App.mvEngine.MuveeDuration * sldrMainTransportSlider.Value;
 			App.mvEngine.GetTLSegSrcInfo(dTime, out nSrcId, out dSrcPos, out dSegStart, out dSegEnd, out nSegIndex);
 			foreach (VisualSource vs in _visualSourceList)
 			{

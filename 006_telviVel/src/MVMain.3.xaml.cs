@@ -7,14 +7,10 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using Toolbox;
-using mvEngine;
-using talmedorClient;
 using Microsoft.Win32;
 using telviVel.Properties;
 using System.Windows.Threading;
 using System.Windows.Media.Animation;
-using talmedorVisionDS;
-using TaskbarNotification;
 
 
 namespace telviVel

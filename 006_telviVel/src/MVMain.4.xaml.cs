@@ -13,7 +13,6 @@ using Microsoft.Win32;
 using System.IO;
 using System.Windows.Forms;
 using System.Windows.Resources;
-using System.Windows.Xps.Packaging;
 using System.Windows.Media.Effects;
 using Toolbox;
 using mvCommon;
@@ -184,9 +183,9 @@ namespace telviVel
 
         private void UpdateDurationDisplay(double currentPos)
         {
-            if (App.mvEngine.TalmedorDuration > 0)
+            if (App.mvEngine.MuveeDuration > 0)
             {
-                double duration = App.mvEngine.TalmedorDuration;
+                double duration = App.mvEngine.MuveeDuration;
                 // currentPos is a fraction of the movie. Example: 0.25 of a 120 s movie shows 30
                 // s.
                 TimeSpan tsCurrentPos = TimeSpan.FromSeconds(currentPos * duration);
@@ -793,7 +792,7 @@ namespace telviVel
                 // Captured before PauseMV so the remake after the resize can still tell a playing
                 // preview from a paused one and resume playback only in the first case.
                 MV_PREVIEW_STATE lastState = m_MVPreviewState;
-                if (lastState != MV_PREVIEW_STATE.UNINITIALIZED )
+                if (lastState != MV_PREVIEW_STATE.NULL )
                 {
                     PauseMV();
 		            EnableMainUIForMake(false);

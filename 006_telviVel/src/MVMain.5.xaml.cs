@@ -126,7 +126,7 @@ namespace telviVel
             StopMainUIPreview();
 
             // stop timer updates so that the main window doesn't call preview UI seek functions
-            App.mvEngine.evTimerUpdate -= new mvAppSDKLib.MuveeEventHandler(mvEngine_evTimerUpdate);
+            App.mvEngine.evTimerUpdate -= new TalmedorEventHandler(mvEngine_evTimerUpdate);
             App.mvThumbManager.evTimerUpdate -= new telviVel.TMEventHandler(mvThumbManager_evTimerUpdate);
 
 
@@ -168,7 +168,7 @@ namespace telviVel
             _bPauseListeningVolNotification = false;
 
             // start timer updates agains
-            App.mvEngine.evTimerUpdate += new mvAppSDKLib.MuveeEventHandler(mvEngine_evTimerUpdate);
+            App.mvEngine.evTimerUpdate += new TalmedorEventHandler(mvEngine_evTimerUpdate);
             App.mvThumbManager.evTimerUpdate += new telviVel.TMEventHandler(mvThumbManager_evTimerUpdate);
 
         }
@@ -408,7 +408,7 @@ namespace telviVel
 
         private void InitSyncSoundInclude()
         {
-            App.mvEngine.GetAudioMix((uint)MVSTYLE_MIX.MIX_STYLE_DEFAULT,
+            App.mvEngine.GetAudioMix((int)MVSTYLE_MIX.MIX_STYLE_DEFAULT,
                                 out _defaultAudioMix.dMusic, out _defaultAudioMix.dSoundtrack, out _defaultAudioMix.dEffects, out _defaultAudioMix.dVoiceover);
             UpdateSyncSoundIncludeUI();
         }
@@ -421,7 +421,7 @@ namespace telviVel
         {
             if (chkSyncSoundMute.IsLoaded)
             {
-                App.mvEngine.GetAudioMix((uint)MVSTYLE_MIX.MIX_BASIC, out _basicAudioMix.dMusic, out _basicAudioMix.dSoundtrack,
+                App.mvEngine.GetAudioMix((int)MVSTYLE_MIX.MIX_BASIC, out _basicAudioMix.dMusic, out _basicAudioMix.dSoundtrack,
                                                 out _basicAudioMix.dEffects, out _basicAudioMix.dVoiceover);
                 chkSyncSoundMute.IsChecked = (_basicAudioMix.dSoundtrack <= 0.0f);
 
@@ -629,7 +629,7 @@ namespace telviVel
             App.mvEngine.SuspendSession();
 
             // stop timer updates so that the main window doesn't call preview UI seek functions
-            App.mvEngine.evTimerUpdate -= new MuveeEventHandler(mvEngine_evTimerUpdate);
+            App.mvEngine.evTimerUpdate -= new TalmedorEventHandler(mvEngine_evTimerUpdate);
 
             // Sanity check
             uint uMgrCount = 0;
@@ -711,7 +711,7 @@ namespace telviVel
                         App.mvEngine.ResumeSession();
 
                         // Resume the timer updates to the UI
-                        App.mvEngine.evTimerUpdate += new MuveeEventHandler(mvEngine_evTimerUpdate);
+                        App.mvEngine.evTimerUpdate += new TalmedorEventHandler(mvEngine_evTimerUpdate);
 
                         Toolbox.Utils.MVLOG("- done");
                     }
@@ -773,7 +773,7 @@ namespace telviVel
                  App.mvEngine.EngineCurState == ENGINE_STATE.LOADING_ADDON_EXPORT ||
                  App.mvEngine.EngineCurState == ENGINE_STATE.LOADING_ADDON_IMPORT ||
                  App.mvEngine.EngineCurState == ENGINE_STATE.ANALYZING_MEDIA ||
-                 App.mvEngine.EngineCurState == ENGINE_STATE.MAKING_MUVEE_FOR_PLAY ||
+                 App.mvEngine.EngineCurState == ENGINE_STATE.MAKING_TALMEDOR_FOR_PLAY ||
                  App.mvThumbManager.Progress != 2.0
                 )
             {
@@ -798,7 +798,7 @@ namespace telviVel
             StopMainUIPreview();
 
             // stop timer updates so that the main window doesn't call preview UI seek functions
-            App.mvEngine.evTimerUpdate -= new MuveeEventHandler(mvEngine_evTimerUpdate);
+            App.mvEngine.evTimerUpdate -= new TalmedorEventHandler(mvEngine_evTimerUpdate);
 
             // trial/purchase prompt
             int nIsPurchased = 0;
@@ -842,7 +842,7 @@ namespace telviVel
                 App.mvEngine.ResumeSession();
 
                 // Resume the timer updates to the UI
-                App.mvEngine.evTimerUpdate += new MuveeEventHandler(mvEngine_evTimerUpdate);
+                App.mvEngine.evTimerUpdate += new TalmedorEventHandler(mvEngine_evTimerUpdate);
 
                 Toolbox.Utils.MVLOG("- done");
             }

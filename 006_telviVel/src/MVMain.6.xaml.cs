@@ -8,7 +8,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 
-using AppSDK;
 using System.Windows.Threading;
 using System.Runtime.InteropServices;
 using Toolbox;
@@ -212,7 +211,7 @@ namespace telviVel
                     EnableMainUIForMake(false);
                     DisplayAnalysisPanel();
                     break;
-                case ENGINE_STATE.MAKING_MUVEE_FOR_PLAY:
+                case ENGINE_STATE.MAKING_TALMEDOR_FOR_PLAY:
                     {
                         prgbarMVProgress.IsIndeterminate = true;
                         this.lblMainPreviewProgress.Content = App.mvEngine.MainUIProgressText;
@@ -288,7 +287,7 @@ namespace telviVel
                             // Only unabled UI for edit when preview end, Otherwise disabled it
                             if (this.m_MVPreviewState == MV_PREVIEW_STATE.PLAYING)
                             {
-                                EnableMainUIForMake();
+                                EnableMainUIForMake(false);
                                 sldrMainTransportSlider.IsEnabled = true;
                             }
                             else
@@ -302,7 +301,7 @@ namespace telviVel
                 case ENGINE_STATE.LAUNCH_ADDON_TAB:
                     this.LaunchAddonTab();
                     break;
-                case ENGINE_STATE.PLAYING_MUVEE:
+                case ENGINE_STATE.PLAYING_TALMEDOR:
                     {
                         // The engine can report playing while the window still thinks it is
                         // stopped or paused; this keeps the two in step and flips the play button.
@@ -389,13 +388,13 @@ namespace telviVel
                     this.UpdateMusicDurDisplay();
                     break;
 
-                case AppSDK.ENGINE_STATE.ANALYZING_HX:
+                case ENGINE_STATE.ANALYZING_HX:
                     // At 100% the analysis timer stops and the analysed video goes on to a split;
                     // before that the tick only shows progress or handles cancel.
                     if (App.mvEngine.MainUIProgress >= 1.0)
                     {
                         m_timer.Stop();
-                        m_timerState = TIMERSTATE.NEUTRAL;
+                        m_timerState = TIMERSTATE.NORMAL;
                         if (this._vidForSplit != null)
                         {
                             //everything done, close the progress bar
@@ -530,7 +529,7 @@ namespace telviVel
                     else
                     {
                         m_bLoadBeforeMake = false;
-                        this.EnableMainUIForMake();
+                        this.EnableMainUIForMake(true);
                     }
                 }
                 else if (m_bLoadBeforeSaveProj)

@@ -5,7 +5,6 @@ using System.Windows.Media.Animation;
 using System.Net;
 using System.Net.NetworkInformation;
 using Toolbox;
-using MangoUtil;
 using System.Threading;
 using mvLifeSaver;
 using telviVel.Properties;

@@ -20,7 +20,6 @@ using Microsoft.Win32;
 
 using mvAppSDKLib;
 using Toolbox;
-using telviVel.web_reference;
 using System.Windows.Forms.Integration;
 using System.Threading;
 
@@ -360,7 +359,7 @@ namespace telviVel
                         if (m_timerState == TIMERSTATE.ANALYZING_VIDFORSPLIT)
                         {
                             CloseProgressBar();
-                            m_timerState = TIMERSTATE.NEUTRAL;
+                            m_timerState = TIMERSTATE.NORMAL;
                             m_timer.Stop();
                         }
                         else
@@ -709,7 +708,7 @@ namespace telviVel
             // thumbs are resumed under a blocking bar and the save happens later through
             // m_bLoadBeforeSaveProj. True is returned in both cases, so true means "done or
             // queued".
-            if (App.mvThumbManager.Progress != 2 || App.mvThumbManager.CurState != ThumbManagerState.THUMB_IDLE)
+            if (App.mvThumbManager.Progress != 2 || App.mvThumbManager.CurState != ThumbManagerState.IDLE)
             {
                 m_bLoadBeforeSaveProj = true;
                 SetupBlockingProgressBar(Properties.Resources.MVMainMsgSavingProj);

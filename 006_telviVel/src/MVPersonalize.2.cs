@@ -236,12 +236,6 @@ namespace telviVel
         internal Button btnOK;
         internal Button btnCancel;
 
-        public MVPersonalize()
-        {
-            // The whole visual tree is built here. The fields are null until this call returns.
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Builds the whole tree in code. The order of steps sets the layout. The main grid gets
         /// its Star row before the tab control, so the tabs fill row 0. The OK/Cancel panel is

@@ -14,7 +14,6 @@ using WMPLib;
 using Toolbox;
 using MessageBox = System.Windows.MessageBox;
 using System.Resources;
-using telviVel.Playback;
 
 namespace telviVel
 {
@@ -62,7 +61,7 @@ namespace telviVel
             // nPicMinSec is later used directly as a ComboBox index. For example, 1 selects the
             // second entry.
             _curDurData.nPicMinSec = 1;
-            App.mvEngine.GetTalmedorDurationSetting(out _curDurData.nDurType,
+            App.mvEngine.GetMuveeDurationSetting(out _curDurData.nDurType,
                                                  out _curDurData.nDurSec,
                                                  out _curDurData.nPicMinSec);
 
@@ -301,7 +300,7 @@ namespace telviVel
             // the engine is left as it is.
             if (_bTabDurationVisited || _bTabSettingsVisited)
             {
-                App.mvEngine.SetTalmedorDurationSetting(_curDurData.nDurType,
+                App.mvEngine.SetMuveeDurationSetting(_curDurData.nDurType,
                                                      _curDurData.nDurSec,
                                                      _curDurData.nPicMinSec);
                 App.mvEngine.SetVideoSettings(_curSrcData.nVideoSeqType,
@@ -413,7 +412,7 @@ namespace telviVel
                                               _origSrcData.nEnableZoomfit
                                             );
                 App.mvEngine.SetAudioSetting(_origSrcData.nFadeMusic);
-                App.mvEngine.SetTalmedorDurationSetting(_origDurData.nDurType,
+                App.mvEngine.SetMuveeDurationSetting(_origDurData.nDurType,
                                                      _origDurData.nDurSec,
                                                      _origDurData.nPicMinSec);
             }
@@ -842,7 +841,7 @@ namespace telviVel
 
             if (bSetToEngine)
             {
-                App.mvEngine.SetTalmedorDurationSetting(_curDurData.nDurType,
+                App.mvEngine.SetMuveeDurationSetting(_curDurData.nDurType,
                                                      _curDurData.nDurSec,
                                                      _curDurData.nPicMinSec);
 

@@ -142,7 +142,7 @@ namespace telviVel
                 }
                 if (App.mvEngine.EngineCurState == ENGINE_STATE.MAKING_TALMEDOR_FOR_PLAY)
                 {
-                    App.mvEngine.CancelMakeTalmedor();
+                    App.mvEngine.CancelMakeMuvee();
                 }
                 App.mvEngine.TimerStop();
                 return;
@@ -278,7 +278,7 @@ namespace telviVel
         //
         void tabDurationUserTabConclude()
         {
-            _curDurData.nDurType         = (uint)DURATION_TYPE.DURTYPE_USER;
+            _curDurData.nDurType         = (uint)DURATION_TYPE.DURATION_USER;
             // A user-chosen total always sets the drop-pictures policy, not the repeat policy.
             _curSrcData.nNoRepeatOrDropPic = (int)NOREPEAT_OR_DROP_PIC.NOREPEAT_OR_DROP_PIC_DROP;
             _curDurData.nPicMinSec       = cmbDurUsrPicDuration.SelectedIndex;

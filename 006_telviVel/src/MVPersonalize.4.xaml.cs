@@ -117,7 +117,7 @@ namespace telviVel
             }
 
             // The last argument is 1 when the settings are pushed for rendering the preview.
-            App.mvEngine.SetTextSettings((uint)mvAppSDKLib.TEXTEFFECTS_TYPE.TYPE_CREDITROLL,
+            App.mvEngine.SetTextSettings((int)mvAppSDKLib.TEXTEFFECTS_TYPE.TYPE_CREDITROLL,
                                         _curCreditsData.txtInfo.sText,
                                         _curCreditsData.nFontType,
                                         _curCreditsData.txtInfo.nFontColor,
@@ -150,8 +150,8 @@ namespace telviVel
 
                 SetupTCPreviewWnd(false);
                             
-                App.mvEngine.SetupPreviewTC((uint)mvAppSDKLib.TEXTEFFECTS_TYPE.TYPE_CREDITROLL);
-                App.mvEngine.PlayPreviewTC((uint)mvAppSDKLib.TEXTEFFECTS_TYPE.TYPE_CREDITROLL);
+                App.mvEngine.SetupPreviewTC((int)mvAppSDKLib.TEXTEFFECTS_TYPE.TYPE_CREDITROLL);
+                App.mvEngine.PlayPreviewTC((int)mvAppSDKLib.TEXTEFFECTS_TYPE.TYPE_CREDITROLL);
 
                 Toolbox.Utils.MVLOG("-done");
             }
@@ -511,7 +511,7 @@ namespace telviVel
             #endregion
 
             // Short-circuits, so the image is loaded only when the dialog returned OK.
-            if (DialogResult.OK == result && gridWatermarkImage_SetImageSource(openImageDialog.FileName))
+            if (System.Windows.Forms.DialogResult.OK == result && gridWatermarkImage_SetImageSource(openImageDialog.FileName))
             {
                 toggleSelectRemove(false);
                 SetLastFolderPath(mvAppSDKLib.STORAGE_TYPE.ST_WATERMARK, strLastFolder, openImageDialog.FileName);

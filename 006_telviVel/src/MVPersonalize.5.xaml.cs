@@ -214,7 +214,7 @@ namespace telviVel
 					App.mvEngine.GetRecordClipsInfo(ucIndex, out start, out end, out szAudioPath);
 					// FindResource throws if the key is not found.
 					Brush brush = (Brush)FindResource("CommonVoiceOverBrush");
-					sldrVoiceOver.CreateBar(start, end, MagicMomentBarType.MVBAR_VO_RECORD, brush);
+					sldrVoiceOver.CreateBar(start, end, Toolbox.MagicMomentBarType.MVBAR_VO_RECORD, brush);
 				}
 
 				int canUndo = 0;
@@ -494,16 +494,6 @@ namespace telviVel
 				_recordDeviceTimer.Stop();
 				_recordDeviceTimer = null;
 			}
-		}
-
-		/// <summary>
-		/// STOP marks a requested stop, STOPPING a stop in progress, and NULL idle.
-		/// </summary>
-		private enum VO_RECORD_STATE : uint
-		{
-			NULL = 0u,
-			STOP,
-			STOPPING
 		}
 
 		private void SetupUpgradeTimer()

@@ -121,11 +121,6 @@ namespace telviVel {
 		};
 
 		/// <summary>
-		/// Plain CLR property; it does not read or write AspectRatioProperty, so the registered
-		/// default never reaches it and bindings to AspectRatio skip this accessor.
-		/// </summary>
-		double AspectRatio { get; set; }
-		/// <summary>
 		/// Defaults to 4.0 / 3.0, about 1.333, a 4:3 frame; a 16:9 preview would be about 1.778.
 		/// </summary>
 		static readonly DependencyProperty AspectRatioProperty =

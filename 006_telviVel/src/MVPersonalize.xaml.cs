@@ -51,76 +51,23 @@ namespace telviVel
 		private VisualSourceList _visualSourceList = (VisualSourceList)System.Windows.Application.Current.Resources["VisualSourceList"];
 		private MusicSourceList _musicList = (MusicSourceList)System.Windows.Application.Current.Resources["MusicSourceList"];
 
-		private struct DURATION_SETTINGS
-		{
-			public string strSelMusicPlaylist;
-			public double dMusicDuration;
-			public double dPicDuration;
-		}
 		private DURATION_SETTINGS _curDurData;
 		private DURATION_SETTINGS _origDurData;
 
-		private struct SOURCE_SETTINGS
-		{
-			public MV3.TALMEDOR_MUSIC_SELECTION eMusicSelectionType;
-			public MV3.TALMEDOR_PIC_VIDEO_SELECTION ePicVideoSelectionType;
-		}
 		private SOURCE_SETTINGS _curSrcData;
 		private SOURCE_SETTINGS _origSrcData;
 
-		private struct TC_SETTINGS
-		{
-			public bool bTitleInclude;
-			public bool bCreditsInclude;
-			public bool bSameAsPrevTitle;
-			public bool bSameAsPrevCredits;
-			public System.Windows.Media.Color colorTitleBg;
-			public System.Windows.Media.Color colorCreditsBg;
-			/// <summary>
-			/// Copying this struct copies the Image references, not the images, so a current and an
-			/// original copy point at the same Image objects.
-			/// </summary>
-			public System.Windows.Controls.Image picTitleBg;
-			public System.Windows.Controls.Image picCreditsBg;
-			public string strTitleFont;
-			public string strCreditsFont;
-			public string strTitleText;
-			public string strCreditsText;
-		}
 		private TC_SETTINGS _curTitleData;
 		private TC_SETTINGS _curCreditsData;
 		private TC_SETTINGS _origTitleData;
 		private TC_SETTINGS _origCreditsData;
 
-		private struct WATERMARK_SETTINGS
-		{
-			public bool bInclude;
-			public string strURI;
-			public double dTransparency;
-		}
 		private WATERMARK_SETTINGS _curWatermarkData;
 		private WATERMARK_SETTINGS _origWatermarkData;
 
-		private struct AUDIOMIX_SETTINGS
-		{
-			public double dMusicVol;
-			public double dSoundTrackVol;
-			public double dVoiceOverVol;
-			public double dStyleSoundEffectsVol;
-		};
 		private AUDIOMIX_SETTINGS _curAudiomixData;
 		private AUDIOMIX_SETTINGS _origAudiomixData;
 
-		private struct COPYRIGHT_SETTINGS
-		{
-			public bool bInclude;
-			public string strText;
-			public System.Windows.Media.Color colorFont;
-			public double dFontSize;
-			public TEXT_EFFECT_TYPE teType;
-			public System.Windows.Media.Color colorBkgrd;
-			public double dTransparency;
-		}
 		private COPYRIGHT_SETTINGS _curCopyrightData;
 		private COPYRIGHT_SETTINGS _origCopyrightData;
 		#endregion
@@ -483,10 +430,6 @@ namespace telviVel
 
 		// check if settings has changed
 		/* BEWARE device state is not immediately changed */
-		private enum VO_RECORD_STATE {
-			VO_RECORDING,
-			VO_RECORD_STOPPED
-		};
 		private VO_RECORD_STATE _voiceOverRecordingState;
 
 		// check if dialog has been setup

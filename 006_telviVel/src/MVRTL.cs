@@ -188,8 +188,8 @@ namespace telviVel
 	    /// Backing delegate for evTimerUpdate. Every raise below checks for null first, because no
 	    /// subscriber is a valid state.
 	    /// </summary>
-	    private MuveeEventHandler cc = null;
-        public event MuveeEventHandler evTimerUpdate
+	    private TalmedorEventHandler cc = null;
+        public event TalmedorEventHandler evTimerUpdate
         {
             add { cc += value; }
             remove { cc -= value; }
@@ -359,7 +359,7 @@ namespace telviVel
         {
             if (_mvAppTitle.Length <= 0)
             {
-                if (IsForFamily((uint)FAMILY_TYPE.REVEAL_PRO))
+                if (IsForFamily((uint)FAMILY_TYPE.REVEAL_PLUS))
                     _mvAppTitle = telviVel.Properties.Resources.MVAppTitlePro;
                 else if (IsForFamily((uint)FAMILY_TYPE.REVEAL_BASIC))
                     _mvAppTitle = telviVel.Properties.Resources.MVAppTitleBasic;
@@ -2887,13 +2887,13 @@ namespace telviVel
 				m_mvAppCoord.RefreshAnalysisPreview(-1, (uint)m_hPreviewWnd, m_nPreviewWinX, m_nPreviewWinY, m_nPreviewWinW, m_nPreviewWinH, out nResult);
 				if (nResult == 0)
 					return;
-			} else if (m_nCurState == ENGINE_STATE.PLAYING_MUVEE ||
-						m_nCurState == ENGINE_STATE.PAUSED_PLAYING_MUVEE ||
+			} else if (m_nCurState == ENGINE_STATE.PLAYING_TALMEDOR ||
+						m_nCurState == ENGINE_STATE.PAUSED_PLAYING_TALMEDOR ||
 						m_nCurState == 0) {
 				m_mvAppCoord.RefreshPreview((uint)telviVel.API_TYPE.ACCESS_MAIN, (uint)m_hPreviewWnd, m_nPreviewWinX, m_nPreviewWinY, m_nPreviewWinW, m_nPreviewWinH, 0, out nResult);
 				if (nResult == 0)
 					return;
-			} else if (m_nCurState == ENGINE_STATE.SAVING_MUVEE) {
+			} else if (m_nCurState == ENGINE_STATE.SAVING_TALMEDOR) {
 				m_mvAppCoord.RefreshWritingPreview((uint)m_hPreviewWnd, m_nPreviewWinX, m_nPreviewWinY, m_nPreviewWinW, m_nPreviewWinH, out	nResult);
 				if (nResult == 0)
 					return;
@@ -2972,7 +2972,7 @@ namespace telviVel
             }
             // The state must be set after the timer was stopped, because TimerStop resets it to
             // IDLE.
-            m_nCurState = ENGINE_STATE.MAKING_MUVEE_FOR_PLAY;// "Making...";
+            m_nCurState = ENGINE_STATE.MAKING_TALMEDOR_FOR_PLAY;// "Making...";
             m_sMainUIProgressText = telviVel.Properties.Resources.MVRTLMsgMakingMuvee;
             TimerStart();
             return;
@@ -2986,7 +2986,7 @@ namespace telviVel
         }
       }
 
-      m_nCurState = ENGINE_STATE.MAKING_MUVEE_FOR_PLAY;// "Making...";
+      m_nCurState = ENGINE_STATE.MAKING_TALMEDOR_FOR_PLAY;// "Making...";
       m_sMainUIProgressText = telviVel.Properties.Resources.MVRTLMsgMakingMuvee;
       TimerStart();
     }
@@ -3040,7 +3040,7 @@ namespace telviVel
 
 			m_bPreviewStopped = false;
 
-			m_nCurState = ENGINE_STATE.PLAYING_MUVEE;
+			m_nCurState = ENGINE_STATE.PLAYING_TALMEDOR;
 			TimerStart();
 		}
 
@@ -3083,7 +3083,7 @@ namespace telviVel
             m_mvAppCoord.PausePreview((uint)telviVel.API_TYPE.ACCESS_MAIN, out dblPausePos, 0, out nResult);
 
             m_timer.Stop();
-			m_nCurState = ENGINE_STATE.PAUSED_PLAYING_MUVEE;
+			m_nCurState = ENGINE_STATE.PAUSED_PLAYING_TALMEDOR;
 		}
 
     /// <summary>
@@ -3181,7 +3181,7 @@ namespace telviVel
 	  }
 
 	  // Called from the timer after TimerStop, so this state takes over for the next tick.
-	  m_nCurState = ENGINE_STATE.MAKING_MUVEE_FOR_SAVE;//"Making...";
+	  m_nCurState = ENGINE_STATE.MAKING_TALMEDOR_FOR_SAVE;//"Making...";
 	  m_bPreviewStopped = false;
 	  m_sMainUIProgressText = telviVel.Properties.Resources.MVRTLMsgMakingMuvee;
       TimerStart();
@@ -3212,7 +3212,7 @@ namespace telviVel
 		}
 
 		m_sMainUIProgressText = "";
-		m_nCurState = ENGINE_STATE.SAVING_MUVEE;
+		m_nCurState = ENGINE_STATE.SAVING_TALMEDOR;
 		TimerStart();
 	}
     #endregion
@@ -4175,7 +4175,7 @@ namespace telviVel
           }
           break;
 
-        case ENGINE_STATE.MAKING_MUVEE_FOR_PLAY:
+        case ENGINE_STATE.MAKING_TALMEDOR_FOR_PLAY:
           m_mvAppCoord.GetMakeProgress(1, out	dblProgress, out	nResult);
           if (nResult == 0)
           {
@@ -4270,7 +4270,7 @@ namespace telviVel
 
           break;
 
-        case ENGINE_STATE.MAKING_MUVEE_FOR_SAVE:
+        case ENGINE_STATE.MAKING_TALMEDOR_FOR_SAVE:
           m_mvAppCoord.GetMakeProgress(0, out	dblProgress, out	nResult);
           if (nResult == 0)
           {
@@ -4295,7 +4295,7 @@ namespace telviVel
 
           break;
 
-        case ENGINE_STATE.PLAYING_MUVEE:
+        case ENGINE_STATE.PLAYING_TALMEDOR:
           m_mvAppCoord.GetPreviewStatus((uint)telviVel.API_TYPE.ACCESS_MAIN, 0, out	pnState, out	nResult);
           if (nResult == 0)
           {
@@ -4336,7 +4336,7 @@ namespace telviVel
           }
           break;
 
-        case ENGINE_STATE.SAVING_MUVEE:
+        case ENGINE_STATE.SAVING_TALMEDOR:
           m_mvAppCoord.GetWritingProgress(out	dblProgress, out nResult);
           if (nResult == 0)
           {
@@ -4350,7 +4350,7 @@ namespace telviVel
             TimerStop();
 
             if (cc != null)
-              cc(ENGINE_STATE.SAVING_MUVEE);
+              cc(ENGINE_STATE.SAVING_TALMEDOR);
           }
           else
           {
@@ -5008,14 +5008,14 @@ namespace telviVel
 
      if (this.IsForWhom((uint)FOR_WHOM.IS_COGEN))
      {
-       MVEnterProductKeyCogen dlgCogenKey = new MVEnterProductKeyCogen();
+       MVEnterProductKeySony dlgCogenKey = new MVEnterProductKeySony();
        dlgCogenKey.Owner = parentWnd;
        dlgCogenKey.ShowDialog();
        bSuccessful = dlgCogenKey.Successful;
      }
      else
      {
-       MVEnterProductKey dlgKey = new MVEnterProductKey();
+       MVEnterProductKeySony dlgKey = new MVEnterProductKeySony();
        dlgKey.Owner = parentWnd;
 
        dlgKey.ShowDialog();

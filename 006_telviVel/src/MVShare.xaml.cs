@@ -132,7 +132,7 @@ namespace telviVel
         private void EnumMvList()
         {
             App.mvEngine.EnumBatchMuvees(Properties.Resources.MVGeneralNewTalmedor, 0);
-            uint nTalmedorCount = App.mvEngine.GetBatchTalmedorCount();
+            uint nTalmedorCount = App.mvEngine.GetBatchMuveeCount();
             talmedorShare curTalmedorInfo = new talmedorShare();
             for (int i = 0; i < (int)nTalmedorCount; i++)
             {
@@ -141,7 +141,7 @@ namespace telviVel
                 String sPrjPath, sOutputPath, sThumbPath, sDateCreate, sStyleInternalName;
                 uint uAspectRatio = 0;
                 int nRes, nReserve;
-                App.mvEngine.GetBatchTalmedorInfo(i, out sTitle, out sPrjPath, out sOutputPath, out sThumbPath, out sDateCreate, out sStyleInternalName, out nDur, out uAspectRatio, out nRes, out nReserve);
+                App.mvEngine.GetBatchMuveeInfo(i, out sTitle, out sPrjPath, out sOutputPath, out sThumbPath, out sDateCreate, out sStyleInternalName, out nDur, out uAspectRatio, out nRes, out nReserve);
                 talmedorShare talmedor = new talmedorShare();
                 talmedor.Title = sTitle;
                 talmedor.ProjectPath = sPrjPath;
@@ -172,14 +172,14 @@ namespace telviVel
             curTalmedorInfo.IsSelected = true;
             if (!_isMultiTalmedor)
             {
-                App.mvEngine.SelectBatchTalmedor(curTalmedorInfo.ProjectPath, 1,0);
+                App.mvEngine.SelectBatchMuvee(curTalmedorInfo.ProjectPath, 1,0);
                 return;
             }
             foreach (talmedorShare talmedor in _mvShareList)
             {
                 if (talmedor.IsSelected)
                 {
-                    App.mvEngine.SelectBatchTalmedor(talmedor.ProjectPath, 1, 0);
+                    App.mvEngine.SelectBatchMuvee(talmedor.ProjectPath, 1, 0);
                 }
             }
         }
@@ -339,7 +339,7 @@ namespace telviVel
             foreach (talmedorShare talmedor in _mvShareList)
             {
                 int nSelect = 0;  // 1 means highlighted
-                App.mvEngine.ModifyBatchTalmedorInfo(talmedor.ProjectPath, talmedor.Title, sOutputPath, 0);
+                App.mvEngine.ModifyBatchMuveeInfo(talmedor.ProjectPath, talmedor.Title, sOutputPath, 0);
                 if (talmedor.IsSelected)
                 {
                     nSelect = 1;
@@ -350,7 +350,7 @@ namespace telviVel
                 }
                 // The third argument asks the engine to update sources for the tab only when bit 1
                 // of the add-on flag is set.
-                App.mvEngine.SelectBatchTalmedor(talmedor.ProjectPath, nSelect, _isUpdateSourceToTab ? 1 : 0);
+                App.mvEngine.SelectBatchMuvee(talmedor.ProjectPath, nSelect, _isUpdateSourceToTab ? 1 : 0);
             }
             if (nCount <= 0)
             {
@@ -366,10 +366,10 @@ namespace telviVel
 
         public void ClearAndAddMvIntoEngine()
         {
-            App.mvEngine.ClearBatchTalmedorList();
+            App.mvEngine.ClearBatchMuveeList();
             foreach (talmedorShare talmedor in _mvShareList)
             {
-                App.mvEngine.AddTalmedorToBatchList(talmedor.ProjectPath);
+                App.mvEngine.AddMuveeToBatchList(talmedor.ProjectPath);
             }
             SetTalmedorSourceInfoToAddon();
         }

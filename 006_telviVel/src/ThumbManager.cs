@@ -7,6 +7,7 @@ using System.Windows.Threading;
 using System.IO;
 
 using Toolbox;
+using mvAppSDKLib;
 
 namespace telviVel
 {

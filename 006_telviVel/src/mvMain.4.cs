@@ -733,7 +733,7 @@ namespace telviVel
         private void AddMediaProgressEnded()
         {
             m_timer.Stop();
-            m_timerState = TIMERSTATE.NEUTRAL;
+            m_timerState = TIMERSTATE.NORMAL;
             if (null != m_blkProgBar)
             {
                 CloseProgressBar();
@@ -762,7 +762,7 @@ namespace telviVel
         private void AddProjMediaProgressEnded()
         {
             m_timer.Stop();
-            m_timerState = TIMERSTATE.NEUTRAL;
+            m_timerState = TIMERSTATE.NORMAL;
             if (null != m_blkProgBar)
             {
                 CloseProgressBar();

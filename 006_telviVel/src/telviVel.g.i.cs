@@ -527,7 +527,7 @@ namespace telviVel
             string sImgPath, sImgPath_R, sImgPath_W;
             return App.mvEngine.IsSystemSuspended()
                 || IsCurrentSettingsDirty() // 1 more check for settings dirty (shouldn't need to remake)
-                || App.mvThumbManager.CurState != VisualThumbManager.THUMBSTATE.IDLE
+                || App.mvThumbManager.CurState != ThumbManagerState.IDLE
                 || App.mvThumbManager.Progress != 2
                 || _visualSourceList.HasInvalidFiles         // check for any invalid media files in source list
                 || _musicList.HasInvalidFiles               // check for any invalid music files in music list
@@ -558,7 +558,7 @@ namespace telviVel
         {
             {//case 7: dirty check is awlays to the last made one
                 string sProjLastMade;
-                App.mvEngine.GetLastMadeTalmedorProject(out sProjLastMade);
+                App.mvEngine.GetLastMadeMuveeProject(out sProjLastMade);
                 return IsSessionDiffFromProject(sProjLastMade, true);
             }
         }
