@@ -874,7 +874,7 @@ namespace telviVel
 			double dOpacity;
 			// The watermark rectangles and opacity are kept. Only the image path is replaced.
 			App.mvEngine.GetWatermarkInfo(out sPath, out rcSource, out rcTarget, out dOpacity);
-			App.mvEngine.ApplyWatermarkInfo(sNewPath, rcSource.Left, rcSource.Top, rcSource.Right, rcSource.Bottom, rcTarget.Left, rcTarget.Top, rcTarget.Right, rcTarget.Bottom, dOpacity);
+			App.mvEngine.ApplyWatermarkInfo(sNewPath, rcSource.Left, rcSource.Top, rcSource.Right, rcSource.Bottom, rcTarget.Left, rcTarget.Top, rcTarget.Width, rcTarget.Height, dOpacity);
 		}
 		//
 		// Summary:

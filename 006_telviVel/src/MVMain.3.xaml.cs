@@ -251,7 +251,7 @@ namespace telviVel
                 if (null != cpDataTemplate)
                 {
                     Button btnPlayMus = (Button)cpDataTemplate.FindName("btnPlayMus", cp);
-                    if (listboxMainMusic.SelectedItem == item)
+                    if (listboxMainMusic.SelectedItem == mus)
                     {
                         //Start to play immediately if the listbox item is already selected
                         btnPlayMus_Click(btnPlayMus, e);

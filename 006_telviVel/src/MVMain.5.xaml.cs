@@ -215,7 +215,7 @@ namespace telviVel
                     }
 
                     // bottom
-                    for (int nDownIdx = nSelIdx + 1; nDownIdx < nVisualCount; nDownIdx++)
+                    for (int nDownIdx = nSelIdx + 1; -1 == nRightPhotoIdx && nDownIdx < nVisualCount; nDownIdx++)
                     {
                         visual = (VisualSource)listboxMainVisual.Items[nDownIdx];
                         if (visual.IsVideo == false)
@@ -625,12 +625,6 @@ namespace telviVel
                 return false;
             }
 
-            // even if we are closing preview we still don't want to shut down
-            App.mvEngine.SuspendSession();
-
-            // stop timer updates so that the main window doesn't call preview UI seek functions
-            App.mvEngine.evTimerUpdate -= new TalmedorEventHandler(mvEngine_evTimerUpdate);
-
             // Sanity check
             uint uMgrCount = 0;
             App.mvEngine.GetExportAddonManagerCount(out uMgrCount);
@@ -656,6 +650,12 @@ namespace telviVel
                 // Is this the target Addon?
                 if (uAddonId == uMgrId)
                 {
+                    // even if we are closing preview we still don't want to shut down
+                    App.mvEngine.SuspendSession();
+
+                    // stop timer updates so that the main window doesn't call preview UI seek functions
+                    App.mvEngine.evTimerUpdate -= new TalmedorEventHandler(mvEngine_evTimerUpdate);
+
                     // Get the DLL Path
                     string dllPath;
                     App.mvEngine.GetExportTabDllPath(m, out dllPath);

@@ -381,7 +381,7 @@ namespace telviVel
                     _origCopyrightData.txtInfo.sText,
                     _origCopyrightData.txtInfo.nFontColor,
                     _origCopyrightData.txtInfo.sLogFont,
-                    (uint)MapToSDKCopyrightEffect((COPYRIGHT_EFFECT)cmbCopyrightAnima.SelectedIndex),
+                    _origCopyrightData.nTextEffectType,
                     _origCopyrightData.rcTarget,
                     _origCopyrightData.nUseBgColor,
                     _origCopyrightData.nBgColor,
@@ -456,6 +456,7 @@ namespace telviVel
             // Removing a newly created delegate works because delegates compare equal by target
             // and method.
             App.mvEngine.evTimerUpdate -= new TalmedorEventHandler(mvEngine_evTimerUpdateVoiceOver);
+            App.mvThumbManager.evTimerUpdate -= mvThumbManager_evTimerUpdate;
 
             if (_upgradeTimer != null)
             {

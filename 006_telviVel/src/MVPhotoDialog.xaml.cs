@@ -80,6 +80,7 @@ namespace telviVel
         private CHANGE_STATE _changeState;
         private TIMERSTATE _timerState;
         private DispatcherTimer _timer;
+        private FilterEventHandler _visualSourceFilter;
         private TransformedBitmap _picDisplay;
 
         private BlockingProgressBar _blkProgBar;
@@ -105,7 +106,7 @@ namespace telviVel
 
             CollectionViewSource visualsrc = (CollectionViewSource)Application.Current.Resources["VisualSourceCVS"];
             // Only pictures that are present and supported are listed; videos are filtered out.
-            visualsrc.Filter += new FilterEventHandler(
+            visualsrc.Filter += _visualSourceFilter = new FilterEventHandler(
                 delegate(object sender, FilterEventArgs ev)
                 {                    
                     VisualSource vis = (VisualSource)ev.Item;
@@ -267,6 +268,7 @@ namespace telviVel
             }
 
             App.mvEngine.ResumeBGAnalysis();
+            ((CollectionViewSource)Application.Current.Resources["VisualSourceCVS"]).Filter -= _visualSourceFilter;
             Utils.MVLOG("- done");
         }
 

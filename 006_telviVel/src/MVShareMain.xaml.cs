@@ -450,7 +450,7 @@ namespace telviVel
 
                             int nLimited = 0;
                             App.mvEngine.IsLimited((int)FEATURE_LIMIT.EXPORT_HD_OUTPUT, out nLimited);
-                            if ( nLimited == 0 )		
+                            if ( nLimited != 0 )		
                             {
                                 Utils.MVLOG("- exit, err= blocked HD export for Contoso trial/expired");
                                 return;

@@ -53,6 +53,7 @@ namespace telviVel
         private bool _bMultiSplit = true;
         private TIMERSTATE _timerState;
         private DispatcherTimer _timer;
+        private FilterEventHandler _visualSourceFilter;
         private BlockingProgressBar _blkProgBar;
         private bool _bBlocked = false;
         private MagicMomentBarType _nHXHeldType = MagicMomentBarType.UNKNOWN;
@@ -94,7 +95,7 @@ namespace telviVel
             CollectionViewSource cvs = (CollectionViewSource)App.Current.Resources["VisualSourceCVS"];
             // The shared source view lists only videos that are present and supported, so every
             // item the dialog can select is a loadable video.
-            cvs.Filter += delegate(object sender, FilterEventArgs ev)
+            cvs.Filter += _visualSourceFilter = delegate(object sender, FilterEventArgs ev)
                 {
                     VisualSource vs = (VisualSource)ev.Item;
                     ev.Accepted = vs.IsVideo && !vs.IsMissing && !vs.IsUnsupported;
@@ -170,6 +171,7 @@ namespace telviVel
             Utils.MVLOG("Unloading video dialog, current tab=" + _curTab.ToString("G"));
 
             App.mvEngine.evTimerUpdate -= mvEngine_evTimerUpdate;
+            ((CollectionViewSource)App.Current.Resources["VisualSourceCVS"]).Filter -= _visualSourceFilter;
 
             _videoOverlay.RelocateDone -= videoOverlay_RelocateDone;
 

@@ -477,7 +477,7 @@ namespace telviVel
             // Import statistics are recorded only when the flag is exactly 1.
             if (1 == App.mvEngine.m_nEnableBI)
             {
-                double totalSeconds = _visualSourceList.TotalDuration.Seconds;
+                double totalSeconds = _visualSourceList.TotalDuration.TotalSeconds;
                 int totalPictures = _visualSourceList.TotalPicture;
                 App.mvEngine.GenerateImportMediaLog(totalPictures, totalSeconds, sDeviceName);
             }
