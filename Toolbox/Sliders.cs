@@ -13,9 +13,9 @@ namespace Toolbox
     /// <summary>Kinds of bars on a MagicMomentSlider; INCLUDE and EXCLUDE are also the engine's highlight types.</summary>
     public enum MagicMomentBarType
     {
-        Default = 0,
-        INCLUDE = 1,
-        EXCLUDE = 2,
+        INCLUDE = 0,
+        EXCLUDE = 1,
+        Default = 2,
         NEUTRAL = 3,
         CAPTION = 4,
         VoiceOver = 5,

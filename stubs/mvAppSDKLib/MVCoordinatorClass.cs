@@ -604,7 +604,6 @@ namespace mvAppSDKLib
         private string HxScope(int nId) { return "hx|" + M(nId, out _).File; }
         private string HxKey(int nId, uint nType) { return HxScope(nId) + "|" + nType; }
         private string CapKey(int nId) { return "cap|" + M(nId, out _).File; }
-        private double[] Range(string k, int i) { return (double[])G(k)[i]; }
 
         /// <summary>Start and end of a range or a caption.</summary>
         private static double[] Bounds(object a) { return a as double[] ?? new[] { (double)((object[])a)[0], (double)((object[])a)[1] }; }
@@ -627,8 +626,8 @@ namespace mvAppSDKLib
         public void GetHXInfo(int nId, uint nType, uint i, out double dblStart, out double dblEnd, out int nResult)
         {
             string k = HxKey(nId, nType);
-            nResult = i < G(k).Length ? 1 : 0; dblStart = nResult == 1 ? Range(k, (int)i)[0] : 0;
-            dblEnd = nResult == 1 ? Range(k, (int)i)[1] : 0;
+            double[] a = i < G(k).Length ? Bounds(G(k)[i]) : null;
+            nResult = a == null ? 0 : 1; dblStart = a?[0] ?? 0; dblEnd = a?[1] ?? 0;
         }
 
         private void AddRange(int nId, uint nType, double s, double e, out int nResult)
