@@ -277,8 +277,9 @@ namespace mvAppSDKLib
         public void LoadStyleParamsInProj(out int nResult) { nResult = 1; }
         public void SetStyleUseDefaultParam(int n, out int nResult) { S("p:styledef", n); nResult = 1; }
         public void GetStyleUseDefaultParam(out int n, out int nResult) { n = (int)G("p:styledef", 1)[0]; nResult = 1; }
-        public void GetStylesBlockedList(out string s, out int nResult) { s = ""; nResult = 1; }
-        public void GetStyleNumber(out uint nLtd, out uint nFull, out int nResult) { nLtd = nFull = (uint)m_styles.Count; nResult = 1; }
+        private IEnumerable<string> Blocked() { return m_bPurchased ? new string[0] : m_styles.Where(s => s.Length > 6 && s[6] == "blocked").Select(s => s[0]); }
+        public void GetStylesBlockedList(out string s, out int nResult) { s = string.Join(",", Blocked()); nResult = 1; }
+        public void GetStyleNumber(out uint nLtd, out uint nFull, out int nResult) { nFull = (uint)m_styles.Count; nLtd = nFull - (uint)Blocked().Count(); nResult = 1; }
 
         public void SetActiveStyle(string sStyle, out int nResult)
         {
