@@ -1,6 +1,6 @@
 // Stand-in for the NativeCallback library: the hub through which native code (the engine's
 // system-mixer watcher) calls back into the program by event name. Observers register a handler
-// and the dispatcher of the thread it must run on; Notify delivers a value to them.
+// and the dispatcher of the thread it must run on; no native side calls them here.
 using System;
 using System.Collections.Generic;
 using System.Windows.Threading;
@@ -25,22 +25,6 @@ namespace NativeCallback
                     m_observers[sEventName] = list = new List<Action<object>>();
                 list.Add(value => dispatcher.BeginInvoke(handler, (T)value));
             }
-        }
-
-        /// <summary>
-        /// Called by the native side when the named event happens.
-        /// </summary>
-        public void Notify<T>(string sEventName, T value)
-        {
-            List<Action<object>> list;
-            lock (m_observers)
-            {
-                if (!m_observers.TryGetValue(sEventName, out list))
-                    return;
-                list = new List<Action<object>>(list);
-            }
-            foreach (Action<object> deliver in list)
-                deliver(value);
         }
     }
 }
