@@ -736,12 +736,6 @@ namespace telviVel
 
         #region other helpers the MVMain files call
 
-        /// <summary>"Enable the UI for editing" once a make has ended.</summary>
-        private void EnableMainUIForMake()
-        {
-            EnableMainUIForMake(true);
-        }
-
         /// <summary>The cover over the style list while a movie is made.</summary>
         private void ShowTempCoverAtMake(bool bShow)
         {
