@@ -507,9 +507,9 @@ namespace ExportBurnerTabDll
         /// <param name="e">the event arg</param>
         private void DVDAdvancedAuthoringWin_Loaded(object sender, RoutedEventArgs e)
         {
-            // The combo is filled on load, so a frame index set earlier through
-            // RetrieveSelectedThemeFrame is applied to a combo that is still empty.
+            // The combo is filled on load; the frame index kept by RetrieveSelectedThemeFrame is applied now.
             FillComboFrameStyle();
+            this.ComboFrameStyle.SelectedIndex = this.intSelectedFrameStyle;
             // Update Theme Background if not null
             if ((strThemeBackground == null) || (strThemeBackground.Trim() == "") ||
                 (sPreviewDefaultPath == strThemeBackground))

@@ -207,7 +207,7 @@ namespace ImportCameraDll
             //Verify
             if (!Directory.Exists(strFolder))
             {
-                System.Windows.MessageBox.Show(Properties.Resources.ImportCameraDllInvalidPathMessage, m_sProductName);
+                System.Windows.MessageBox.Show(string.Format(Properties.Resources.ImportCameraDllInvalidPathMessage, strFolder), m_sProductName);
                 return;
             }
 
