@@ -4,6 +4,7 @@ using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Data;
 using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
@@ -255,9 +256,16 @@ namespace Toolbox
         }
     }
 
-    /// <summary>A list box of clips shown in a row.</summary>
+    /// <summary>A list box of clips shown in a row, each by its thumbnail (the item's ThumbImg).</summary>
     public class CarouselListBox : ListBox
     {
+        public CarouselListBox()
+        {
+            FrameworkElementFactory image = new FrameworkElementFactory(typeof(Image));
+            image.SetBinding(Image.SourceProperty, new Binding("ThumbImg"));
+            image.SetValue(Image.HeightProperty, 60.0);
+            ItemTemplate = new DataTemplate { VisualTree = image };
+        }
     }
 
     /// <summary>

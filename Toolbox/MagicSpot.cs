@@ -19,7 +19,7 @@ namespace Toolbox
     }
 
     /// <summary>
-    /// The Ken Burns editor laid over a picture shown with Stretch Uniform: a begin frame and an
+    /// The Ken Burns editor drawn over its picture (Source, shown with Stretch Uniform): a begin frame and an
     /// end frame (rects normalized to the picture, 0..1) that the user moves by dragging and
     /// resizes by the corner handle, keeping AspectRatio (the movie's width / height in pixels;
     /// about the centre when IsSymmetricalResized). ShowPreview plays the pan from the begin to
@@ -84,6 +84,7 @@ namespace Toolbox
                 _rcPrevEnd = _rcEnd;
                 _source = value;
                 _previewImage.Source = value;
+                _canvas.Background = (value == null) ? (Brush)Brushes.Transparent : new ImageBrush(value) { Stretch = Stretch.Uniform };
                 Place();
             }
         }

@@ -23,7 +23,7 @@ namespace Toolbox
         mmbtEXCLUDE = 7,
         mmbtEXCLUDEALL = 8,
         mmbtDIRECTOR = 9,
-        UNKNOWN = 10
+        UNKNOWN = -1
     }
 
     public delegate void AdjustEventHandler(object sender, AdjustEventArgs e);
@@ -517,8 +517,9 @@ namespace Toolbox
 
     /// <summary>
     /// The magic moments buttons: previous shot, previous frame, include, neutral, exclude,
-    /// next frame, next shot. Each button's click (and for include/neutral/exclude also its
-    /// preview mouse down and up) is passed on as this control's event.
+    /// next frame, next shot. Each button clicks on press and again while held (RepeatButton); its
+    /// click (and for include/neutral/exclude also its preview mouse down and up) is passed on
+    /// as this control's event.
     /// </summary>
     public class MagicMomentButtons : UserControl
     {
@@ -532,15 +533,15 @@ namespace Toolbox
             StackPanel panel = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Center };
             panel.Children.Add(MakeButton("|\u25C0\u25C0", "Previous shot", (s, e) => PrevShotClick?.Invoke(this, e)));
             panel.Children.Add(MakeButton("\u25C0|", "Previous frame", (s, e) => PrevFrameClick?.Invoke(this, e)));
-            Button include = MakeButton("Include", null, (s, e) => IncludeClick?.Invoke(this, e));
+            RepeatButton include = MakeButton("Include", null, (s, e) => IncludeClick?.Invoke(this, e));
             include.PreviewMouseDown += (s, e) => IncludePreviewMouseDown?.Invoke(this, e);
             include.PreviewMouseUp += (s, e) => IncludePreviewMouseUp?.Invoke(this, e);
             panel.Children.Add(include);
-            Button neutral = MakeButton("Neutral", null, (s, e) => NeutralClick?.Invoke(this, e));
+            RepeatButton neutral = MakeButton("Neutral", null, (s, e) => NeutralClick?.Invoke(this, e));
             neutral.PreviewMouseDown += (s, e) => NeutralPreviewMouseDown?.Invoke(this, e);
             neutral.PreviewMouseUp += (s, e) => NeutralPreviewMouseUp?.Invoke(this, e);
             panel.Children.Add(neutral);
-            Button exclude = MakeButton("Exclude", null, (s, e) => ExcludeClick?.Invoke(this, e));
+            RepeatButton exclude = MakeButton("Exclude", null, (s, e) => ExcludeClick?.Invoke(this, e));
             exclude.PreviewMouseDown += (s, e) => ExcludePreviewMouseDown?.Invoke(this, e);
             exclude.PreviewMouseUp += (s, e) => ExcludePreviewMouseUp?.Invoke(this, e);
             panel.Children.Add(exclude);
@@ -549,9 +550,9 @@ namespace Toolbox
             Content = panel;
         }
 
-        private static Button MakeButton(string content, string toolTip, RoutedEventHandler click)
+        private static RepeatButton MakeButton(string content, string toolTip, RoutedEventHandler click)
         {
-            Button button = new Button { Content = content, ToolTip = toolTip, MinWidth = 32, Margin = new Thickness(2) };
+            RepeatButton button = new RepeatButton { Content = content, ToolTip = toolTip, MinWidth = 32, Margin = new Thickness(2) };
             button.Click += click;
             return button;
         }
