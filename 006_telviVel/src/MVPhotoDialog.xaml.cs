@@ -616,6 +616,7 @@ namespace telviVel
         void btnClose_Click(object sender, RoutedEventArgs e)
         {
             Utils.MVLOG("save and close photo dialog");
+            Close();
         }
 
 
