@@ -236,6 +236,9 @@ namespace telviVel
         internal Button btnOK;
         internal Button btnCancel;
 
+        /// <summary>The title and credits effect choices in TEXT_EFEECT order: the combo index is the effect's value.</summary>
+        private static readonly string[] TextEffectNames = { "Style default", "Basic", "Fade in and out", "Zoom in and out", "Typewriter", "Rolling" };
+
         /// <summary>
         /// Builds the whole tree in code. The order of steps sets the layout. The main grid gets
         /// its Star row before the tab control, so the tabs fill row 0. The OK/Cancel panel is
@@ -324,7 +327,7 @@ namespace telviVel
 
             gridDurPicVid = AddRow(gridDuration, new Grid());
             lblDurPicVidDurationTime = AddRow(gridDurPicVid, new Label());
-            hyplnkDurPicDurAutoCalc = new Hyperlink();
+            hyplnkDurPicDurAutoCalc = new Hyperlink(new Run(Properties.Resources.MVPersonalizeHyplnkDurPicDurAutoCalc));
             hyplnkDurPicDurAutoCalc.Click += hyplnkDurPicDurAutoCalc_Click;
             // A Hyperlink is inline content, so it has to sit inside a TextBlock to be placed as a
             // grid row.
@@ -418,6 +421,8 @@ namespace telviVel
             grpboxTitleAnim = new GroupBox();
             bdrTitleAnim.Child = grpboxTitleAnim;
             cmbTitleAnima = new ComboBox();
+            foreach (string sEffect in TextEffectNames)
+                AddItem(cmbTitleAnima, sEffect);
             cmbTitleAnima.SelectionChanged += cmbTitleAnima_SelectionChanged;
             grpboxTitleAnim.Content = cmbTitleAnima;
 
@@ -507,6 +512,8 @@ namespace telviVel
             grpboxCreditsAnim = new GroupBox();
             bdrCreditsAnim.Child = grpboxCreditsAnim;
             cmbCreditsAnima = new ComboBox();
+            foreach (string sEffect in TextEffectNames)
+                AddItem(cmbCreditsAnima, sEffect);
             cmbCreditsAnima.SelectionChanged += cmbCreditsAnima_SelectionChanged;
             grpboxCreditsAnim.Content = cmbCreditsAnima;
 
@@ -560,10 +567,10 @@ namespace telviVel
             // Despite its name this is a StackPanel. It holds the preview area and the instruction
             // label stacked vertically.
             gridWatermarkPreview = AddRow(gridWatermark, new StackPanel());
-            bodrWatermarkPreview = new Grid();
+            bodrWatermarkPreview = new Grid { Height = 240 };
             gridWatermarkPreview.Children.Add(bodrWatermarkPreview);
 
-            gridWatermarkImage = new Grid();
+            gridWatermarkImage = new Grid { Width = 64, Height = 64, HorizontalAlignment = HorizontalAlignment.Left, VerticalAlignment = VerticalAlignment.Top };
             // Preview mouse events are tunnelling events, so this grid sees the down, move and up
             // before its Image and Rectangle children do. The three handlers together drive
             // dragging the logo.
@@ -602,7 +609,7 @@ namespace telviVel
             btnRemoveWatermarkImage = AddRow(gridLogo, new Button());
             btnRemoveWatermarkImage.Click += btnRemoveWatermarkImage_Click;
             gridLogo1Trans = AddRow(gridLogo, new Grid());
-            sldrLogo1Trans = AddRow(gridLogo1Trans, new Slider());
+            sldrLogo1Trans = AddRow(gridLogo1Trans, new Slider { Maximum = 1 });
 
             grpboxCopyright = AddRow(gridWatermarkSettings, new GroupBox());
             chkCopyrightInclude = new CheckBox();
@@ -626,7 +633,7 @@ namespace telviVel
             btnCopyrightBGColor = AddRow(gridCopyrightBkgrd, new Button());
             btnCopyrightBGColor.Click += btnCopyrightBGColor_Click;
             gridCopyrightBGTrans = AddRow(gridCopyrightBkgrd, new Grid());
-            sldrCopyrightBGTrans = AddRow(gridCopyrightBGTrans, new Slider());
+            sldrCopyrightBGTrans = AddRow(gridCopyrightBGTrans, new Slider { Maximum = 1 });
         }
 
         private void BuildSettingsTab()
@@ -693,13 +700,13 @@ namespace telviVel
             lblVoiceOverVolume = AddCell(gridVolumeSliders, new Label(), 2, 0);
             lblStyleSoundEffectsVolume = AddCell(gridVolumeSliders, new Label(), 3, 0);
 
-            sldrMusicVolume = AddCell(gridVolumeSliders, new Slider(), 0, 1);
+            sldrMusicVolume = AddCell(gridVolumeSliders, new Slider { Maximum = 1 }, 0, 1);
             sldrMusicVolume.ValueChanged += sldrMusicVolume_ValueChanged;
-            sldrSoundTrackVolume = AddCell(gridVolumeSliders, new Slider(), 1, 1);
+            sldrSoundTrackVolume = AddCell(gridVolumeSliders, new Slider { Maximum = 1 }, 1, 1);
             sldrSoundTrackVolume.ValueChanged += sldrSoundTrackVolume_ValueChanged;
-            sldrVoiceOverVolume = AddCell(gridVolumeSliders, new Slider(), 2, 1);
+            sldrVoiceOverVolume = AddCell(gridVolumeSliders, new Slider { Maximum = 1 }, 2, 1);
             sldrVoiceOverVolume.ValueChanged += sldrVoiceOverVolume_ValueChanged;
-            sldrStyleSoundEffectsVolume = AddCell(gridVolumeSliders, new Slider(), 3, 1);
+            sldrStyleSoundEffectsVolume = AddCell(gridVolumeSliders, new Slider { Maximum = 1 }, 3, 1);
             sldrStyleSoundEffectsVolume.ValueChanged += sldrStyleSoundEffectsVolume_ValueChanged;
 
             tbkSFXTip = new TextBlock { TextWrapping = TextWrapping.Wrap };
@@ -772,7 +779,7 @@ namespace telviVel
             stackControlBtnsVO.Children.Add(btnMainTransportMuteAudio);
             iconVolumeControl = new Border();
             btnMainTransportMuteAudio.Content = iconVolumeControl;
-            sldrVolumeControl = new Slider();
+            sldrVolumeControl = new Slider { Maximum = 1 };
             sldrVolumeControl.ValueChanged += sldrVolumeControl_ValueChanged;
             // Preview mouse down and up bracket a drag on the volume slider, alongside
             // ValueChanged.

@@ -715,7 +715,7 @@ namespace telviVel
 
             // Settings are already committed before the 5-second check. When the check returns
             // early, the engine holds the new values, the dialog stays open, and
-            // _isCancelCloseHandled is already true.
+            // _isCancelCloseHandled is cleared so the close box restores them as Cancel does.
             ConcludeSettings(true);
 
             // in case of DURATION_USER and user-defined duration time is less 5 seconds
@@ -734,6 +734,7 @@ namespace telviVel
 
                 MessageBox.Show(telviVel.Properties.Resources.MVPersonalizeInvalidDurationErrorMessage);
                 Toolbox.Utils.MVLOG("- exit: user defined duratio is less than 5s");
+                _isCancelCloseHandled = false;
                 return;
             }
 

@@ -105,7 +105,7 @@ namespace telviVel
             _curCreditsData.nFontType = (rdoCreditsFontUsr.IsChecked.Value)? (uint)1: (uint)0;
             _curCreditsData.nTextEffectType = (uint)MapToSDKTextEffect((TEXT_EFEECT)cmbCreditsAnima.SelectedIndex);
             // Derived from the mapped effect, not from the combo index.
-            _curCreditsData.nUseDefaultTE   = ((uint)mvAppSDKLib.TC_TXTEFFECTS_TYPE.TXTEFFECTS_USE_DEFAULT == _curCreditsData.nTextEffectType)? 1 : 0;
+            _curCreditsData.nUseDefaultTE   = (_curCreditsData.nTextEffectType == 0xFFFFFFFF)? 1 : 0;
             _curCreditsData.nEnabled        = (chkCreditsInclude.IsChecked.Value) ? 1 : 0;
 
             // bRender == true then force TC_BGTYPE_FOLLOWSTYLE in credit roll 

@@ -92,6 +92,7 @@ namespace telviVel
 
 			// Copied from the main window before InitData runs.
 			AspectRatio = _mainWindow.AspectRatio;
+			bodrWatermarkPreview.Width = bodrWatermarkPreview.Height * AspectRatio;
 
 			_isVideoInSource = _mainWindow.IsVideoInVisualSourceList();	// determine video in source
 			_isMusicInSource = _musicList.Count > 0;
