@@ -174,7 +174,7 @@ namespace telviVel
         private DispatcherTimer _tipsPopupTimer;
         /// <summary>How long the pop-up tips stay, in milliseconds.</summary>
         private int _tipsDisplayDuration = 10000;
-        /// <summary>The first-use step guides (ShowWaterMarkGuides) are off.</summary>
+        /// <summary>The first-use step guides (ShowWaterMarkGuides) are shown on the first launch.</summary>
         private bool _bShowWatermarkGuides;
         private WatermarkGuide _visualWatermarkGuide;
         private WatermarkGuide _styleWatermarkGuide;
@@ -312,6 +312,7 @@ namespace telviVel
             if (App.mvEngine.GetAppLaunchCount(out nLaunchCount))
             {
                 _nLaunchCount = (int)nLaunchCount;
+                _bShowWatermarkGuides = (_nLaunchCount == 1);
             }
 
             WindowState winState;

@@ -295,6 +295,16 @@ namespace telviVel
             timer.Tick += (sender, e) =>
                {
                    timer.Stop();
+                   // Each guide closes (Close*WatermarkGuide) through the handlers of its area,
+                   // which detach themselves again.
+                   AddWatermarkGuides();
+                   DisableVisualGridCtrlsForWatermark(true);
+                   this.gridMainVisual.PreviewMouseDown += gridMainVisual_PreviewMouseDown;
+                   this.gridMainVisual.PreviewDragEnter += gridMainVisual_PreviewDragEnter;
+                   this.gridMainStyle.PreviewMouseDown += gridMainStyle_PreviewMouseDown;
+                   this.gridMainMusic.PreviewMouseDown += gridMainMusic_PreviewMouseDown;
+                   this.gridMainMusic.PreviewDragEnter += gridMainMusic_PreviewDragEnter;
+                   this.gridMainPreview.PreviewMouseDown += gridMainPreview_PreviewMouseDown;
                };
 
             timer.Start();
