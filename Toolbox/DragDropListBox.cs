@@ -97,6 +97,8 @@ namespace Toolbox
         protected override void OnDragOver(DragEventArgs e)
         {
             base.OnDragOver(e);
+            if (!e.Data.GetDataPresent(DragFormat))
+                return;
             e.Effects = (e.Data.GetData(DragFormat) == this) ? DragDropEffects.Move : DragDropEffects.None;
             e.Handled = true;
         }
