@@ -424,6 +424,14 @@ namespace telviVel
             }
         }
 
+        private void listboxStyle_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            if (ItemsControl.ContainerFromElement(listboxStyle, e.OriginalSource as DependencyObject) != null)
+            {
+                DisplayDetailedStyle(true);
+            }
+        }
+
         private void btnCloseDetailedSty_Click(object sender, RoutedEventArgs e)
         {
             DisplayDetailedStyle(false);
