@@ -440,28 +440,34 @@ namespace telviVel
             }
             else
             {
-                // The second argument is the starting angle. It is RotateOrder times
-                // netMinStylePreviewWidth, so this reads as 90 degrees per step only if that field
-                // holds 90.
-                RotateAdorner rotateAdorner = new RotateAdorner(thumbnail, source.RotateOrder * netMinStylePreviewWidth);
-                rotateAdorner.Name = "RotateAdorner";
-                rotateAdorner.Rotate += (sender, e) =>
-                {
-                    // The angle is normalized to 0 to 359, then stored as a quarter-turn count.
-                    // Example: -90 gives 270, which gives order 3. Non-multiples of 90 are
-                    // truncated, so 100 gives 1.
-                    int r = (int)e.Rotation;
-                    if (r < 0)
-                    {
-                        r = r + 360;
-                    }
-                    source.RotateOrder = r / 90;
-                    App.mvEngine.SetImageRotation(source.ID, source.RotateOrder);
-                };
+                RotateAdorner rotateAdorner = NewRotateAdorner(thumbnail, source);
 
                 m_listBoxAdornerLayer.Add(rotateAdorner);
                 rotateAdorner.UpdateThumbCursors();
             }
+        }
+
+        private RotateAdorner NewRotateAdorner(Image thumbnail, VisualSource source)
+        {
+            // The second argument is the starting angle. It is RotateOrder times
+            // netMinStylePreviewWidth, so this reads as 90 degrees per step only if that field
+            // holds 90.
+            RotateAdorner rotateAdorner = new RotateAdorner(thumbnail, source.RotateOrder * netMinStylePreviewWidth);
+            rotateAdorner.Name = "RotateAdorner";
+            rotateAdorner.Rotate += (sender, e) =>
+            {
+                // The angle is normalized to 0 to 359, then stored as a quarter-turn count.
+                // Example: -90 gives 270, which gives order 3. Non-multiples of 90 are
+                // truncated, so 100 gives 1.
+                int r = (int)e.Rotation;
+                if (r < 0)
+                {
+                    r = r + 360;
+                }
+                source.RotateOrder = r / 90;
+                App.mvEngine.SetImageRotation(source.ID, source.RotateOrder);
+            };
+            return rotateAdorner;
         }
 
 
@@ -474,8 +480,7 @@ namespace telviVel
             DragDropListBoxItem ddlbi = sender as DragDropListBoxItem;
             Image img = ddlbi.Thumbnail;
             VisualSource source = ddlbi.DataContext as VisualSource;
-            RotateAdorner rotateAdorner = new RotateAdorner(img, source.RotateOrder * netMinStylePreviewWidth);
-            rotateAdorner.Name = "RotateAdorner";
+            RotateAdorner rotateAdorner = NewRotateAdorner(img, source);
             m_listBoxAdornerLayer.Add(rotateAdorner);
             // Adding, removing and adding the same adorner again appears to force the layer to
             // re-measure it against the now-loaded thumbnail. Keep this order unless that is
