@@ -389,10 +389,8 @@ namespace telviVel
                     }
                     else
                     {
-                        m_timer.Stop();
-                        m_timerState = TIMERSTATE.NORMAL;
                         m_bEnhanceStarted = false;
-                        CloseProgressBar();
+                        AddMediaProgressEnded();
                     }
                     break;
                 case TIMERSTATE.ANALYZING_VIDFORSPLIT:
