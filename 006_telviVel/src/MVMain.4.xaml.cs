@@ -116,6 +116,21 @@ namespace telviVel
             RelocateMakeTalmedorOverlay(true);
         }
 
+        private void bodrMVPreview_SizeChanged(object sender, SizeChangedEventArgs e)
+        {
+            FitPreviewToAspectRatio();
+        }
+
+        /// <summary>
+        /// Fits the preview (gridMVPreview, which holds ctrlhostMVPreview) into its frame at
+        /// AspectRatio, centred; SetupMVWindow hands its size to the engine.
+        /// </summary>
+        private void FitPreviewToAspectRatio()
+        {
+            gridMVPreview.Width = Math.Min(bodrMVPreview.ActualWidth, bodrMVPreview.ActualHeight * AspectRatio);
+            gridMVPreview.Height = gridMVPreview.Width / AspectRatio;
+        }
+
         private void ShowMakeTalmedorOverlay(bool bShow)
         {
             if (!_bAllowMakeOverlay)

@@ -221,7 +221,8 @@ namespace telviVel
 
         #region properties
 
-        public static readonly DependencyProperty AspectRatioProperty = DependencyProperty.Register("AspectRatio", typeof(double), typeof(MVMain));
+        public static readonly DependencyProperty AspectRatioProperty = DependencyProperty.Register("AspectRatio", typeof(double), typeof(MVMain),
+            new PropertyMetadata((d, e) => ((MVMain)d).FitPreviewToAspectRatio()));
 
         /// <summary>Aspect ratio of the preview and the movie: 4/3 or 16/9.</summary>
         public double AspectRatio
