@@ -62,7 +62,7 @@ namespace Toolbox
 
     /// <summary>
     /// A seek slider: IsSeeking is true while the user drags the thumb; ThumbLostCaptured is
-    /// raised when the thumb lets go of the mouse.
+    /// raised when the thumb lets go of the mouse or a click on the track moves the value.
     /// </summary>
     public class MediaTimelineSlider : Slider
     {
@@ -113,9 +113,13 @@ namespace Toolbox
 
         protected override void OnPreviewMouseLeftButtonDown(MouseButtonEventArgs e)
         {
-            if (Thumb != null && !Thumb.IsMouseOver)
+            bool bTrack = Thumb != null && !Thumb.IsMouseOver;
+            if (bTrack)
                 IsSeeking = true;
             base.OnPreviewMouseLeftButtonDown(e);
+            // the click moved the value to the point: seek there, as a thumb drag does when it lets go
+            if (bTrack && IsMoveToPointEnabled)
+                Routed.Raise(this, ThumbLostCapturedEvent);
         }
 
         /// <summary>
