@@ -955,7 +955,9 @@ namespace telviVel
 		//     Changes the selection when an item in the combobox is selected.
 		private void cmbArrange_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
 		{
-			if (cmbArrange.SelectedIndex == -1)
+			// cmbArrange or the basic theme's cmbBtnMainVisualArrangeBasic, which lists the same items
+			ComboBox cmb = (ComboBox)sender;
+			if (cmb.SelectedIndex == -1)
 			{
 				return;
 			}
@@ -963,12 +965,12 @@ namespace telviVel
 			// is undone.
 			if ((int)App.mvThumbManager.CurState != 0)
 			{
-				cmbArrange.SelectedIndex = -1;
+				cmb.SelectedIndex = -1;
 				return;
 			}
 			PauseMV();
 			App.mvThumbManager.PauseThumbGenerating();
-			ComboBoxItem item = (ComboBoxItem)cmbArrange.ItemContainerGenerator.ContainerFromIndex(cmbArrange.SelectedIndex);
+			ComboBoxItem item = (ComboBoxItem)cmbArrange.Items[cmb.SelectedIndex];
 			if (item == cmbitemShuffle)
 			{
 				ShuffleAllVisuals();
@@ -982,7 +984,7 @@ namespace telviVel
 				SortVisual("Date");
 			}
 			App.mvThumbManager.ResumeThumbGenerating();
-			cmbArrange.SelectedIndex = -1;
+			cmb.SelectedIndex = -1;
 		}
 		//
 		// Summary:
