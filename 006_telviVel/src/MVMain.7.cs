@@ -221,7 +221,8 @@ namespace telviVel
 
         #region properties
 
-        public static readonly DependencyProperty AspectRatioProperty = DependencyProperty.Register("AspectRatio", typeof(double), typeof(MVMain));
+        public static readonly DependencyProperty AspectRatioProperty = DependencyProperty.Register("AspectRatio", typeof(double), typeof(MVMain),
+            new PropertyMetadata((d, e) => ((MVMain)d).FitPreviewToAspectRatio()));
 
         /// <summary>Aspect ratio of the preview and the movie: 4/3 or 16/9.</summary>
         public double AspectRatio
@@ -390,10 +391,8 @@ namespace telviVel
                     }
                     else
                     {
-                        m_timer.Stop();
-                        m_timerState = TIMERSTATE.NORMAL;
                         m_bEnhanceStarted = false;
-                        CloseProgressBar();
+                        AddMediaProgressEnded();
                     }
                     break;
                 case TIMERSTATE.ANALYZING_VIDFORSPLIT:
