@@ -25,9 +25,10 @@ namespace telviVel
             AddPictures();
 
             mvEngine = new MVRTL();
-            // The engine keeps the program's language, e.g. "en-US"; without one, Windows' UI language.
+            // The engine keeps the program's language, e.g. "en-US"; without one ("" before Init),
+            // Windows' UI language.
             string sLang;
-            telviVel.Properties.Resources.Culture = mvEngine.GetAppLanguage(out sLang) ? new CultureInfo(sLang) : CultureInfo.CurrentUICulture;
+            telviVel.Properties.Resources.Culture = mvEngine.GetAppLanguage(out sLang) && sLang != "" ? new CultureInfo(sLang) : CultureInfo.CurrentUICulture;
             mvEngine.IdentifyUITheme((UITheme)Resources["UITheme"]);
 
             mvThumbManager = new ThumbManager();
