@@ -102,7 +102,7 @@ namespace telviVel
         private bool _bIsMarketingHooksOpen;
         private bool _isComboboxDropDownClosed;
         private UIElement _lastCombobox;
-        internal uint _globalCaptionColor;
+        internal uint _globalCaptionColor = uint.MaxValue;
         internal string _globalCaptionLogFont;
 
         private VisualSource _vidForSplit;
