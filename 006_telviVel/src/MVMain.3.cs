@@ -831,10 +831,11 @@ namespace telviVel
 		//     Reloads the music file in the business branding music list.
 		private void ReloadMusic(string file, MusicSource mSource)
 		{
+			TimeSpan oldDuration = mSource.FileDuration;
 			if (LoadMusic(file, false, mSource))
 			{
-				// The reloaded duration is added to the music list total.
-				_musicList.TotalDuration += mSource.FileDuration;
+				// The reloaded duration replaces the old one in the music list total.
+				_musicList.TotalDuration += mSource.FileDuration - oldDuration;
 				MusicSource selected = listboxMainMusic.SelectedItems.Count > 0 ? (MusicSource)listboxMainMusic.SelectedItems[0] : null;
 				if (selected == mSource)
 				{

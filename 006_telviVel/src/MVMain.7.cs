@@ -504,7 +504,9 @@ namespace telviVel
             ms.EndTime = slider.SelectionEnd * dOriginalDur;
             if (bDragCompleted)
             {
+                _musicList.TotalDuration -= ms.FileDuration;
                 ms.FileDuration = TimeSpan.FromSeconds(ms.EndTime - ms.StartTime);
+                _musicList.TotalDuration += ms.FileDuration;
                 App.mvEngine.SetSourceClipTiming(ms.ID, ms.StartTime, ms.EndTime);
                 slider.Value = slider.SelectionStart;
             }

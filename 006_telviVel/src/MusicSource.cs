@@ -4,6 +4,7 @@ namespace telviVel
     using System.ComponentModel;
     using System.IO;
     using System.Collections.ObjectModel;
+    using System.Collections.Specialized;
     using System.Windows.Media.Imaging;
 
     /// <summary>
@@ -100,11 +101,29 @@ namespace telviVel
     }
 
     /// <summary>
-    /// Observable list of the chosen music with the running total of its durations.
+    /// Observable list of the chosen music with the running total of its durations as trimmed
+    /// (FileDuration): added tracks add theirs, removed ones take theirs off; a trim and Clear
+    /// leave it to the caller.
     /// </summary>
     public class MusicSourceList : ObservableCollection<MusicSource>
     {
-        public TimeSpan TotalDuration { get; set; }
+        TimeSpan _totalDuration;
+        public TimeSpan TotalDuration
+        {
+            get { return _totalDuration; }
+            set { _totalDuration = value; OnPropertyChanged(new PropertyChangedEventArgs("TotalDuration")); }
+        }
+
+        protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
+        {
+            base.OnCollectionChanged(e);
+            if (e.NewItems != null)
+                foreach (MusicSource ms in e.NewItems)
+                    TotalDuration += ms.FileDuration;
+            if (e.OldItems != null)
+                foreach (MusicSource ms in e.OldItems)
+                    TotalDuration -= ms.FileDuration;
+        }
 
         /// <summary>
         /// True if any item is flagged missing or its file is no longer on disk.
