@@ -771,13 +771,14 @@ namespace telviVel
         }
 
         /// <summary>
+        /// The button removes its own row: the press comes before the row is selected.
         /// Shared by both layouts. After removal the popup player is closed and the list's drag
         /// state is cleared. The press is marked handled so the list does not treat it as the start
         /// of a drag.
         /// </summary>
         void btnRemoveMusic_Click(object sender, RoutedEventArgs e)
         {
-            RemoveMusic();
+            RemoveMusic((MusicSource)((FrameworkElement)sender).DataContext);
             popupMusicPlayerNet.IsOpen = false;
             listboxMainMusic.IsDragStarted = false;
             e.Handled = true;

@@ -529,11 +529,11 @@ namespace telviVel
             return (_curMusicSource.StartTime + dPreviewLoc * (_curMusicSource.EndTime - _curMusicSource.StartTime)) / dOriginalDur;
         }
 
-        /// <summary>Removes the selected music from the list and the engine.</summary>
-        private void RemoveMusic()
+        /// <summary>Removes the given track, or else the selected music, from the list and the engine.</summary>
+        private void RemoveMusic(MusicSource msRow = null)
         {
             StopMusPreview();
-            List<MusicSource> toRemove = listboxMainMusic.SelectedItems.Cast<MusicSource>().ToList();
+            List<MusicSource> toRemove = msRow != null ? new List<MusicSource> { msRow } : listboxMainMusic.SelectedItems.Cast<MusicSource>().ToList();
             foreach (MusicSource ms in toRemove)
             {
                 App.mvEngine.DeleteMedia(ms.ID);
