@@ -12,8 +12,9 @@ namespace telviVel
     /// resources of app.xaml, the engine and the language of Properties.Resources, the UI theme, the
     /// thumbnail manager, MVMain (subscribed to both timers) as MainWindow shown by the splash,
     /// MVRTL.Init once, then MVMain's own start-up (theme UI, launch count, window position, MRU
-    /// menu, command line, crash recovery). The engine's timer then loads the import add-ons, the
-    /// styles and the export add-ons (MVMain.mvEngine_evTimerUpdate).
+    /// menu, command line). The engine's timer then loads the import add-ons, the styles and the
+    /// export add-ons, then asks about crash recovery and loads the project
+    /// (MVMain.mvEngine_evTimerUpdate).
     /// </summary>
     public partial class App : Application
     {

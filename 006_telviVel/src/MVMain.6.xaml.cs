@@ -126,6 +126,9 @@ namespace telviVel
                     Utils.MVLOG("Application loaded complete");
                     // Recovery runs before the command-line project so a recovered crash project
                     // wins; the command-line file loads only when no crash project was recovered.
+                    // The recovery prompt is asked here: it is modal, and asked earlier the start
+                    // ticks would run under it and load before the answer.
+                    DetectAutoRecovery();
                     DoAutoRecovery();
                     if (StartupProjPath != "" && !_bRecoverCrashProj)
                     {

@@ -328,8 +328,6 @@ namespace telviVel
             UpdateMRUProjList();
 
             StartupProjPath = (args.Length > 0) ? args[0] : "";
-
-            DetectAutoRecovery();
         }
 
         #endregion
