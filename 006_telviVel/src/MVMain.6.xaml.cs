@@ -136,6 +136,24 @@ namespace telviVel
                         LoadProjectFile(StartupProjPath);
                         Utils.MVLOG("Load project specified in command-line - done");
                     }
+                    if (App.mvEngine.IsForFamily(1u))
+                    {
+                        UpdateTrialLockOnShareButton(UpdateBasicTrialDaysUI());
+                    }
+                    // The update check at start: the user chooses first when the engine asks for
+                    // it, then a due check runs while checks are enabled.
+                    int nCallinDue, nCallinNotify, nCallinEnabled;
+                    App.mvEngine.IsCallinDue(out nCallinDue, out nCallinNotify, out nCallinEnabled);
+                    if (nCallinNotify != 0)
+                    {
+                        uint nPref = GetCallinUserPreference();
+                        App.mvEngine.SetCallinPreference(nPref);
+                        nCallinEnabled = (nPref != (uint)mvLifeSaver.CONST.MVCALLIN_PERMISSION.MVCALLIN_PERMISSION_DISABLE) ? 1 : 0;
+                    }
+                    if (nCallinDue != 0 && nCallinEnabled != 0)
+                    {
+                        DoCallinNow(false);
+                    }
                     break;
                 case ENGINE_STATE.ERR_GET_ANALYSE_PROGRESS:
                     btnCancelAnalyse.Visibility = Visibility.Hidden;
