@@ -9,7 +9,8 @@ namespace telviVel
     /// Writes the chosen movies of the share list one after another. For each it opens the movie's
     /// project in the engine, points OutputPath at the movie's file and runs the engine's save chain
     /// (MakeMV4Save: analysis, making, writing), following it through evTimerUpdate. Before closing,
-    /// the owning MVShare learns through IsSavingSuccessful whether all of them were written.
+    /// the owning MVShare learns through IsSavingSuccessful whether all of them were written, and
+    /// the engine's current project is the user's again.
     /// </summary>
     public class MVSavingWin : Dialog
     {
@@ -18,6 +19,7 @@ namespace telviVel
         private int _nCurrent;
         private bool _bBusy;
         private bool _bSuccessful;
+        private string _sUserProject;
         private talmedorShareList _shareList;
         private readonly TextBlock _txtStatus;
         private readonly ProgressBar _prgSaving;
@@ -55,6 +57,7 @@ namespace telviVel
         private void MVSavingWin_Loaded(object sender, RoutedEventArgs e)
         {
             _shareList = (talmedorShareList)Application.Current.Resources["talmedorShareList"];
+            _sUserProject = App.mvEngine.CurrentProject;
             App.mvEngine.evTimerUpdate += mvEngine_evTimerUpdate;
             _bBusy = true;
             _nCurrent = 0;
@@ -143,6 +146,7 @@ namespace telviVel
                 _bBusy = false;
             }
             App.mvEngine.evTimerUpdate -= mvEngine_evTimerUpdate;
+            App.mvEngine.CurrentProject = _sUserProject;
 
             MVShare share = Owner as MVShare;
             if (share != null)
