@@ -74,6 +74,7 @@ namespace telviVel
     {
         NEW_STYLES = 41,
         NEW_STYLE_GROUPS = 42,
+        REGISTRATION = 44,
     }
 
     /// <summary>Download editions, FOR_WHOM bits for MVRTL.IsForWhom.</summary>

@@ -49,7 +49,7 @@ namespace telviVel
             {
                 AddButton("Don't ask again", () => _bDontAskAgain = true);
                 AddButton("Later", () => _bRegisterLater = true);
-                AddButton("Register", () => _bRegister = true);
+                AddButton("Register", () => { _bRegister = true; App.mvEngine.OpenServerURL((uint)ServerURL.REGISTRATION, _sParam); });
                 return;
             }
             if (IsInputType(htmlType))
