@@ -30,8 +30,8 @@ namespace telviVel
         private const string APPTRACE_LOG = "apptrace.log";
         /// <summary>Crash log uploader, beside telviVel.exe.</summary>
         private const string APPLISTENER = "AppListener.exe";
-        /// <summary>Marker file of the basic edition that exports HD to the computer.</summary>
-        private const string BASIC_COMPUTER_HD = "C:\\NorthwindDebug\\basic_computer_hd.txt";
+        /// <summary>Names no file: no file may pass the licence check of btnComputer_Click.</summary>
+        private const string BASIC_COMPUTER_HD = "";
         /// <summary>Folder name of the project copy used to tell whether the project changed.</summary>
         private const string DIRTYCOMPARE = "dirtycompare";
         /// <summary>Snap range of the music trim slider (a fraction of the track), also the acceleration of the visual panel's animation.</summary>
