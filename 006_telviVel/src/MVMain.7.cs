@@ -30,8 +30,8 @@ namespace telviVel
         private const string APPTRACE_LOG = "apptrace.log";
         /// <summary>Crash log uploader, beside telviVel.exe.</summary>
         private const string APPLISTENER = "AppListener.exe";
-        /// <summary>Marker file of the basic edition that exports HD to the computer.</summary>
-        private const string BASIC_COMPUTER_HD = "C:\\NorthwindDebug\\basic_computer_hd.txt";
+        /// <summary>Names no file: no file may pass the licence check of btnComputer_Click.</summary>
+        private const string BASIC_COMPUTER_HD = "";
         /// <summary>Folder name of the project copy used to tell whether the project changed.</summary>
         private const string DIRTYCOMPARE = "dirtycompare";
         /// <summary>Snap range of the music trim slider (a fraction of the track), also the acceleration of the visual panel's animation.</summary>
@@ -102,7 +102,7 @@ namespace telviVel
         private bool _bIsMarketingHooksOpen;
         private bool _isComboboxDropDownClosed;
         private UIElement _lastCombobox;
-        internal uint _globalCaptionColor;
+        internal uint _globalCaptionColor = uint.MaxValue;
         internal string _globalCaptionLogFont;
 
         private VisualSource _vidForSplit;
@@ -330,8 +330,6 @@ namespace telviVel
             UpdateMRUProjList();
 
             StartupProjPath = (args.Length > 0) ? args[0] : "";
-
-            DetectAutoRecovery();
         }
 
         #endregion
@@ -504,7 +502,9 @@ namespace telviVel
             ms.EndTime = slider.SelectionEnd * dOriginalDur;
             if (bDragCompleted)
             {
+                _musicList.TotalDuration -= ms.FileDuration;
                 ms.FileDuration = TimeSpan.FromSeconds(ms.EndTime - ms.StartTime);
+                _musicList.TotalDuration += ms.FileDuration;
                 App.mvEngine.SetSourceClipTiming(ms.ID, ms.StartTime, ms.EndTime);
                 slider.Value = slider.SelectionStart;
             }
@@ -527,11 +527,11 @@ namespace telviVel
             return (_curMusicSource.StartTime + dPreviewLoc * (_curMusicSource.EndTime - _curMusicSource.StartTime)) / dOriginalDur;
         }
 
-        /// <summary>Removes the selected music from the list and the engine.</summary>
-        private void RemoveMusic()
+        /// <summary>Removes the given track, or else the selected music, from the list and the engine.</summary>
+        private void RemoveMusic(MusicSource msRow = null)
         {
             StopMusPreview();
-            List<MusicSource> toRemove = listboxMainMusic.SelectedItems.Cast<MusicSource>().ToList();
+            List<MusicSource> toRemove = msRow != null ? new List<MusicSource> { msRow } : listboxMainMusic.SelectedItems.Cast<MusicSource>().ToList();
             foreach (MusicSource ms in toRemove)
             {
                 App.mvEngine.DeleteMedia(ms.ID);
