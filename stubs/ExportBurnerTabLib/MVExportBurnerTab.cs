@@ -1,6 +1,7 @@
 // Stand-in for the COM server ExportBurnerTabLib (MVExportBurnerTab, the DVD/VCD/DivX burner engine of the
 // burner tab 001) and its burning device. The drives and themes come from ExportBurnerTabLib.txt beside this
 // DLL. A drive is a folder: burning copies the files handed by the tab into it, one file a progress poll.
+// The sources to burn along count by the sizes of their files.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -113,7 +114,7 @@ namespace ExportBurnerTabLib
     public class MVExportBurnerTabClass : MVExportBurnerTab
     {
         private class ThemeFont { public string Name; public uint Color; public int Size; public bool Italic; public int Weight; public int Align; }
-        private class Source { public string Path; public long Size; public bool Selected; public bool Burnt; }
+        private class Source { public string Path; public bool Selected; public bool Burnt; }
 
         private static string DataFile { get { return Path.Combine(Path.GetDirectoryName(typeof(MVExportBurnerTabClass).Assembly.Location), "ExportBurnerTabLib.txt"); } }
         // the theme pictures drawn from the data file, and the usage log
@@ -251,17 +252,18 @@ namespace ExportBurnerTabLib
             return (ulong)(Math.Max(m_fDuration, 0f) * bytesPerSecond);
         }
 
+        // llSizeDur is a picture's size or a video's length; the burner counts the files themselves.
         public void AddSourceFile(string sPath, long llSizeDur, bool bSelected, bool bBurnt)
         {
-            m_Sources.Add(new Source { Path = sPath, Size = llSizeDur, Selected = bSelected, Burnt = bBurnt });
+            m_Sources.Add(new Source { Path = sPath, Selected = bSelected, Burnt = bBurnt });
         }
 
         public void RemoveAllSourceFiles() { m_Sources.Clear(); }
 
-        // The selected sources count only while they go on the disc.
+        // The bytes of the selected source files, counted only while they go on the disc.
         public ulong GetTotalSourceSize()
         {
-            return m_bBurnSource ? (ulong)m_Sources.Where(s => s.Selected).Sum(s => Math.Max(s.Size, 0L)) : 0;
+            return m_bBurnSource ? (ulong)m_Sources.Where(s => s.Selected && File.Exists(s.Path)).Sum(s => new FileInfo(s.Path).Length) : 0;
         }
 
         public void LoadDevices()

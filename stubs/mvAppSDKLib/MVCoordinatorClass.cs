@@ -1,20 +1,29 @@
 // Stand-in for the video engine: the COM coclass mvAppSDKLib.MVCoordinatorClass.
 //
 // The real engine renders movies and is not rebuilt. This stand-in lets the program run:
-// - It keeps in memory what the program hands it (sources with ids, style, durations, titles and
-//   credits, captions, watermark, audio mix, aspect ratio, made movies, folders, MRU list) and
-//   answers the Get calls from that state. Values are kept by name in one dictionary; names that
-//   start with "p:" belong to the project.
-// - Styles and add-ons come from styles.txt and addons.txt beside this assembly. Add-on DLL paths
-//   are the full paths of the add-on DLLs beside this assembly (next to telviVel.exe).
-// - A source's size and length are read from its file header where possible (MediaInfo.cs).
+// - It keeps in memory what the program hands it (sources with ids, style and its parameter
+//   values, durations, titles and credits, captions, watermark, audio mix, aspect ratio, made
+//   movies, folders) and answers the Get calls from that state. Values are kept by name in one
+//   dictionary; names that start with "p:" belong to the project.
+// - Data files beside this assembly, copied there by the build: styles.txt (styles, their groups,
+//   parameters and artist music, e.g. groove.wav), addons.txt (add-ons; their DLL paths are the
+//   add-on DLLs beside this assembly, next to telviVel.exe) and edition.txt (for whom and family:
+//   edit it to try the netbook, basic or HP main windows; Retail/plus without it).
+// - A source's format is told by its first bytes, and its size and length read from its header
+//   (MediaInfo.cs); a file of no format known for its kind is refused. A video's shots start every
+//   four seconds of its file.
 // - Analysis, making and writing advance their progress by a quarter on each poll, up to 1.0. The
 //   made movie's timeline comes from the sources and the duration settings; WriteMuveeToFile writes
 //   a text file that records it. No video is drawn: previews keep a state and a clock position.
-// - SaveProject/OpenProject write and read a tab-separated text file of their own.
+// - SaveProject/OpenProject write and read a tab-separated text file of their own; each made
+//   movie of the batch gets one (movie1.rvl ...) under the work folder %TEMP%\telviVel.
+// - Kept between runs in %TEMP%\telviVel\settings.txt: recent projects, the update-check
+//   preference and last check, the launch count, the ask-again answers, the window position and
+//   whether a session is open (a start that finds one open reports the last exit as not OK).
+// - The desktop shortcut is a telviVel.url file on the desktop pointing at telviVel.exe.
 // - Licence: an unpaid trial copy (not purchased, limits not lifted, every feature limited);
-//   EnterKey refuses every key. Only a test's own call, SetPurchaseStateForTest, changes that.
-//   The update check and server calls answer as an unreachable server; URLs point at localhost.
+//   EnterKey refuses every key. The update check is due a week after the last one unless turned
+//   off; it and the server calls answer as an unreachable server; URLs point at localhost.
 // Numbers shared with the program's own enums are the constants below.
 using System;
 using System.Collections.Generic;
@@ -37,8 +46,17 @@ namespace mvAppSDKLib
         // Limits of the unpaid trial
         private const uint MAX_IMAGES = 50, MAX_VIDEOS = 10, MAX_MUSIC = 5;
         private const int TRIAL_DAYS = 30, SKU_PLUS = 4;
-        // Progress made per poll; seconds of a picture, a title or credits, a brief highlight or caption
-        private const double STEP = 0.25, PICTURE_LEN = 4, TITLE_LEN = 5, BRIEF_LEN = 2;
+        // Progress made per poll; seconds of a picture, a title or credits, a brief highlight or
+        // caption, a shot of a video; days between update checks
+        private const double STEP = 0.25, PICTURE_LEN = 4, TITLE_LEN = 5, BRIEF_LEN = 2, SHOT_LEN = 4, CALLIN_DAYS = 7;
+        // Magic-moment range types (the program's MagicMomentBarType)
+        private const uint HX_INCLUDE = 0, HX_EXCLUDE = 1, HX_NEUTRAL = 3;
+        // mvLifeSaver.CONST.MVCALLIN_PERMISSION
+        private const uint CALLIN_DISABLE = 0, CALLIN_MANUAL = 2;
+        // Style parameter types by their number (the program's STYLE_PARAM_TYPE)
+        private static readonly string[] PARAM_TYPES = { "", "checkbox", "combo", "slider", "steps", "colour", "radio" };
+        // Settings kept between runs in the work folder; "running" is set while a session is open
+        private static readonly string[] KEPT = { "mru", "callin", "callinlast", "launch", "askshortcut", "askreg", "window", "running" };
         // The full screen the preview is fitted into (no display is asked)
         private const int SCREEN_W = 1920, SCREEN_H = 1080;
         private const string URL = "http://localhost/telviVel/";
@@ -55,12 +73,12 @@ namespace mvAppSDKLib
 
             public string Line()
             {
-                return string.Join("\t", new object[] { Kind, Id, File, Start, Stop, Thumb, Split, RedEye, Enh, Noise, Rot }.Select(o => Convert.ToString(o, Inv)));
+                return string.Join("\t", new object[] { Kind, Id, File, Start, Stop, Thumb, Split, RedEye, Enh, Noise, Rot, MinDur }.Select(o => Convert.ToString(o, Inv)));
             }
 
             public static Src Parse(string[] f)
             {
-                return new Src { Kind = I(f[1]), Id = I(f[2]), File = f[3], Start = double.Parse(f[4], Inv), Stop = double.Parse(f[5], Inv), Thumb = f[6], Split = I(f[7]), RedEye = I(f[8]), Enh = I(f[9]), Noise = I(f[10]), Rot = I(f[11]) };
+                return new Src { Kind = I(f[1]), Id = I(f[2]), File = f[3], Start = double.Parse(f[4], Inv), Stop = double.Parse(f[5], Inv), Thumb = f[6], Split = I(f[7]), RedEye = I(f[8]), Enh = I(f[9]), Noise = I(f[10]), Rot = I(f[11]), MinDur = f.Length > 12 ? double.Parse(f[12], Inv) : 0 };
             }
 
             private static int I(string s) { return int.Parse(s, Inv); }
@@ -89,24 +107,28 @@ namespace mvAppSDKLib
         private readonly Dictionary<uint, Preview> m_previews = new Dictionary<uint, Preview>();
         private readonly List<object[]> m_batch = new List<object[]>(), m_makeErrors = new List<object[]>(), m_missing = new List<object[]>();
         private List<Src> m_saveSrc = new List<Src>(), m_projVis = new List<Src>(), m_projMus = new List<Src>(), m_failed = new List<Src>(), m_batchSrc = new List<Src>();
-        private List<string[]> m_styles = new List<string[]>(), m_imports = new List<string[]>(), m_exports = new List<string[]>();
+        private List<string[]> m_styles = new List<string[]>(), m_params = new List<string[]>(), m_imports = new List<string[]>(), m_exports = new List<string[]>();
         private List<string> m_groups = new List<string>();
-        private int m_nStyle, m_nImport, m_nExport, m_nLastId, m_nLaunch, m_nAdjust = -1, m_nBatch = -1;
+        private int m_nStyle, m_nImport, m_nExport, m_nLastId, m_nAdjust = -1, m_nBatch = -1;
         private double m_dblMake = -1, m_dblWrite = -1, m_dblHeld = -1, m_dblRecStart = -1, m_dblRecLen;
         private DateTime m_tRec;
-        private bool m_bPurchased, m_bLimited;
+        private bool m_bLimited, m_bLastExitOK = true;
         private uint m_uLastErr;
-        private string m_sLastErr = "", m_sLang = "", m_sWriterCfg = "", m_sOutput = "", m_sMissingProj = "";
-
-        /// <summary>
-        /// For tests only: sets the purchase state that the licence calls report.
-        /// </summary>
-        public void SetPurchaseStateForTest(bool bPurchased) { m_bPurchased = bPurchased; }
+        private string m_sLastErr = "", m_sLang = "", m_sWriterCfg = "", m_sOutput = "", m_sMissingProj = "", m_sParamStyle = "";
+        private float[] m_paramVals = new float[0];
 
         #region stored values and undo
         private object[] G(string k, params object[] d) { return v.TryGetValue(k, out object[] a) ? a : d; }
 
-        private void S(string k, params object[] a) { v[k] = a; }
+        /// <summary>Sets a value; a setting kept between runs is written to the settings file at once.</summary>
+        private void S(string k, params object[] a)
+        {
+            v[k] = a;
+            if (KEPT.Contains(k))
+                try { File.WriteAllLines(SettingsFile, KEPT.Where(v.ContainsKey).Select(n => n + "\t" + string.Join("\t", v[n].Select(Enc)))); } catch (Exception ex) when (IoError(ex)) { }
+        }
+
+        private string SettingsFile => Path.Combine(m_sWork, "settings.txt");
 
         private Stack<KeyValuePair<string, object[]>>[] Stacks(string sScope)
         {
@@ -159,13 +181,20 @@ namespace mvAppSDKLib
         {
             try { m_sLang = CultureInfo.GetCultureInfo((int)p0).Name; } catch (ArgumentException) { }
             Directory.CreateDirectory(m_sWork);
-            m_styles = ReadData("styles.txt");
+            List<string[]> styles = ReadData("styles.txt");
+            m_styles = styles.Where(a => a[0] != "param").ToList(); m_params = styles.Where(a => a[0] == "param" && a.Length > 5).ToList();
             List<string[]> addons = ReadData("addons.txt").Where(a => a.Length > 5 && File.Exists(Path.Combine(m_sDir, a[5]))).ToList();
             m_imports = addons.Where(a => a[0] == "import").ToList(); m_exports = addons.Where(a => a[0] == "export").ToList();
-            m_nLaunch++;
+            // The kept settings; a session still marked running did not end with Shutdown.
+            foreach (string[] f in ReadData(SettingsFile).Where(f => KEPT.Contains(f[0])))
+                v[f[0]] = f.Skip(1).Where(x => x.Length > 0).Select(Dec).ToArray();
+            m_bLastExitOK = (int)G("running", 0)[0] == 0;
+            S("launch", (int)G("launch", 0)[0] + 1);
+            S("running", 1);
             nResult = 1;
         }
 
+        /// <summary>The lines of a data file beside this assembly (or of the file at a full path), split at tabs.</summary>
         private List<string[]> ReadData(string sName)
         {
             string sFile = Path.Combine(m_sDir, sName);
@@ -179,6 +208,7 @@ namespace mvAppSDKLib
             m_previews.Clear();
             m_analysis.Clear();
             m_dblMake = m_dblWrite = -1; nResult = 1;
+            S("running", 0);
             try { Directory.Delete(m_sBatchDir, true); } catch (Exception ex) when (IoError(ex)) { }
         }
 
@@ -261,23 +291,77 @@ namespace mvAppSDKLib
             sMusic = Beside(a, 4); bArtist = sMusic.Length > 0 ? 1 : 0; nResult = a == null ? 0 : 1;
         }
 
-        // The styles have no parameters of their own.
-        public void SupportStyleParameter(string sStyle, out int bSuper, out int nResult) { bSuper = 0; nResult = Style(sStyle) == null ? 0 : 1; }
-        public void LoadStyleParameter(string sStyle, out uint nSize, out int nResult) { nSize = 0; nResult = Style(sStyle) == null ? 0 : 1; }
-        public void GetStyleBasicParam(uint i, out uint t, out string s, out int nResult) { t = 0; s = ""; nResult = 0; }
-        public void GetStyleCheckboxParam(uint i, out int d, out int sel, out string s, out int nResult) { d = sel = 0; s = ""; nResult = 0; }
-        public void GetStyleColorParam(uint i, out int d, out int sel, out string s, out int nResult) { d = sel = 0; s = ""; nResult = 0; }
-        public void GetStyleComboParam(uint i, out int d, out int sel, out uint n, out string s, out int nResult) { d = sel = 0; n = 0; s = ""; nResult = 0; }
-        public void GetStyleRadioParam(uint i, out int d, out int sel, out uint n, out string s, out int nResult) { d = sel = 0; n = 0; s = ""; nResult = 0; }
-        public void GetStyleContinuousSliderParam(uint i, out float d, out float sel, out float min, out float max, out string sMin, out string sMax, out string s, out int nResult) { d = sel = min = max = 0; sMin = sMax = s = ""; nResult = 0; }
-        public void GetStyleDiscreteSliderParam(uint i, out int d, out int sel, out int min, out int max, out string sMin, out string sMax, out string s, out int nResult) { d = sel = min = max = 0; sMin = sMax = s = ""; nResult = 0; }
-        public void GetStyleParamOption(uint i, uint nOp, out string s, out int nResult) { s = ""; nResult = 0; }
-        public void SetStyleParam(uint i, uint t, float f, out int nResult) { nResult = 0; }
-        public void ApplyStyleParams(string sStyle, out int nResult) { nResult = Style(sStyle) == null ? 0 : 1; }
+        #region style parameters
+        // A style's parameters are the "param" lines of styles.txt that name it: {"param", style,
+        // type, name, label, default, then a slider's minimum, maximum and their labels, or a
+        // choice's options}. LoadStyleParameter makes a style the current one; the Get calls read
+        // its parameters by index, SetStyleParam sets a value and ApplyStyleParams keeps the values
+        // in the project ("p:sparam|style"), where they are saved with it and written with the movie.
+        private List<string[]> Params(string sStyle) { return m_params.Where(p => p[1] == sStyle).ToList(); }
+
+        private static float Default(string[] p) { return p[2] == "colour" ? Convert.ToUInt32(p[5], 16) : float.Parse(p[5], Inv); }
+
+        /// <summary>Parameter i of the current style if it has the type; then its value is sel.</summary>
+        private string[] Param(uint i, uint nType, out float sel, out int nResult)
+        {
+            List<string[]> l = Params(m_sParamStyle);
+            string[] p = i < l.Count && (nType == 0 || nType < PARAM_TYPES.Length && l[(int)i][2] == PARAM_TYPES[nType]) ? l[(int)i] : null;
+            nResult = p == null ? 0 : 1; sel = p == null ? 0 : m_paramVals[i];
+            return p ?? new[] { "", "", "", "", "", "0", "0", "0", "", "" };
+        }
+
+        private static string Col(string[] p, int c) { return p.Length > c ? p[c] : ""; }
+
+        public void SupportStyleParameter(string sStyle, out int bSuper, out int nResult) { bSuper = Params(sStyle).Count > 0 ? 1 : 0; nResult = Style(sStyle) == null ? 0 : 1; }
+
+        public void LoadStyleParameter(string sStyle, out uint nSize, out int nResult)
+        {
+            List<string[]> l = Params(sStyle);
+            object[] kept = G("p:sparam|" + sStyle);
+            m_sParamStyle = sStyle; nSize = (uint)l.Count; nResult = Style(sStyle) == null ? 0 : 1;
+            m_paramVals = kept.Length == l.Count ? kept.Cast<float>().ToArray() : l.Select(Default).ToArray();
+        }
+
+        public void GetStyleBasicParam(uint i, out uint t, out string s, out int nResult) { string[] p = Param(i, 0, out _, out nResult); t = (uint)Array.IndexOf(PARAM_TYPES, p[2]); s = p[3]; }
+        public void GetStyleCheckboxParam(uint i, out int d, out int sel, out string s, out int nResult) { string[] p = Param(i, 1, out float f, out nResult); d = (int)Default(p); sel = (int)f; s = p[4]; }
+        public void GetStyleColorParam(uint i, out int d, out int sel, out string s, out int nResult) { string[] p = Param(i, 5, out float f, out nResult); d = (int)Default(p); sel = (int)f; s = p[4]; }
+        public void GetStyleComboParam(uint i, out int d, out int sel, out uint n, out string s, out int nResult) { string[] p = Param(i, 2, out float f, out nResult); d = (int)Default(p); sel = (int)f; n = (uint)p.Skip(6).Count(); s = p[4]; }
+        public void GetStyleRadioParam(uint i, out int d, out int sel, out uint n, out string s, out int nResult) { string[] p = Param(i, 6, out float f, out nResult); d = (int)Default(p); sel = (int)f; n = (uint)p.Skip(6).Count(); s = p[4]; }
+
+        public void GetStyleContinuousSliderParam(uint i, out float d, out float sel, out float min, out float max, out string sMin, out string sMax, out string s, out int nResult)
+        {
+            string[] p = Param(i, 3, out sel, out nResult);
+            d = Default(p); min = float.Parse(Col(p, 6), Inv); max = float.Parse(Col(p, 7), Inv); sMin = Col(p, 8); sMax = Col(p, 9); s = p[4];
+        }
+
+        public void GetStyleDiscreteSliderParam(uint i, out int d, out int sel, out int min, out int max, out string sMin, out string sMax, out string s, out int nResult)
+        {
+            string[] p = Param(i, 4, out float f, out nResult);
+            d = (int)Default(p); sel = (int)f; min = int.Parse(Col(p, 6), Inv); max = int.Parse(Col(p, 7), Inv); sMin = Col(p, 8); sMax = Col(p, 9); s = p[4];
+        }
+
+        public void GetStyleParamOption(uint i, uint nOp, out string s, out int nResult) { s = Col(Param(i, 0, out _, out nResult), 6 + (int)nOp); nResult = s.Length > 0 ? nResult : 0; }
+
+        public void SetStyleParam(uint i, uint t, float f, out int nResult)
+        {
+            Param(i, t, out _, out nResult);
+            if (nResult == 1)
+                m_paramVals[i] = f;
+        }
+
+        public void ApplyStyleParams(string sStyle, out int nResult)
+        {
+            nResult = Style(sStyle) == null || sStyle != m_sParamStyle ? 0 : 1;
+            if (nResult == 1)
+                S("p:sparam|" + sStyle, m_paramVals.Cast<object>().ToArray());
+        }
+
+        /// <summary>The values opened with a project are already among its values.</summary>
         public void LoadStyleParamsInProj(out int nResult) { nResult = 1; }
+        #endregion
         public void SetStyleUseDefaultParam(int n, out int nResult) { S("p:styledef", n); nResult = 1; }
         public void GetStyleUseDefaultParam(out int n, out int nResult) { n = (int)G("p:styledef", 1)[0]; nResult = 1; }
-        private IEnumerable<string> Blocked() { return m_bPurchased ? new string[0] : m_styles.Where(s => s.Length > 6 && s[6] == "blocked").Select(s => s[0]); }
+        private IEnumerable<string> Blocked() { return m_styles.Where(s => s.Length > 6 && s[6] == "blocked").Select(s => s[0]); }
         public void GetStylesBlockedList(out string s, out int nResult) { s = string.Join(",", Blocked()); nResult = 1; }
         public void GetStyleNumber(out uint nLtd, out uint nFull, out int nResult) { nFull = (uint)m_styles.Count; nLtd = nFull - (uint)Blocked().Count(); nResult = 1; }
 
@@ -293,7 +377,8 @@ namespace mvAppSDKLib
         #endregion
 
         #region sources
-        /// <summary>Reads a source's facts from its file; null if there is no such file.</summary>
+        /// <summary>Reads a source's facts from its file; null if there is no such file or its format
+        /// is none the stand-in knows for that kind (MediaInfo.cs).</summary>
         private Src Info(string sFile, int nKind)
         {
             if (string.IsNullOrEmpty(sFile) || !File.Exists(sFile))
@@ -301,9 +386,14 @@ namespace mvAppSDKLib
                 Fail(ERR_TGT_NO_RESOURCES, "File not found: " + sFile);
                 return null;
             }
-            int w = 0, h = 0;
+            int w = 0, h = 0, nKinds = 0;
             double dblDur = 0, dblFps = 0;
-            try { MediaInfo.Read(sFile, ref w, ref h, ref dblDur, ref dblFps); } catch (IOException) { }
+            try { nKinds = MediaInfo.Read(sFile, ref w, ref h, ref dblDur, ref dblFps); } catch (Exception ex) when (IoError(ex)) { }
+            if ((nKinds >> nKind & 1) == 0)
+            {
+                Fail(ERR_TGT_NO_RESOURCES, "Not a supported " + new[] { "picture", "video", "music" }[nKind] + " file: " + sFile);
+                return null;
+            }
             Src s = new Src { Kind = nKind, File = sFile, W = w > 0 ? w : 640, H = h > 0 ? h : 480, Fps = dblFps > 0 ? dblFps : 30 };
             // Lengths the header does not give: 10 s of video, 60 s of music.
             s.Stop = s.Dur = nKind == 0 ? 0 : dblDur > 0 ? dblDur : nKind == 1 ? 10 : 60;
@@ -575,12 +665,18 @@ namespace mvAppSDKLib
             nErrHR = unchecked((int)0x80070002); // file not found
         }
 
-        /// <summary>The source being analysed: the given one, or for -1 the first not yet analysed.</summary>
+        /// <summary>
+        /// The source being analysed (MVMain asks with id 0): among those the running analysis has
+        /// still to do, the one its progress has reached. Kinds 1 video, 2 picture, 3 music; id 0
+        /// when no analysis runs.
+        /// </summary>
         public void GetAnalysisDetails(ref int nId, out string sFile, out string sThumb, out uint nSrcType, out int nResult)
         {
-            Src s = Targets(nId).OrderBy(t => m_analysed.Contains(t.File)).FirstOrDefault();
-            nResult = s == null ? 0 : 1; nId = s?.Id ?? nId; sFile = s?.File ?? "";
-            sThumb = s == null ? "" : s.Kind == 1 ? VideoThumb() : s.File; nSrcType = (uint)(s?.Kind ?? 0);
+            var run = m_analysis.FirstOrDefault();
+            List<Src> todo = m_analysis.Count == 0 ? new List<Src>() : Targets(run.Key).Where(t => !m_analysed.Contains(t.File)).ToList();
+            Src s = todo.Count == 0 ? null : todo[Math.Min(todo.Count - 1, (int)(run.Value * todo.Count))];
+            nResult = s == null ? 0 : 1; nId = s?.Id ?? 0; sFile = s?.File ?? "";
+            sThumb = s == null || s.Kind == 2 ? "" : s.Kind == 1 ? VideoThumb() : s.File; nSrcType = s == null ? 0u : new uint[] { 2, 1, 3 }[s.Kind];
         }
 
         public void RefreshAnalysisPreview(int p0, uint p1, int x, int y, int w, int h, out int nResult) { nResult = 1; }
@@ -631,11 +727,17 @@ namespace mvAppSDKLib
             nResult = a == null ? 0 : 1; dblStart = a?[0] ?? 0; dblEnd = a?[1] ?? 0;
         }
 
+        /// <summary>Adds an include or exclude range; a neutral range instead clears both over its span.</summary>
         private void AddRange(int nId, uint nType, double s, double e, out int nResult)
         {
             e = Math.Min(e, M(nId, out nResult).Dur);
-            if (nResult == 1 && e > s)
+            if (nResult == 0 || e <= s)
+                return;
+            if (nType != HX_NEUTRAL)
                 SetRanges(nId, HxKey(nId, nType), G(HxKey(nId, nType)).Append(new[] { s, e }));
+            foreach (string k in nType != HX_NEUTRAL ? new string[0] : new[] { HxKey(nId, HX_INCLUDE), HxKey(nId, HX_EXCLUDE) })
+                if (G(k).Select(Bounds).Any(r => r[0] < e && r[1] > s))
+                    SetRanges(nId, k, G(k).Select(Bounds).SelectMany(r => new[] { new[] { r[0], Math.Min(r[1], s) }, new[] { Math.Max(r[0], e), r[1] } }).Where(r => r[1] > r[0]));
         }
 
         public void DoHXBrief(int nId, uint nType, out int nResult) { double p = HxPos(); AddRange(nId, nType, p, p + BRIEF_LEN, out nResult); }
@@ -687,19 +789,32 @@ namespace mvAppSDKLib
                 SetRanges(nId, k, G(k).Where((a, i) => i != n));
         }
 
-        /// <summary>Shot boundaries are not detected, so a shot is the whole clip.</summary>
-        public void DoHXShot(int nId, uint nType, out int nResult) { Src s = M(nId, out nResult); AddRange(nId, nType, s.Start, s.Stop, out nResult); }
-        public void GetShotboundCount(int nId, out uint n, out int nResult) { n = 0; M(nId, out nResult); }
-        public void GetShotboundInfo(int nId, uint i, out double d, out int nResult) { d = 0; nResult = 0; }
+        /// <summary>No picture is looked at: a video's shots start every SHOT_LEN seconds of its file, from 0.</summary>
+        private static double[] Shots(Src s) { return s.Kind != 1 ? new double[0] : Enumerable.Range(0, (int)Math.Ceiling(s.Dur / SHOT_LEN)).Select(i => i * SHOT_LEN).ToArray(); }
+
+        /// <summary>Marks the shot under the play position, within the clip.</summary>
+        public void DoHXShot(int nId, uint nType, out int nResult)
+        {
+            Src s = M(nId, out nResult);
+            double p = HxPos(), a = Shots(s).Where(b => b <= p).DefaultIfEmpty(0).Max(), z = Shots(s).Where(b => b > p).DefaultIfEmpty(s.Dur).Min();
+            AddRange(nId, nType, Math.Max(a, s.Start), Math.Min(z, s.Stop), out nResult);
+        }
+
+        public void GetShotboundCount(int nId, out uint n, out int nResult) { n = (uint)Shots(M(nId, out nResult)).Length; }
+
+        public void GetShotboundInfo(int nId, uint i, out double d, out int nResult)
+        {
+            double[] a = Shots(M(nId, out _));
+            nResult = i < a.Length ? 1 : 0; d = nResult == 1 ? a[i] : 0;
+        }
 
         public void ClearAllHXInfo(int nId, int nClearHL, int nClearEX, out int nResult)
         {
-            // Type 0 is the highlight, 1 the exclusion (as DoHXShot takes them).
             M(nId, out nResult);
             if (nClearHL != 0)
-                Do(HxScope(nId), HxKey(nId, 0), new object[0]);
+                Do(HxScope(nId), HxKey(nId, HX_INCLUDE), new object[0]);
             if (nClearEX != 0)
-                Do(HxScope(nId), HxKey(nId, 1), new object[0]);
+                Do(HxScope(nId), HxKey(nId, HX_EXCLUDE), new object[0]);
         }
 
         public void CheckLastHiliteStatus(int nId, out int nTooLong, out int nCrossShot, out int nResult) { nTooLong = nCrossShot = 0; M(nId, out nResult); }
@@ -924,7 +1039,7 @@ namespace mvAppSDKLib
             S("tl", Build());
             S("p:made", Duration());
             var all = Collection(m_vis).ToList();
-            m_bLimited = !m_bPurchased && (all.Count(s => s.Kind == 0) > MAX_IMAGES || all.Count(s => s.Kind == 1) > MAX_VIDEOS || m_mus.Count > MAX_MUSIC);
+            m_bLimited = all.Count(s => s.Kind == 0) > MAX_IMAGES || all.Count(s => s.Kind == 1) > MAX_VIDEOS || m_mus.Count > MAX_MUSIC;
             m_dblMake = 0;
             return 1;
         }
@@ -938,7 +1053,7 @@ namespace mvAppSDKLib
             List<string> lines = ProjectLines(Collection(m_vis).Concat(Collection(m_mus)));
             if (m_nBatch >= 0 && File.Exists((string)m_batch[m_nBatch][1]) && File.ReadAllLines((string)m_batch[m_nBatch][1]).SequenceEqual(lines))
                 return;
-            string sProj = Path.Combine(m_sBatchDir, "muvee" + (m_batch.Count + 1) + ".rvl");
+            string sProj = Path.Combine(m_sBatchDir, "movie" + (m_batch.Count + 1) + ".rvl");
             WriteProject(sProj, lines);
             m_batch.Add(new object[] { "", sProj, "", Collection(m_vis).FirstOrDefault(s => s.Kind == 0)?.File ?? "", DateTime.Now.ToString("g", Inv), G("p:style", "")[0], (int)Duration(), G("p:aspect", 0u)[0], 0, 0 });
             m_nBatch = m_batch.Count - 1;
@@ -980,7 +1095,7 @@ namespace mvAppSDKLib
             GetTextSettings(1, out string sTitle, out _, out _, out _, out _, out _, out _, out _, out _, out _, out _);
             GetTextSettings(0, out string sCredits, out _, out _, out _, out _, out _, out _, out _, out _, out _, out _);
             Func<string, string> text = t => t.Replace("\\", "\\\\").Replace("\t", "\\t").Replace("\r", "\\r").Replace("\n", "\\n");
-            var lines = new List<string> { "telviVel movie (stand-in engine: the timeline of the made movie)", "style\t" + G("p:style", "")[0], "duration\t" + Duration().ToString(Inv), "aspect\t" + G("p:aspect", 0u)[0], "writer\t" + m_sWriterCfg, "title\t" + text(sTitle), "credits\t" + text(sCredits), "watermark\t" + G("p:watermark", "")[0] };
+            var lines = new List<string> { "telviVel movie (stand-in engine: the timeline of the made movie)", "style\t" + G("p:style", "")[0], "duration\t" + Duration().ToString(Inv), "aspect\t" + G("p:aspect", 0u)[0], "writer\t" + m_sWriterCfg, "title\t" + text(sTitle), "credits\t" + text(sCredits), "watermark\t" + G("p:watermark", "")[0], "style parameters\t" + string.Join("\t", G("p:sparam|" + G("p:style", "")[0]).Select(o => Convert.ToString(o, Inv))) };
             lines.AddRange(Timeline().Cast<double[]>().Select(s => string.Join("\t", new object[] { s[5] == 1 ? "video" : "picture", s[1], s[2], M((int)s[0], out _).File, s[3], s[4] }.Select(o => Convert.ToString(o, Inv)))));
             lines.AddRange(Collection(m_mus).Select(s => string.Join("\t", new object[] { "music", s.File, s.Start, s.Stop }.Select(o => Convert.ToString(o, Inv)))));
             object[] vo = G("p:vo");
@@ -1029,7 +1144,8 @@ namespace mvAppSDKLib
         private double Length(Preview p)
         {
             Src s = M(p.Id, out _);
-            return p.Access == ACCESS_TITLE || p.Access == ACCESS_CREDITS ? TITLE_LEN : p.Access == ACCESS_HX || p.Access == ACCESS_SRC_VID || p.Access == ACCESS_SRC_MUS ? s.Dur : Duration();
+            // A source music preview plays the trimmed part of the song.
+            return p.Access == ACCESS_TITLE || p.Access == ACCESS_CREDITS ? TITLE_LEN : p.Access == ACCESS_SRC_MUS ? s.Stop - s.Start : p.Access == ACCESS_HX || p.Access == ACCESS_SRC_VID ? s.Dur : Duration();
         }
 
         /// <summary>The position now: a playing preview moves with the clock and ends at its end.</summary>
@@ -1380,14 +1496,14 @@ namespace mvAppSDKLib
                 (p.Kind == 2 ? m_mus : m_vis).Add(p.Id);
         }
 
-        /// <summary>Loads a project source from sFile under the id nId, with its saved clip and picture settings.</summary>
+        /// <summary>Loads a project source from sFile under the id nId, with its saved clip and picture settings (a picture's own duration too).</summary>
         private Src Register(Src p, string sFile, int nId)
         {
             Src s = Info(sFile, p.Kind);
             if (s == null)
                 return null;
             s.Id = nId; s.Start = p.Start; s.Stop = Math.Min(p.Stop, s.Dur); s.Rot = p.Rot; s.RedEye = p.RedEye; s.Enh = p.Enh;
-            s.Noise = p.Noise; s.Split = p.Split; s.Thumb = p.Thumb;
+            s.Noise = p.Noise; s.Split = p.Split; s.Thumb = p.Thumb; s.MinDur = p.MinDur;
             m_media[nId] = s;
             m_nLastId = Math.Max(m_nLastId, nId);
             return s;
@@ -1484,7 +1600,7 @@ namespace mvAppSDKLib
         public void GetCrashRecoveryProject(out string sFile, out int nResult) { sFile = Path.Combine(m_sWork, "AutoRecover.rvl"); nResult = 1; }
         public void SetEnableAutoRecovery(int p0, out int nResult) { S("autorecovery", p0); nResult = 1; }
         public void IsAutoRecoveryEnabled(out int n, out int nResult) { n = (int)G("autorecovery", 1)[0]; nResult = 1; }
-        public void IsLastExitOK(out int bOK, out int nResult) { bOK = 1; nResult = 1; }
+        public void IsLastExitOK(out int bOK, out int nResult) { bOK = m_bLastExitOK ? 1 : 0; nResult = 1; }
 
         public void AddMRUToList(string sFile, out int nResult)
         {
@@ -1586,7 +1702,10 @@ namespace mvAppSDKLib
             bIsVideo = s.Kind == 1 ? 1 : 0;
             // Seconds of a video, bytes of a picture.
             llSizeDur = s.Kind == 1 ? (long)(s.Stop - s.Start) : File.Exists(s.File) ? new FileInfo(s.File).Length : 0;
-            nWidth = s.W; nHeight = s.H; nRotation = s.Rot; bSelected = s.Sel; bBurnt = s.Burnt;
+            // A picture's height, a video's TV system from its frame rate: 0 NTSC, 1 PAL, -1 unknown.
+            int nFps = (int)Math.Round(s.Fps);
+            nHeight = s.Kind != 1 ? s.H : nFps == 25 || nFps == 50 ? 1 : nFps == 24 || nFps == 30 || nFps == 60 ? 0 : -1;
+            nWidth = s.W; nRotation = s.Rot; bSelected = s.Sel; bBurnt = s.Burnt;
         }
 
         public void ModifyBatchSrcInfo(int i, string sName, int bBurnt, out int nResult)
@@ -1625,16 +1744,21 @@ namespace mvAppSDKLib
 
         #region licence, edition and server
         // An unpaid trial copy of the plus family.
-        public void IsPurchased(out int n, out int nResult) { n = m_bPurchased ? (int)LICENSE_TYPE.TRIAL_PURCHASED : (int)LICENSE_TYPE.NOT_PURCHASED; nResult = 1; }
-        public void IsLimitsLifted(out int n, out int nResult) { n = m_bPurchased ? 1 : 0; nResult = 1; }
-        public void IsLimited(int nFeature, out int n, out int nResult) { n = m_bPurchased ? 0 : 1; nResult = 1; }
+        public void IsPurchased(out int n, out int nResult) { n = (int)LICENSE_TYPE.NOT_PURCHASED; nResult = 1; }
+        public void IsLimitsLifted(out int n, out int nResult) { n = 0; nResult = 1; }
+        public void IsLimited(int nFeature, out int n, out int nResult) { n = 1; nResult = 1; }
         public void GetMaxMediaLimit(out uint nImages, out uint nVideos, out uint nMusic, out int nResult) { nImages = MAX_IMAGES; nVideos = MAX_VIDEOS; nMusic = MAX_MUSIC; nResult = 1; }
         public void GetInputLimit(out int n, out int nResult) { n = (int)MAX_IMAGES; nResult = 1; }
         public void GetTrialPeriod(out int nExpired, out int nDaysLeft, out int nPeriod, out int nResult) { nExpired = 0; nDaysLeft = nPeriod = TRIAL_DAYS; nResult = 1; }
         public void IsFirstTimeExpired(out int b, out int nResult) { b = 0; nResult = 1; }
         public void GetFirstTrialKey(out string s, out int nResult) { s = ""; nResult = 0; }
         public void GetSKU(out int n, out int nResult) { n = SKU_PLUS; nResult = 1; }
-        public void ForWhom(out string sForWhom, out string sFamily, out int nResult) { sForWhom = "Retail"; sFamily = "plus"; nResult = 1; }
+        /// <summary>For whom and family from edition.txt beside this assembly; Retail and plus when it gives none.</summary>
+        public void ForWhom(out string sForWhom, out string sFamily, out int nResult)
+        {
+            string[] a = ReadData("edition.txt").FirstOrDefault() ?? new string[0];
+            sForWhom = a.Length > 0 ? a[0] : "Retail"; sFamily = a.Length > 1 ? a[1] : "plus"; nResult = 1;
+        }
         public void GetAppOEMInfo(out string sOemVar, out string sLibVer, out int nSku, out int nResult) { sOemVar = "00000010"; sLibVer = "1.0"; nSku = SKU_PLUS; nResult = 1; }
 
         /// <summary>Every key is refused, as by a licence server that says no.</summary>
@@ -1648,12 +1772,25 @@ namespace mvAppSDKLib
         public void GetOnlineHelpURL(uint nTopic, out string s, out int nResult) { s = Url("help/" + nTopic); nResult = 1; }
         public void GetCrashUploadURL(out string s, out int nResult) { s = Url("crash"); nResult = 1; }
         public void InitServerConnect(out int nResult) { nResult = 0; }
-        public void IsCallinDue(out int bDue, out int bNotify, out int bEnabled, out int nResult) { bDue = bNotify = 0; bEnabled = (uint)G("callin", 2u)[0] != 0 ? 1 : 0; nResult = 1; }
-        public void InvokeCallin(int bAuto, out int nResult) { nResult = 1; }
+        /// <summary>
+        /// Due when checking is not disabled and the last check is a week old or there was none;
+        /// with the manual preference the user is to be told first.
+        /// </summary>
+        public void IsCallinDue(out int bDue, out int bNotify, out int bEnabled, out int nResult)
+        {
+            uint nPref = (uint)G("callin", CALLIN_MANUAL)[0];
+            string sLast = (string)G("callinlast", "")[0];
+            bEnabled = nPref != CALLIN_DISABLE ? 1 : 0;
+            bDue = bEnabled == 1 && (sLast.Length == 0 || (DateTime.Now - DateTime.Parse(sLast, Inv)).TotalDays >= CALLIN_DAYS) ? 1 : 0;
+            bNotify = bDue == 1 && nPref == CALLIN_MANUAL ? 1 : 0; nResult = 1;
+        }
+
+        /// <summary>The server is not reached (see GetCallinServerResponse); the check's date is kept.</summary>
+        public void InvokeCallin(int bAuto, out int nResult) { S("callinlast", DateTime.Now.ToString("s", Inv)); nResult = 1; }
         /// <summary>Response 3: no valid answer from the server.</summary>
         public void GetCallinServerResponse(out uint nResponse, out string sURL, out int nResult) { nResponse = 3; sURL = Url("callin"); nResult = 1; }
         public void SetCallinPreference(uint n, out int nResult) { S("callin", n); nResult = 1; }
-        public void GetCallinPreference(out uint n, out int nResult) { n = (uint)G("callin", 2u)[0]; nResult = 1; }
+        public void GetCallinPreference(out uint n, out int nResult) { n = (uint)G("callin", CALLIN_MANUAL)[0]; nResult = 1; }
         public void UploadEventsLog(out int nResult) { nResult = 0; }
         public void EnableEventsLogging(int b, out int nResult) { S("events", b); nResult = 1; }
         public void IsEventsLogEnabled(out int b, out int nResult) { b = (int)G("events", 0)[0]; nResult = 1; }
@@ -1683,16 +1820,35 @@ namespace mvAppSDKLib
         public void GetAppLanguage(out string s, out int nRes) { s = m_sLang; nRes = 1; }
         public void GetAppVersionInfo(out string sVersion, out string sBuild, out int nResult) { sVersion = "1.0.0.0"; sBuild = "stand-in"; nResult = 1; }
         public void GetCommonModulesVersionInfo(out uint n, out int nResult) { n = 1; nResult = 1; }
-        public void GetAppLaunchCount(out uint n, out int nResult) { n = (uint)m_nLaunch; nResult = 1; }
-        public void ResetAppLaunchCount(out int nResult) { m_nLaunch = 0; nResult = 1; }
+        public void GetAppLaunchCount(out uint n, out int nResult) { n = (uint)(int)G("launch", 0)[0]; nResult = 1; }
+        public void ResetAppLaunchCount(out int nResult) { S("launch", 0); nResult = 1; }
         public void LaunchQuickTour(uint nLcid, out int nResult) { nResult = 0; }
         public void IsGraphicsOK(out uint nIssue, out int nResult) { nIssue = 0; nResult = 1; }
         public void GuideToUpgradeGraphics(out int nResult) { nResult = 1; }
-        // No desktop shortcut is made by the stand-in.
-        public void CreateDesktopShortcut(string sLang, out int nResult) { nResult = 0; }
-        public void ShortcutAlreadyExist(out int b, out int nResult) { b = 0; nResult = 1; }
+        /// <summary>The desktop shortcut: an Internet shortcut file to telviVel.exe beside this assembly; null without a desktop.</summary>
+        private static string Shortcut()
+        {
+            string sDesktop = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
+            return sDesktop.Length == 0 ? null : Path.Combine(sDesktop, "telviVel.url");
+        }
+
+        public void CreateDesktopShortcut(string sLang, out int nResult)
+        {
+            try
+            {
+                File.WriteAllLines(Shortcut(), new[] { "[InternetShortcut]", "URL=" + new Uri(Path.Combine(m_sDir, "telviVel.exe")).AbsoluteUri });
+                nResult = 1;
+            }
+            catch (Exception ex) when (IoError(ex))
+            {
+                nResult = Fail(ERR_TGT_NO_RESOURCES, ex.Message);
+            }
+        }
+
+        public void ShortcutAlreadyExist(out int b, out int nResult) { b = File.Exists(Shortcut()) ? 1 : 0; nResult = 1; }
+        /// <summary>How often the shortcut was offered; 0 until it is.</summary>
         public void SetAskForCreateShortcut(uint n, out int nResult) { S("askshortcut", n); nResult = 1; }
-        public void GetAskForCreateShortcut(out uint n, out int nResult) { n = (uint)G("askshortcut", 1u)[0]; nResult = 1; }
+        public void GetAskForCreateShortcut(out uint n, out int nResult) { n = (uint)G("askshortcut", 0u)[0]; nResult = 1; }
         public void SetAskForRegAgain(uint n, out int nResult) { S("askreg", n); nResult = 1; }
         public void GetAskForRegAgain(out uint n, out int nResult) { n = (uint)G("askreg", 1u)[0]; nResult = 1; }
         public void SaveWinPosition(uint nState, int nTop, int nLeft, int nHeight, int nWidth, out int nResult) { S("window", nState, nTop, nLeft, nHeight, nWidth); nResult = 1; }

@@ -1,7 +1,8 @@
-// Part of the stand-in for the video engine (see MVCoordinatorClass.cs): reads what can be read
-// from a media file's header without a decoder. Picture size from PNG, GIF, BMP and JPEG headers;
-// length (and picture size) from MP4/MOV, AVI, WAV and MP3 (constant bit rate) headers. What
-// cannot be read keeps the caller's defaults.
+// Part of the stand-in for the video engine (see MVCoordinatorClass.cs): tells a media file's
+// format by its first bytes and reads what can be read from its header without a decoder.
+// Pictures: PNG, GIF, BMP, JPEG (size), TIFF. Videos: AVI, MP4/MOV/3GP (length, size), ASF/WMV,
+// MPEG program and transport streams. Music: WAV, MP4/M4A (length), MP3 (length at constant bit
+// rate), AAC frames, ASF/WMA. What cannot be read keeps the caller's defaults.
 using System;
 using System.IO;
 using System.Text;
@@ -10,10 +11,14 @@ namespace mvAppSDKLib
 {
     internal static class MediaInfo
     {
+        /// <summary>Kinds of source a format can be, as bits 1 &lt;&lt; kind (0 picture, 1 video, 2 music).</summary>
+        public const int PICTURE = 1, VIDEO = 2, MUSIC = 4;
+
         /// <summary>
-        /// Fills in width, height, length (seconds) and frame rate where the header gives them.
+        /// Fills in width, height, length (seconds) and frame rate where the header gives them, and
+        /// returns the kinds the file's format can be (0 for a format not known).
         /// </summary>
-        public static void Read(string sFile, ref int nWidth, ref int nHeight, ref double dblDur, ref double dblFps)
+        public static int Read(string sFile, ref int nWidth, ref int nHeight, ref double dblDur, ref double dblFps)
         {
             byte[] b = new byte[1 << 20];
             long nLen;
@@ -23,25 +28,30 @@ namespace mvAppSDKLib
                 nLen = fs.Length;
                 n = fs.Read(b, 0, b.Length);
             }
-            if (n < 32)
-                return;
+            if (n < 4)
+                return 0;
 
+            if (Is(b, 0, "II*\0") || Is(b, 0, "MM\0*"))
+                return PICTURE;
             if (b[0] == 0x89 && Is(b, 1, "PNG"))
             {
                 nWidth = (int)BE(b, 16, 4);
                 nHeight = (int)BE(b, 20, 4);
+                return PICTURE;
             }
-            else if (Is(b, 0, "GIF"))
+            if (Is(b, 0, "GIF"))
             {
                 nWidth = (int)LE(b, 6, 2);
                 nHeight = (int)LE(b, 8, 2);
+                return PICTURE;
             }
-            else if (Is(b, 0, "BM"))
+            if (Is(b, 0, "BM"))
             {
                 nWidth = (int)LE(b, 18, 4);
                 nHeight = Math.Abs((int)LE(b, 22, 4));
+                return PICTURE;
             }
-            else if (b[0] == 0xFF && b[1] == 0xD8)
+            if (b[0] == 0xFF && b[1] == 0xD8)
             {
                 // JPEG: walk the segments to the first start-of-frame marker.
                 for (int i = 2; i + 9 < n && b[i] == 0xFF; i += 2 + (int)BE(b, i + 2, 2))
@@ -54,8 +64,9 @@ namespace mvAppSDKLib
                         break;
                     }
                 }
+                return PICTURE;
             }
-            else if (Is(b, 0, "RIFF") && Is(b, 8, "AVI ") && Is(b, 24, "avih"))
+            if (Is(b, 0, "RIFF") && Is(b, 8, "AVI ") && Is(b, 24, "avih"))
             {
                 double usPerFrame = LE(b, 32, 4);
                 if (usPerFrame > 0)
@@ -65,29 +76,35 @@ namespace mvAppSDKLib
                 }
                 nWidth = (int)LE(b, 64, 4);
                 nHeight = (int)LE(b, 68, 4);
+                return VIDEO;
             }
-            else if (Is(b, 0, "RIFF") && Is(b, 8, "WAVE"))
+            if (Is(b, 0, "RIFF") && Is(b, 8, "WAVE"))
             {
                 long nByteRate = LE(b, 28, 4);
                 if (nByteRate > 0)
                     dblDur = (nLen - 44) / (double)nByteRate;
+                return MUSIC;
             }
-            else if (Is(b, 4, "ftyp"))
+            // MP4/MOV: a file type box, or a movie, data or padding box first (older QuickTime).
+            if (Is(b, 4, "ftyp") || Is(b, 4, "moov") || Is(b, 4, "mdat") || Is(b, 4, "wide") || Is(b, 4, "free"))
             {
                 ReadMp4(sFile, ref nWidth, ref nHeight, ref dblDur);
+                return VIDEO | MUSIC;
             }
-            else
-            {
-                // MP3: skip an ID3 tag, then take the bit rate of the first MPEG-1 layer III frame.
-                int i = Is(b, 0, "ID3") ? (int)((b[6] << 21 | b[7] << 14 | b[8] << 7 | b[9]) + 10) : 0;
-                if (i + 4 < n && b[i] == 0xFF && (b[i + 1] & 0xE0) == 0xE0)
-                {
-                    int[] kbps = { 0, 32, 40, 48, 56, 64, 80, 96, 112, 128, 160, 192, 224, 256, 320, 0 };
-                    int nRate = kbps[b[i + 2] >> 4];
-                    if (nRate > 0)
-                        dblDur = (nLen - i) * 8.0 / (nRate * 1000);
-                }
-            }
+            // ASF (WMV, WMA), then MPEG program and transport streams (a 188-byte packet, or 192 in M2TS).
+            if (b[0] == 0x30 && b[1] == 0x26 && b[2] == 0xB2 && b[3] == 0x75)
+                return VIDEO | MUSIC;
+            if ((b[0] == 0 && b[1] == 0 && b[2] == 1 && b[3] == 0xBA) || (b[0] == 0x47 && b[188] == 0x47 && b[376] == 0x47) || (b[4] == 0x47 && b[196] == 0x47 && b[388] == 0x47))
+                return VIDEO;
+            // MP3 or AAC frames: skip an ID3 tag, then take the bit rate of the first MPEG-1 layer III frame.
+            int f = Is(b, 0, "ID3") ? (int)((b[6] << 21 | b[7] << 14 | b[8] << 7 | b[9]) + 10) : 0;
+            if (f + 4 >= n || b[f] != 0xFF || (b[f + 1] & 0xF0) != 0xF0)
+                return 0;
+            int[] kbps = { 0, 32, 40, 48, 56, 64, 80, 96, 112, 128, 160, 192, 224, 256, 320, 0 };
+            int nRate = (b[f + 1] & 0x0E) == 0x0A ? kbps[b[f + 2] >> 4] : 0;
+            if (nRate > 0)
+                dblDur = (nLen - f) * 8.0 / (nRate * 1000);
+            return MUSIC;
         }
 
         /// <summary>

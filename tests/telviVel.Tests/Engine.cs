@@ -23,6 +23,8 @@ namespace telviVel.Tests
         {
             Directory.CreateDirectory(Dir);
             Coord = (MVCoordinator)Field("m_mvAppCoord").GetValue(R);
+            // The stand-in keeps its settings in its work folder; the tests keep theirs beside themselves.
+            typeof(MVCoordinatorClass).GetField("m_sWork", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Coord, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "work"));
             Coord.Initialize(1033, out int nResult);
             R.ImportAddonExist = Coord.InitImportAddonManager("ENU") != 0;
             R.ExportAddonExist = Coord.InitExportAddonManager("ENU") != 0;
@@ -41,10 +43,11 @@ namespace telviVel.Tests
         /// <summary>Ticks the timer until MVRTL is idle again.</summary>
         public void TickUntilIdle()
         {
-            MethodInfo tick = typeof(MVRTL).GetMethod("UpdateTimer", BindingFlags.NonPublic | BindingFlags.Instance);
             for (int i = 0; i < 50 && R.EngineCurState != ENGINE_STATE.IDLE; i++)
-                tick.Invoke(R, new object[] { null, EventArgs.Empty });
+                Tick();
         }
+
+        public void Tick() { typeof(MVRTL).GetMethod("UpdateTimer", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(R, new object[] { null, EventArgs.Empty }); }
 
         /// <summary>The start-up chain Init begins: import add-ons, styles, export add-ons.</summary>
         public void StartUp()
@@ -74,7 +77,19 @@ namespace telviVel.Tests
             return Write(sName, b);
         }
 
-        private string Write(string sName, byte[] b)
+        /// <summary>An AVI of the given seconds and frame rate, 320x240 (its header only).</summary>
+        public string Avi(string sName, int nSeconds, int nFps)
+        {
+            byte[] b = new byte[72];
+            System.Text.Encoding.ASCII.GetBytes("RIFF....AVI LIST....hdrlavih").CopyTo(b, 0);
+            BitConverter.GetBytes(1000000 / nFps).CopyTo(b, 32);
+            BitConverter.GetBytes(nSeconds * nFps).CopyTo(b, 48);
+            BitConverter.GetBytes(320).CopyTo(b, 64);
+            BitConverter.GetBytes(240).CopyTo(b, 68);
+            return Write(sName, b);
+        }
+
+        public string Write(string sName, byte[] b)
         {
             string sFile = Path.Combine(Dir, sName);
             File.WriteAllBytes(sFile, b);
