@@ -56,7 +56,7 @@ namespace ExportBurnerTabDll
 
             // Estimate taken when the dialog is built reflects whatever sources the engine already
             // holds, not the list shown here.
-            ulFileSize = BurnerEngine.m_ExportBurnerTab.GetEstimateFileSize();
+            ulFileSize = BurnerEngine.m_ExportBurnerTab.GetEstimateFileSize() + BurnerEngine.m_ExportBurnerTab.GetTotalSourceSize();
         }
 
         private string GetSpaceAmtStr( UInt64 nMediaCapacity)
@@ -123,9 +123,9 @@ namespace ExportBurnerTabDll
 
             //Check whether the Media will be able to accomodate all the sources
             UInt64 ulMediaCapacity = BurnerEngine.m_ExportBurnerTab.GetMediaCapacity();
-            // Estimate must be re-read after the rebuild, because it now covers only the checked
+            // Source size must be re-read after the rebuild, because it now covers only the checked
             // sources.
-            ulFileSize = BurnerEngine.m_ExportBurnerTab.GetEstimateFileSize();
+            ulFileSize = BurnerEngine.m_ExportBurnerTab.GetEstimateFileSize() + BurnerEngine.m_ExportBurnerTab.GetTotalSourceSize();
 
             // Equal sizes also count as not fitting, so the dialog stays open and the user must
             // uncheck more.
@@ -178,20 +178,21 @@ namespace ExportBurnerTabDll
     
         void chkBox_Click(object sender, RoutedEventArgs e)
         {
+            ulFileSize = BurnerEngine.m_ExportBurnerTab.GetEstimateFileSize();
             foreach (SourceInfo objSource in ListBoxSources.Items)
             {
-                if (objSource.BSelected == false)
+                if (objSource.BSelected == true)
                 {
-                    // Starts from the engine estimate and subtracts every unchecked item, so the
-                    // labels show the size of the checked items only.
-                    ulFileSize -= (UInt64)objSource.LngFileSize;
+                    // Adds every checked item to the engine estimate, which holds no source, so the
+                    // labels show the movie and the checked items.
+                    ulFileSize += (UInt64)objSource.LngFileSize;
                 }
             }
 
             UpdateSpaceInfo();
 
-            // Restored right after display so the next click subtracts from the full estimate
-            // again instead of twice.
+            // Restored right after display so the stored value matches the engine estimate
+            // again.
             ulFileSize = BurnerEngine.m_ExportBurnerTab.GetEstimateFileSize();
         }
 
