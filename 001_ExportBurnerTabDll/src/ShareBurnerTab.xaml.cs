@@ -445,7 +445,10 @@ namespace ExportBurnerTabDll
 				m_sSaveFolder = noSpaceMsg.CurrentFolderPath;
 				// The chosen folder becomes the root of a new timestamped temp subfolder, and the
 				// previous temp folder is deleted first.
-				SetNewFolderToEngine();				
+				if (SetNewFolderToEngine() == false)
+				{
+					ret = 2;
+				}
 			}
 
 			return ret;
@@ -609,10 +612,11 @@ namespace ExportBurnerTabDll
             BurnerEngine.m_ExportBurnerTab.SetAspectRatio(m_nAspectRatioType);   
 
 
-			// No overwrite prompt is shown here, because CheckBeforeStartSave already asked. Each
-			// Tick subscription here adds another handler to the same timer.
+			// No overwrite prompt is shown here, because CheckBeforeStartSave already asked. Any
+			// earlier Tick subscription is removed first, so the timer keeps a single handler.
 			if (CheckDeviceAndMedia(false) == false)
 			{
+				m_WaitDiscTimer.Tick -= UpdateWaitDiscTimer;
 				m_WaitDiscTimer.Tick += UpdateWaitDiscTimer;
 				m_WaitDiscTimer.Interval = new System.TimeSpan(0, 0, 0, 0, 1000);
 				m_WaitDiscTimer.Start();
@@ -1024,12 +1028,12 @@ namespace ExportBurnerTabDll
 			ExportBurnerTabLib._MVBURNER_BURNER_FORMAT burnFormat = BurnerEngine.m_ExportBurnerTab.GetBurnerFormat();
 			if (burnFormat == ExportBurnerTabLib._MVBURNER_BURNER_FORMAT.MVBURNER_BURNER_FORMAT_DVD)
 			{
-				ComboDiscType.SelectedIndex = 0;
+				ComboDiscType.SelectedItem = "DVD";
 				ComboDiscType.ToolTip = Properties.Resources.ShareBurnerTabComboDiscTypeToolTipDVD;
 			}
 			else if(burnFormat == ExportBurnerTabLib._MVBURNER_BURNER_FORMAT.MVBURNER_BURNER_FORMAT_VCD)
 			{
-				ComboDiscType.SelectedIndex = 1;
+				ComboDiscType.SelectedItem = "VCD";
 				ComboDiscType.ToolTip = Properties.Resources.ShareBurnerTabComboDiscTypeToolTipVCD;
 			}
 			else
@@ -1211,12 +1215,13 @@ namespace ExportBurnerTabDll
 		}
 
 		/// <summary>
-		/// Wired to the Loaded event of a text block. Each load disables the tab behind a wait
+		/// Wired to the Loaded event of a text block. The first load disables the tab behind a wait
 		/// cursor until InitEngineStep2 finishes.
 		/// </summary>
 		private void ShareBurnerTab_Loaded(object sender, RoutedEventArgs e)
 		{
 			InitEngineStep1();
+			if (m_bLoadedBurnerStep2 == true) return;
 			SetupInitTimer();
 			SetupProgressTimer();
 			PopupWaitDialog();			
@@ -1225,10 +1230,10 @@ namespace ExportBurnerTabDll
 
 		private void InitEngineStep1()
 		{
+			BurnerEngine.m_ExportBurnerTab.InitProject();
 			// only init the step1 once since loaded is called again after each save
 			if(m_bLoadedBurnerStep2 == true) return;
 			
-			BurnerEngine.m_ExportBurnerTab.InitProject();
 			BurnerEngine.m_ExportBurnerTab.SetLangID(System.Threading.Thread.CurrentThread.CurrentUICulture.ThreeLetterWindowsLanguageName);
 			BurnerEngine.m_ExportBurnerTab.LoadThemes();
 			
@@ -1739,6 +1744,7 @@ namespace ExportBurnerTabDll
 
 		private void SetupProgressTimer()
 		{
+			m_progressTimer.Tick -= UpdateProgressTimer;
 			m_progressTimer.Tick += UpdateProgressTimer;
 			m_progressTimer.Interval = new System.TimeSpan(0, 0, 0, 0, 500);
 		}
@@ -1760,6 +1766,7 @@ namespace ExportBurnerTabDll
 				m_progressDialog = null;
 			}
 			m_progressDialog = new Dialog();
+			m_bWinHandSet = false;
 			m_progressDialog.Title = Properties.Resources.ShareBurnerTabBlockingProgressBarMessage;
 			// The dialog style must exist in the application resources. Otherwise the cast yields
 			// null, and no style is applied.
@@ -1938,7 +1945,7 @@ namespace ExportBurnerTabDll
 			// path leaves it stopped.
 			m_progressTimer.Stop();
 
-			// The progress dialog's window handle is passed to the engine once per tab instance.
+			// The progress dialog's window handle is passed to the engine once per progress dialog.
 			// The handle exists only after ShowDialog has shown the window, which is why this is
 			// done on the first tick and not in SetupBlockingProgressBar.
 			if (m_bWinHandSet == false)
