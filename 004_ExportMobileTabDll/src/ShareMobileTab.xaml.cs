@@ -201,8 +201,7 @@ namespace ExportMobileTabDll
             MethodInfo mi2 = t.GetMethod("CheckBeforeStartSave");
             if (mi2 != null)
             {
-                mi2.Invoke(o, null);
-                return true;
+                return Convert.ToBoolean(mi2.Invoke(o, null));
             }
             else
                 return false;
