@@ -427,12 +427,16 @@ namespace telviVel
         /// <summary>
         /// Attaches a rotate handle to a selected photo's thumbnail. If the container's thumbnail
         /// does not exist yet, the adorner is added when the item loads. ContainerFromItem returns
-        /// null for a virtualized item, and the cast result here is not checked.
+        /// null for a virtualized item, and such an item gets no adorner here.
         /// </summary>
         internal void AddRotateAdorner(VisualSource source)
         {
             m_listBoxAdornerLayer = AdornerLayer.GetAdornerLayer(listboxMainVisual);
             DragDropListBoxItem ddlbi = (DragDropListBoxItem)listboxMainVisual.ItemContainerGenerator.ContainerFromItem(source);
+            if (ddlbi == null)
+            {
+                return;
+            }
             Image thumbnail = ddlbi.Thumbnail;
             if (thumbnail == null)
             {
@@ -683,7 +687,7 @@ namespace telviVel
             {
                 DragDropListBoxItem ddlbi = (DragDropListBoxItem)listboxMainVisual.ItemContainerGenerator.ContainerFromItem(
                     listboxMainVisual.SelectedItems[listboxMainVisual.SelectedItems.Count - 1]);
-                if (ddlbi.IsKeyboardFocused && !listboxMainVisual.IsDraggingOrRubberBanding)
+                if (ddlbi != null && ddlbi.IsKeyboardFocused && !listboxMainVisual.IsDraggingOrRubberBanding)
                 {
                     if (_visualPopup != null && _visualPopup.IsOpen)
                     {
