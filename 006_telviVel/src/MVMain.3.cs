@@ -301,6 +301,7 @@ namespace telviVel
 				// the list is changed only after the animations have started.
 				Storyboard sbDel = (Storyboard)FindResource("storyboardDelVisualSource");
 				Storyboard sbDelLast = (Storyboard)FindResource("storyboardDelVisualSourceLast");
+				sbDelLast.Completed -= new EventHandler(delStoryBoard_Completed);
 				sbDelLast.Completed += new EventHandler(delStoryBoard_Completed);
 				// A new name scope drops the names registered by an earlier removal, so
 				// RegisterName below does not collide with them.
