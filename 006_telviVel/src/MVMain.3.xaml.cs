@@ -674,16 +674,26 @@ namespace telviVel
 
                 Button btnPlayMus = (Button)cpDataTemplate.FindName("btnPlayMus", cp);
                 // Inside the popup, play listens on Click rather than PreviewMouseUp.
+                btnPlayMus.Click -= new RoutedEventHandler(btnPlayMus_Click);
                 btnPlayMus.Click += new RoutedEventHandler(btnPlayMus_Click);
                 BoundedMediaTimelineSlider sldrMus = (BoundedMediaTimelineSlider)cpDataTemplate.FindName("sldrMus", cp);
+                sldrMus.StartThumbDragStarted -= new RoutedEventHandler(sldrMus_StartThumbDragStarted);
                 sldrMus.StartThumbDragStarted += new RoutedEventHandler(sldrMus_StartThumbDragStarted);
+                sldrMus.StartThumbDragDelta -= new RoutedEventHandler(sldrMus_StartThumbDragDeltaEvent);
                 sldrMus.StartThumbDragDelta += new RoutedEventHandler(sldrMus_StartThumbDragDeltaEvent);
+                sldrMus.StartThumbDragCompleted -= new RoutedEventHandler(sldrMus_StartThumbDragCompleted);
                 sldrMus.StartThumbDragCompleted += new RoutedEventHandler(sldrMus_StartThumbDragCompleted);
+                sldrMus.EndThumbDragStarted -= new RoutedEventHandler(sldrMus_EndThumbDragStarted);
                 sldrMus.EndThumbDragStarted += new RoutedEventHandler(sldrMus_EndThumbDragStarted);
+                sldrMus.EndThumbDragDelta -= new RoutedEventHandler(sldrMus_EndThumbDragDeltaEvent);
                 sldrMus.EndThumbDragDelta += new RoutedEventHandler(sldrMus_EndThumbDragDeltaEvent);
+                sldrMus.EndThumbDragCompleted -= new RoutedEventHandler(sldrMus_EndThumbDragCompleted);
                 sldrMus.EndThumbDragCompleted += new RoutedEventHandler(sldrMus_EndThumbDragCompleted);
+                sldrMus.StartThumbAutoToolTipContentDelegate -= new BoundedMediaTimelineSlider.AutoToolTipContentDelegate(sldrMus_StartThumbTooltipString);
                 sldrMus.StartThumbAutoToolTipContentDelegate += new BoundedMediaTimelineSlider.AutoToolTipContentDelegate(sldrMus_StartThumbTooltipString);
+                sldrMus.EndThumbAutoToolTipContentDelegate -= new BoundedMediaTimelineSlider.AutoToolTipContentDelegate(sldrMus_EndThumbTooltipString);
                 sldrMus.EndThumbAutoToolTipContentDelegate += new BoundedMediaTimelineSlider.AutoToolTipContentDelegate(sldrMus_EndThumbTooltipString);
+                sldrMus.SeekThumbDragCompleted -= new RoutedEventHandler(sldrMus_SeekThumbDragCompleted);
                 sldrMus.SeekThumbDragCompleted += new RoutedEventHandler(sldrMus_SeekThumbDragCompleted);
 
 
