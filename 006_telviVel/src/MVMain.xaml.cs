@@ -548,13 +548,20 @@ namespace telviVel
             string[] files = e.Data.GetData(System.Windows.DataFormats.FileDrop) as string[];
 
             if (files == null)
+            {
+                App.mvThumbManager.ResumeThumbGenerating();
                 return;
+            }
 
             if (files.GetLength(0) > 0 && IsPathFromCDRom(files[0]))
-            return; // Need to do nothing, folders from CD/DVD complicate DLL analysis job
+            {
+                App.mvThumbManager.ResumeThumbGenerating();
+                return; // Need to do nothing, folders from CD/DVD complicate DLL analysis job
+            }
 
             if (!AppendMediaInQueue(files))
             {
+                App.mvThumbManager.ResumeThumbGenerating();
                 return;
             }
 
