@@ -254,6 +254,7 @@ namespace telviVel
         {
             Utils.MVLOG("Closing photo dialog, current tab=" + CurrentTab.ToString("G"));
 
+            if (_bSelectedNotSaved)
             switch (CurrentTab)
             {
                 case PHOTO_DIALOG_TAB.MAGICSPOT:
