@@ -4158,6 +4158,7 @@ namespace telviVel
             bool hr = CheckAnalysisResult(out m_uFailedAnalysisMediaCount);
             if (hr)
             {
+              TimerStop();
               MakeTLForSave();
             }
             else

@@ -67,6 +67,24 @@ namespace telviVel.Tests
         }
 
         [Fact]
+        public void MakeForSaveThatFailsIsReportedOnce()
+        {
+            using (var e = new Engine())
+            {
+                // Music alone passes the analysis, and the make then finds no picture or video.
+                e.R.LoadMusSource(e.Wav("song.wav", 2), out int nMus, out _, out _, out _, out _, out _, out _, out _, out _, out _, out _);
+                e.Coord.AddMediaToCollection(nMus, out _);
+
+                e.R.OutputPath = Path.Combine(e.Dir, "movie.wmv");
+                e.R.MakeMV4Save();
+                e.TickUntilIdle();
+
+                Assert.Single(e.Raised, ENGINE_STATE.ERR_MAKE_FILE_NOTFOUND);
+                Assert.Equal(ENGINE_STATE.IDLE, e.R.EngineCurState);
+            }
+        }
+
+        [Fact]
         public void StylesAndGroupsLoadAtStartUp()
         {
             using (var e = new Engine())
