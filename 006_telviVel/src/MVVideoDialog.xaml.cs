@@ -1150,8 +1150,8 @@ namespace telviVel
             _splitTotal = (_curVideo.ShotBoundaryList == null ? 0 : _curVideo.ShotBoundaryList.Count);
             _splitIndex = 0;
             // After analysis triggered by a split, the analysis progress bar is still shown and is
-            // reused here. A new one is created only when none exists.
-            if (_blkProgBar == null)
+            // reused here. A new one is created only when none is shown.
+            if (_blkProgBar == null || !gridMain.Children.Contains(_blkProgBar))
             {
                 SetupBlockingProgressBar();
             }
@@ -1246,7 +1246,7 @@ namespace telviVel
             }
 
             // setup initial blocking UI
-            if (_blkProgBar == null)
+            if (_blkProgBar == null || !gridMain.Children.Contains(_blkProgBar))
             {
                 SetupBlockingProgressBar();
             }
@@ -1711,12 +1711,10 @@ namespace telviVel
                 {
                     // Highlights
                     App.mvEngine.GetHXInfoByIdx((uint)type, nIdx, out startValidIncChkBar, out endValidIncChkBar);
-                    // An entry overlaps when it contains the clip start, contains the clip end, or
-                    // lies wholly inside the clip. All bounds are inclusive. If nothing matches,
-                    // the offset stays 0.
-                    if ((_curVideo.StartTime >= startValidIncChkBar && _curVideo.StartTime <= endValidIncChkBar) ||
-                        (_curVideo.EndTime >= startValidIncChkBar && _curVideo.EndTime <= endValidIncChkBar) ||
-                        (_curVideo.StartTime <= startValidIncChkBar && _curVideo.EndTime >= endValidIncChkBar))
+                    // An entry counts when DrawBar would draw it: it overlaps the clip by more
+                    // than a single point. If nothing matches, the offset stays 0.
+                    if (startValidIncChkBar < endValidIncChkBar &&
+                        startValidIncChkBar < _curVideo.EndTime && endValidIncChkBar > _curVideo.StartTime)
                     {
                         nStartValidIncBarIdx = nIdx;
                         break;
@@ -1736,9 +1734,8 @@ namespace telviVel
                 {
                     // Highlights
                     App.mvEngine.GetHXInfoByIdx((uint)type, nIdx, out startValidExcChkBar, out endValidExcChkBar);
-                    if ((_curVideo.StartTime >= startValidExcChkBar && _curVideo.StartTime <= endValidExcChkBar) ||
-                        (_curVideo.EndTime >= startValidExcChkBar && _curVideo.EndTime <= endValidExcChkBar) ||
-                        (_curVideo.StartTime <= startValidExcChkBar && _curVideo.EndTime >= endValidExcChkBar))
+                    if (startValidExcChkBar < endValidExcChkBar &&
+                        startValidExcChkBar < _curVideo.EndTime && endValidExcChkBar > _curVideo.StartTime)
                     {
                         nStartValidExcBarIdx = nIdx;
                         break;
@@ -1759,9 +1756,8 @@ namespace telviVel
                 {
                     // Highlights
                     App.mvEngine.GetVideoCaption(nIdx, out strCaption, out startValidCaptChkBar, out endValidCaptChkBar);
-                    if ((_curVideo.StartTime >= startValidCaptChkBar && _curVideo.StartTime <= endValidCaptChkBar) ||
-                        (_curVideo.EndTime >= startValidCaptChkBar && _curVideo.EndTime <= endValidCaptChkBar) ||
-                        (_curVideo.StartTime <= startValidCaptChkBar && _curVideo.EndTime >= endValidCaptChkBar))
+                    if (startValidCaptChkBar < endValidCaptChkBar &&
+                        startValidCaptChkBar < _curVideo.EndTime && endValidCaptChkBar > _curVideo.StartTime)
                     {
                         nStartValidCaptBarIdx = nIdx;
                         break;
@@ -2682,7 +2678,7 @@ namespace telviVel
                 // the next update moves it again.
                 _previewState = PREVIEW_STATE.PLAYING;
                 // Don't update position if dragging
-                if (sldrPreview.Thumb.IsMouseCaptured || sldrPreview.IsSeeking)
+                if (IsPreviewDragSeeking())
                 {
                     sldrPreview.IsSeeking = false;
                 }
@@ -2853,7 +2849,7 @@ namespace telviVel
             // the video list. Set the focus explicitly.
             listboxVideoList.Focus();
             // _blkProgBar is not cleared here. The split path clears it itself, and
-            // SplitVideoByShots reuses a bar that is still set.
+            // SplitVideoByShots reuses a bar only while it is shown.
             gridMain.Children.Remove(_blkProgBar);
             _bBlocked = false;
         }
