@@ -538,6 +538,7 @@ namespace telviVel
                 byte[] pData = propertyItem.Value;
                 ms = new System.IO.MemoryStream(pData.Length);
                 ms.Write(pData, 0, pData.Length);
+                ms.Position = 0;
 
                 // A bitmap read from a stream needs that stream open while it is in use, so ms is
                 // only disposed in finally, after Save.
