@@ -304,8 +304,10 @@ namespace telviVel
         public void CleanAllUp()
         {
             // Clear raises Reset, which OnCollectionChanged skips, so TotalPicture and
-            // TotalDuration keep their values here.
+            // TotalDuration are reset here.
             this.Clear();
+            TotalPicture = 0;
+            TotalDuration = TimeSpan.Zero;
 
             // The field is public and may have been set to null.
             if(this.CachedClipFullPath != null)
