@@ -165,10 +165,12 @@ namespace telviVel
                 CloseVisualWatermarkGuide();
                 string[] sFileArray = m_openFileDlg.FileNames;
                 string folderPath = m_openFileDlg.FileName;
-                // For a disc path the method returns before m_bFileDialogOpened is reset and
-                // before thumbnail generation is resumed.
+                // For a disc path the method returns after m_bFileDialogOpened is reset and
+                // thumbnail generation is resumed.
                 if (IsPathFromCDRom(folderPath))
                 {
+                    m_bFileDialogOpened = false;
+                    App.mvThumbManager.ResumeThumbGenerating();
                     return;
                 }
                 folderPath = folderPath.Substring(0, folderPath.LastIndexOf("\\") + 1);
@@ -782,9 +784,13 @@ namespace telviVel
         
         private void SetupBlockingProgressBar(string sLabel)
         {
-            // Only the reference to an earlier bar is dropped. Its window is not closed here.
+            // An earlier bar's window is closed if still shown, and its reference is dropped.
             if (null != m_blkProgBar)
             {
+                if (_bProgressBarWinOn)
+                {
+                    m_blkProgBarWin.Close();
+                }
                 m_blkProgBar = null;
             }
             AllowDrop = false;
