@@ -179,12 +179,23 @@ namespace telviVel
 
                 if (ms.FilePath == _curStyle.ArtistMusic)
                 {
-                    li.IsEnabled = true;
-                    li.Loaded += new RoutedEventHandler(listboxArtistStyleMusic_Loaded);
+                    if (li != null)
+                    {
+                        li.IsEnabled = true;
+                        li.Loaded += new RoutedEventHandler(listboxArtistStyleMusic_Loaded);
+                    }
+                    else
+                    {
+                        // The track was just added, so it has no container yet: select it here.
+                        listboxMainMusic.SelectedItem = ms;
+                    }
                 }
                 else
                 {
-                    li.IsEnabled = !bSelected;
+                    if (li != null)
+                    {
+                        li.IsEnabled = !bSelected;
+                    }
                     string sTmpMsg = telviVel.Properties.Resources.MVMainMsgNotUseWithThisStyle;
                     if (bSelected)
                     {
