@@ -228,17 +228,15 @@ namespace ExportBurnerTabDll
 					{
 						//The "include source" option is preset
 						//open source choose window to let user select the source to save
-						ulong talmedorSize = BurnerEngine.m_ExportBurnerTab.GetTotalSourceSize();
-						// The name is the reverse of the content here: smallFreeSpace is the size
-						// without sources, that is the output estimate alone, and talmedorSize is
-						// the source total.
-						ulong smallFreeSpace = totalFileSize - talmedorSize;			
-						Toolbox.Utils.MVLOG("Source size = " + talmedorSize);
-						Toolbox.Utils.MVLOG("talmedor size = " + smallFreeSpace);
+						ulong sourceSize = BurnerEngine.m_ExportBurnerTab.GetTotalSourceSize();
+						// The size without sources, that is the output estimate alone.
+						ulong talmedorSize = totalFileSize - sourceSize;			
+						Toolbox.Utils.MVLOG("Source size = " + sourceSize);
+						Toolbox.Utils.MVLOG("talmedor size = " + talmedorSize);
 
 						// If the output alone fits, the user can drop sources in ChooseSourceWin.
 						// If even the output alone is too big, only the message box is shown.
-						if (mediaCapacity >= smallFreeSpace)
+						if (mediaCapacity >= talmedorSize)
 						{
 							Toolbox.Utils.MVLOG("Open Choose Source Win");
 							ChooseSourceWin chooseSourceWin = new ChooseSourceWin();
