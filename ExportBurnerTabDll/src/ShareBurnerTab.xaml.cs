@@ -1871,12 +1871,12 @@ namespace ExportBurnerTabDll
 				m_progressTimer.Stop();
 
 				// the temp files are kept only in the debug burn-from-disk or direct MPEG modes
-				bool bNeedKeep = true;
+				bool bNeedDelete = true;
 				if(File.Exists(BURN_FROMHDD) || File.Exists(BURN_DIRECTMPEG))
 				{
-					bNeedKeep = false;
+					bNeedDelete = false;
 				}
-				if (bNeedKeep)
+				if (bNeedDelete)
 				{
 					BurnerEngine.m_ExportBurnerTab.DeleteSaveFolder();
 				}
@@ -2212,8 +2212,8 @@ namespace ExportBurnerTabDll
 
 		private UInt32 ConvertColorValueToInt(Brush FontColor)
 		{
-			SolidColorBrush redBrush = (SolidColorBrush)FontColor;
-			System.Windows.Media.Color color = redBrush.Color;
+			SolidColorBrush solidBrush = (SolidColorBrush)FontColor;
+			System.Windows.Media.Color color = solidBrush.Color;
 			byte nColorR = color.R;
 			byte nColorG = color.G;
 			byte nColorB = color.B;
