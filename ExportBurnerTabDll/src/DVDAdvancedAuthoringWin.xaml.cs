@@ -789,20 +789,20 @@ namespace ExportBurnerTabDll
 
         private void DVDLable2_SizeChanged(object sender, RoutedEventArgs e)
         {
-            double xMargin;
-            double yMargin;
+            double leftMargin;
+            double rightMargin;
             // When the column is wider than the label, both side margins are zero. Otherwise the
             // margins are half of a difference that is zero or less, so they come out negative or
             // zero, which shifts the label evenly to both sides.
             if (this.GridDVDFrames.ColumnDefinitions[1].ActualWidth > this.DVDLabel2.ActualWidth)
             {
-                xMargin = 0;
-                yMargin = 0;
+                leftMargin = 0;
+                rightMargin = 0;
             }
             else
             {
-                xMargin = (this.GridDVDFrames.ColumnDefinitions[1].ActualWidth - this.DVDLabel2.ActualWidth) / 2;
-                yMargin = (this.GridDVDFrames.ColumnDefinitions[1].ActualWidth - this.DVDLabel2.ActualWidth) / 2;
+                leftMargin = (this.GridDVDFrames.ColumnDefinitions[1].ActualWidth - this.DVDLabel2.ActualWidth) / 2;
+                rightMargin = (this.GridDVDFrames.ColumnDefinitions[1].ActualWidth - this.DVDLabel2.ActualWidth) / 2;
             }
 
             // The label sits one frame height below the top of the cell, just under the thumbnail.
@@ -815,24 +815,24 @@ namespace ExportBurnerTabDll
             else
                 bottomMargin = this.GridDVDFrames.RowDefinitions[0].ActualHeight - this.DVDLabel2.ActualHeight - this.defaultThemeFrameHeight;
 
-            this.DVDLabel2.Margin = new Thickness(xMargin, topMargin, yMargin, bottomMargin);
+            this.DVDLabel2.Margin = new Thickness(leftMargin, topMargin, rightMargin, bottomMargin);
             ClipDVDLabel2();
         }
 
         private void DVDLable1_SizeChanged(object sender, RoutedEventArgs e)
         {
-            double xMargin;
-            double yMargin;
+            double leftMargin;
+            double rightMargin;
 
             if (this.GridDVDFrames.ColumnDefinitions[0].ActualWidth > this.DVDLabel1.ActualWidth)
             {
-                xMargin = 0;
-                yMargin = 0;
+                leftMargin = 0;
+                rightMargin = 0;
             }
             else
             {
-                xMargin = (this.GridDVDFrames.ColumnDefinitions[0].ActualWidth - this.DVDLabel1.ActualWidth) / 2;
-                yMargin = (this.GridDVDFrames.ColumnDefinitions[0].ActualWidth - this.DVDLabel1.ActualWidth) / 2;
+                leftMargin = (this.GridDVDFrames.ColumnDefinitions[0].ActualWidth - this.DVDLabel1.ActualWidth) / 2;
+                rightMargin = (this.GridDVDFrames.ColumnDefinitions[0].ActualWidth - this.DVDLabel1.ActualWidth) / 2;
             }
 
             double topMargin = this.defaultThemeFrameHeight;
@@ -842,24 +842,24 @@ namespace ExportBurnerTabDll
             else
                 bottomMargin = this.GridDVDFrames.RowDefinitions[0].ActualHeight - this.DVDLabel1.ActualHeight - this.defaultThemeFrameHeight;
 
-            this.DVDLabel1.Margin = new Thickness(xMargin, topMargin, yMargin, bottomMargin);
+            this.DVDLabel1.Margin = new Thickness(leftMargin, topMargin, rightMargin, bottomMargin);
             ClipDVDLabel1();
         }
 
         private void DVDLable3_SizeChanged(object sender, RoutedEventArgs e)
         {
-            double xMargin;
-            double yMargin;
+            double leftMargin;
+            double rightMargin;
 
             if (this.GridDVDFrames.ColumnDefinitions[0].ActualWidth > this.DVDLabel3.ActualWidth)
             {
-                xMargin = 0;
-                yMargin = 0;
+                leftMargin = 0;
+                rightMargin = 0;
             }
             else
             {
-                xMargin = (this.GridDVDFrames.ColumnDefinitions[0].ActualWidth - this.DVDLabel3.ActualWidth) / 2;
-                yMargin = (this.GridDVDFrames.ColumnDefinitions[0].ActualWidth - this.DVDLabel3.ActualWidth) / 2;
+                leftMargin = (this.GridDVDFrames.ColumnDefinitions[0].ActualWidth - this.DVDLabel3.ActualWidth) / 2;
+                rightMargin = (this.GridDVDFrames.ColumnDefinitions[0].ActualWidth - this.DVDLabel3.ActualWidth) / 2;
             }
 
             // The bottom-row labels are also pushed down by 57.2, the fixed height of the first
@@ -872,24 +872,24 @@ namespace ExportBurnerTabDll
             else
                 bottomMargin = this.GridDVDFrames.RowDefinitions[0].ActualHeight - this.DVDLabel3.ActualHeight - this.defaultThemeFrameHeight - 57.2;
 
-            this.DVDLabel3.Margin = new Thickness(xMargin, topMargin, yMargin, bottomMargin);
+            this.DVDLabel3.Margin = new Thickness(leftMargin, topMargin, rightMargin, bottomMargin);
             ClipDVDLabel3();
         }
 
         private void DVDLable4_SizeChanged(object sender, RoutedEventArgs e)
         {
-            double xMargin;
-            double yMargin;
+            double leftMargin;
+            double rightMargin;
 
             if (this.GridDVDFrames.ColumnDefinitions[1].ActualWidth > this.DVDLabel4.ActualWidth)
             {
-                xMargin = 0;
-                yMargin = 0;
+                leftMargin = 0;
+                rightMargin = 0;
             }
             else
             {
-                xMargin = (this.GridDVDFrames.ColumnDefinitions[1].ActualWidth - this.DVDLabel4.ActualWidth) / 2;
-                yMargin = (this.GridDVDFrames.ColumnDefinitions[1].ActualWidth - this.DVDLabel4.ActualWidth) / 2;
+                leftMargin = (this.GridDVDFrames.ColumnDefinitions[1].ActualWidth - this.DVDLabel4.ActualWidth) / 2;
+                rightMargin = (this.GridDVDFrames.ColumnDefinitions[1].ActualWidth - this.DVDLabel4.ActualWidth) / 2;
             }
 
             double topMargin = this.defaultThemeFrameHeight + 57.2;
@@ -900,7 +900,7 @@ namespace ExportBurnerTabDll
             else
                 bottomMargin = this.GridDVDFrames.RowDefinitions[0].ActualHeight - this.DVDLabel4.ActualHeight - this.defaultThemeFrameHeight - 57.2;
 
-            this.DVDLabel4.Margin = new Thickness(xMargin, topMargin, yMargin, bottomMargin);
+            this.DVDLabel4.Margin = new Thickness(leftMargin, topMargin, rightMargin, bottomMargin);
             ClipDVDLabel4();
         }
 
@@ -953,15 +953,15 @@ namespace ExportBurnerTabDll
             // The transform goes from the preview grid into the label, so the point is the preview
             // grid's origin in label coordinates. The clip therefore stops the label from drawing
             // outside the preview screen.
-            GeneralTransform childToParentTransform = this.GridPreviewScreen.TransformToDescendant(this.DVDLabel1);
-            Point topLeftInParent = childToParentTransform.Transform(new Point(0, 0));
+            GeneralTransform parentToChildTransform = this.GridPreviewScreen.TransformToDescendant(this.DVDLabel1);
+            Point topLeftInChild = parentToChildTransform.Transform(new Point(0, 0));
 
             double rightMargin = this.GridPreviewScreen.Margin.Right;
             // The clip size is taken from the actual size, so before layout it is zero; the
             // ContentRendered handler clips again once the window has rendered.
             Size newSize = new Size(this.GridPreviewScreen.ActualWidth - rightMargin, this.GridPreviewScreen.ActualHeight);
 
-            RectangleGeometry rectGeo = new RectangleGeometry(new Rect(topLeftInParent, newSize));
+            RectangleGeometry rectGeo = new RectangleGeometry(new Rect(topLeftInChild, newSize));
             DVDLabel1.Clip = (System.Windows.Media.Geometry)rectGeo;// this clips the label
         }
 
@@ -970,13 +970,13 @@ namespace ExportBurnerTabDll
         /// </summary>
         private void ClipDVDLabel2()
         {
-            GeneralTransform childToParentTransform = this.GridPreviewScreen.TransformToDescendant(this.DVDLabel2);
-            Point topLeftInParent = childToParentTransform.Transform(new Point(0, 0));
+            GeneralTransform parentToChildTransform = this.GridPreviewScreen.TransformToDescendant(this.DVDLabel2);
+            Point topLeftInChild = parentToChildTransform.Transform(new Point(0, 0));
 
             double rightMargin = this.GridPreviewScreen.Margin.Right;
             Size newSize = new Size(this.GridPreviewScreen.ActualWidth - rightMargin, this.GridPreviewScreen.ActualHeight);
 
-            RectangleGeometry rectGeo = new RectangleGeometry(new Rect(topLeftInParent, newSize));
+            RectangleGeometry rectGeo = new RectangleGeometry(new Rect(topLeftInChild, newSize));
             DVDLabel2.Clip = (System.Windows.Media.Geometry)rectGeo;// this clips the label
         }
 
@@ -985,13 +985,13 @@ namespace ExportBurnerTabDll
         /// </summary>
         private void ClipDVDLabel3()
         {
-            GeneralTransform childToParentTransform = this.GridPreviewScreen.TransformToDescendant(this.DVDLabel3);
-            Point topLeftInParent = childToParentTransform.Transform(new Point(0, 0));
+            GeneralTransform parentToChildTransform = this.GridPreviewScreen.TransformToDescendant(this.DVDLabel3);
+            Point topLeftInChild = parentToChildTransform.Transform(new Point(0, 0));
 
             double rightMargin = this.GridPreviewScreen.Margin.Right;
             Size newSize = new Size(this.GridPreviewScreen.ActualWidth - rightMargin, this.GridPreviewScreen.ActualHeight);
 
-            RectangleGeometry rectGeo = new RectangleGeometry(new Rect(topLeftInParent, newSize));
+            RectangleGeometry rectGeo = new RectangleGeometry(new Rect(topLeftInChild, newSize));
             DVDLabel3.Clip = (System.Windows.Media.Geometry)rectGeo;// this clips the label
         }
 
@@ -1000,13 +1000,13 @@ namespace ExportBurnerTabDll
         /// </summary>
         private void ClipDVDLabel4()
         {
-            GeneralTransform childToParentTransform = this.GridPreviewScreen.TransformToDescendant(this.DVDLabel4);
-            Point topLeftInParent = childToParentTransform.Transform(new Point(0, 0));
+            GeneralTransform parentToChildTransform = this.GridPreviewScreen.TransformToDescendant(this.DVDLabel4);
+            Point topLeftInChild = parentToChildTransform.Transform(new Point(0, 0));
 
             double rightMargin = this.GridPreviewScreen.Margin.Right;
             Size newSize = new Size(this.GridPreviewScreen.ActualWidth - rightMargin, this.GridPreviewScreen.ActualHeight);
 
-            RectangleGeometry rectGeo = new RectangleGeometry(new Rect(topLeftInParent, newSize));
+            RectangleGeometry rectGeo = new RectangleGeometry(new Rect(topLeftInChild, newSize));
             DVDLabel4.Clip = (System.Windows.Media.Geometry)rectGeo;// this clips the label
         }
 
