@@ -114,12 +114,12 @@ namespace ExportBurnerTabDll
         {
             // get the number of the themes in DVD
             int numOfFrames = 0;
-            ((ExportBurnerTabLib.IDualMVExportBurnerTab)BurnerEngine.m_ExportBurnerTab).GetThemesFrameCount(ref numOfFrames);
+            BurnerEngine.m_ExportBurnerTab.GetThemesFrameCount(ref numOfFrames);
 
             for (int i = 0; i < numOfFrames; i++)
             {
                 String themeFramename = "";
-                ((ExportBurnerTabLib.IDualMVExportBurnerTab)BurnerEngine.m_ExportBurnerTab).GetThemeFrameNameAt(i, ref themeFramename);
+                BurnerEngine.m_ExportBurnerTab.GetThemeFrameNameAt(i, ref themeFramename);
                 this.ComboFrameStyle.Items.Add(themeFramename);
             }
         }
@@ -165,7 +165,7 @@ namespace ExportBurnerTabDll
 
             // The default preview path is stored so that later steps can tell a custom background
             // from the default one and return to it with Delete.
-            this.sPreviewDefaultPath = ((ExportBurnerTabLib.IDualMVExportBurnerTab)BurnerEngine.m_ExportBurnerTab).GetThemePreviewFilePath(intDefaultThemeIndex);
+            this.sPreviewDefaultPath = BurnerEngine.m_ExportBurnerTab.GetThemePreviewFilePath(intDefaultThemeIndex);
             this.TxtBoxBackgroundPath.Text = this.sPreviewDefaultPath;
             Visualsrc.ThumbPath = this.sPreviewDefaultPath;
             ImgThemePreview.DataContext = Visualsrc;
@@ -333,7 +333,7 @@ namespace ExportBurnerTabDll
                 return;
             }
 
-            int intThemeLayout = ((ExportBurnerTabLib.IDualMVExportBurnerTab)BurnerEngine.m_ExportBurnerTab).GetThemeLayout();
+            int intThemeLayout = BurnerEngine.m_ExportBurnerTab.GetThemeLayout();
             switch (intThemeLayout)
             {
                 case 0: //align left
@@ -351,7 +351,7 @@ namespace ExportBurnerTabDll
             }
 
             String themeFrameThumbFolder = "";
-            ((ExportBurnerTabLib.IDualMVExportBurnerTab)BurnerEngine.m_ExportBurnerTab).GetThemeFrameThumbFolder(ref themeFrameThumbFolder);
+            BurnerEngine.m_ExportBurnerTab.GetThemeFrameThumbFolder(ref themeFrameThumbFolder);
             DirectoryInfo themefrmThumbFolder = new DirectoryInfo(themeFrameThumbFolder);
             if (!themefrmThumbFolder.Exists)
             {
@@ -366,7 +366,7 @@ namespace ExportBurnerTabDll
 
             //get the theme frame information
             String themeFrameImage = "";
-            ((ExportBurnerTabLib.IDualMVExportBurnerTab)BurnerEngine.m_ExportBurnerTab).GetThemeFrameDisplayFileAt(intSelectedFrameStyle, ref themeFrameImage);
+            BurnerEngine.m_ExportBurnerTab.GetThemeFrameDisplayFileAt(intSelectedFrameStyle, ref themeFrameImage);
 
             //theme frame image doesn't exists
             if ((themeFrameImage == null) || (themeFrameImage.Trim() == ""))
@@ -565,7 +565,7 @@ namespace ExportBurnerTabDll
 
                 // unsupported background file -> do nothing
                 bool bSupportedFile = false;
-                ((ExportBurnerTabLib.IDualMVExportBurnerTab)BurnerEngine.m_ExportBurnerTab).IsImageFile(filePath, out bSupportedFile);
+                BurnerEngine.m_ExportBurnerTab.IsImageFile(filePath, out bSupportedFile);
 
                 if (false == bSupportedFile)
                 {
@@ -710,7 +710,7 @@ namespace ExportBurnerTabDll
 
             // The alignment is always sent as 1, replacing any alignment that was passed in.
             parent.SetTitleFont(strFontName, this.txtBoxDiscTitle.FontFamily.ToString(),
-                                    (uint)ConvertColorValueToInt(this.txtBoxDiscTitle.Foreground),
+                                    ConvertColorValueToInt(this.txtBoxDiscTitle.Foreground),
                                     (int)this.txtBoxDiscTitle.FontSize,
                                     bStyle, intWeight, 1);
         }
@@ -782,7 +782,7 @@ namespace ExportBurnerTabDll
             }
 
             parent.SetLabelFont(strFontName, this.txtBox.FontFamily.ToString(),
-                                    (uint)ConvertColorValueToInt(this.txtBox.Foreground),
+                                    ConvertColorValueToInt(this.txtBox.Foreground),
                                     (int)this.txtBox.FontSize,
                                     bStyle, intWeight, 1);
         }
@@ -962,7 +962,7 @@ namespace ExportBurnerTabDll
             Size newSize = new Size(this.GridPreviewScreen.ActualWidth - rightMargin, this.GridPreviewScreen.ActualHeight);
 
             RectangleGeometry rectGeo = new RectangleGeometry(new Rect(topLeftInChild, newSize));
-            DVDLabel1.Clip = (System.Windows.Media.Geometry)rectGeo;// this clips the label
+            DVDLabel1.Clip = rectGeo;// this clips the label
         }
 
         /// <summary>
@@ -977,7 +977,7 @@ namespace ExportBurnerTabDll
             Size newSize = new Size(this.GridPreviewScreen.ActualWidth - rightMargin, this.GridPreviewScreen.ActualHeight);
 
             RectangleGeometry rectGeo = new RectangleGeometry(new Rect(topLeftInChild, newSize));
-            DVDLabel2.Clip = (System.Windows.Media.Geometry)rectGeo;// this clips the label
+            DVDLabel2.Clip = rectGeo;// this clips the label
         }
 
         /// <summary>
@@ -992,7 +992,7 @@ namespace ExportBurnerTabDll
             Size newSize = new Size(this.GridPreviewScreen.ActualWidth - rightMargin, this.GridPreviewScreen.ActualHeight);
 
             RectangleGeometry rectGeo = new RectangleGeometry(new Rect(topLeftInChild, newSize));
-            DVDLabel3.Clip = (System.Windows.Media.Geometry)rectGeo;// this clips the label
+            DVDLabel3.Clip = rectGeo;// this clips the label
         }
 
         /// <summary>
@@ -1007,7 +1007,7 @@ namespace ExportBurnerTabDll
             Size newSize = new Size(this.GridPreviewScreen.ActualWidth - rightMargin, this.GridPreviewScreen.ActualHeight);
 
             RectangleGeometry rectGeo = new RectangleGeometry(new Rect(topLeftInChild, newSize));
-            DVDLabel4.Clip = (System.Windows.Media.Geometry)rectGeo;// this clips the label
+            DVDLabel4.Clip = rectGeo;// this clips the label
         }
 
         /// <summary>
