@@ -336,13 +336,13 @@ namespace ExportBurnerTabDll
             int intThemeLayout = BurnerEngine.m_ExportBurnerTab.GetThemeLayout();
             switch (intThemeLayout)
             {
-                case 0: //align left
+                case (int)ExportBurnerTabLib._MVBURNER_THEME_LAYOUT.MVBURNER_THEME_LAYOUT_LEFT_ANCHOR:
                     this.GridDVDFrames.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
                     break;
-                case 1: //align Center
+                case (int)ExportBurnerTabLib._MVBURNER_THEME_LAYOUT.MVBURNER_THEME_LAYOUT_CENTER:
                     this.GridDVDFrames.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
                     break;
-                case 2: //align right
+                case (int)ExportBurnerTabLib._MVBURNER_THEME_LAYOUT.MVBURNER_THEME_LAYOUT_RIGHT_ANCHOR:
                     this.GridDVDFrames.HorizontalAlignment = System.Windows.HorizontalAlignment.Right;
                     break;
                 default:
