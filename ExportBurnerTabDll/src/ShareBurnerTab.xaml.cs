@@ -348,10 +348,9 @@ namespace ExportBurnerTabDll
 							{
 								bFoundBurnFolder = true;
 								m_sSaveFolder = tmpInfo.RootDirectory.ToString();
-								ulong PartitionFreeSpace = (ulong)tmpInfo.AvailableFreeSpace;
 							
 								Toolbox.Utils.MVLOG("Drive " + m_sSaveFolder + " used for saving burning temp files");
-								Toolbox.Utils.MVLOG("Free space on drive is " + PartitionFreeSpace);
+								Toolbox.Utils.MVLOG("Free space on drive is " + tmpInfo.AvailableFreeSpace);
 
 								// SetNewFolderToEngine deletes the previous temp folder and
 								// creates a new timestamped subfolder under this root. A failure
@@ -970,8 +969,7 @@ namespace ExportBurnerTabDll
 		private void UpdateSpaceInfoDuration()
 		{
 			UInt32 nVideoSec = (UInt32)(BurnerEngine.m_ExportBurnerTab.GetTotalTalmedorDuration());
-			string strDuration = SecondsToTimeStr(nVideoSec);
-			TxtSpaceInfoDuration.Text = strDuration;
+			TxtSpaceInfoDuration.Text = SecondsToTimeStr(nVideoSec);
 		}
 
 		/// <summary>
@@ -1680,7 +1678,7 @@ namespace ExportBurnerTabDll
 			
 			if(uVideoSeconds >= 60)
 			{
-				uMinute = (uint)(uVideoSeconds/60);
+				uMinute = uVideoSeconds/60;
 			}
 			uTemp = uMinute*60;			
 			uVideoSeconds = uVideoSeconds - uTemp;
@@ -2018,8 +2016,7 @@ namespace ExportBurnerTabDll
 				{
 					//burning not completed yet						
 					m_isBurnTerminated = false;
-					double d_progPercent = BurnerEngine.m_ExportBurnerTab.GetOverallProgressPercentage();			
-					m_dProgressPercent = d_progPercent;
+					m_dProgressPercent = BurnerEngine.m_ExportBurnerTab.GetOverallProgressPercentage();
 
 					//disable close button and cancel button at media eject stage, otherwise will crash
 					ExportBurnerTabLib._MVBURNER_BURN_MESSAGE mgKind;
@@ -2255,7 +2252,6 @@ namespace ExportBurnerTabDll
 		{
 			GeneralTransform relativePos = GridPreviewScreen.TransformToDescendant(DVDLabel1);
 			Point topLeftPoint = relativePos.Transform(new Point(0,0));
-			double marginHorizontal = (GridFrames.ColumnDefinitions[1].ActualWidth - defaultThemeFrameHeight*4/3) / 2;
 			double marginRight = GridPreviewScreen.Margin.Right;
 			Size labelSize = new Size(GridPreviewScreen.ActualWidth - marginRight, GridPreviewScreen.ActualHeight);
 			RectangleGeometry clip = new RectangleGeometry(new Rect(topLeftPoint, labelSize));
@@ -2266,8 +2262,6 @@ namespace ExportBurnerTabDll
 		{
 			GeneralTransform relativePos = GridPreviewScreen.TransformToDescendant(DVDLabel2);
 			Point topLeftPoint = relativePos.Transform(new Point(0,0));
-			double marginHorizontal = (GridFrames.ColumnDefinitions[1].ActualWidth
-								- defaultThemeFrameHeight*4/3 ) / 2;
 			double marginRight = GridPreviewScreen.Margin.Right;
 			Size labelSize = new Size(GridPreviewScreen.ActualWidth - marginRight, GridPreviewScreen.ActualHeight);
 			RectangleGeometry clip = new RectangleGeometry(new Rect(topLeftPoint, labelSize));
@@ -2278,7 +2272,6 @@ namespace ExportBurnerTabDll
 		{
 			GeneralTransform relativePos = GridPreviewScreen.TransformToDescendant(DVDLabel3);
 			Point topLeftPoint = relativePos.Transform(new Point(0,0));
-			double marginHorizontal = (GridFrames.ColumnDefinitions[1].ActualWidth - defaultThemeFrameHeight*4/3) / 2;
 			double marginRight = GridPreviewScreen.Margin.Right;
 			Size labelSize = new Size(GridPreviewScreen.ActualWidth - marginRight, GridPreviewScreen.ActualHeight);
 			RectangleGeometry clip = new RectangleGeometry(new Rect(topLeftPoint, labelSize));
@@ -2289,7 +2282,6 @@ namespace ExportBurnerTabDll
 		{
 			GeneralTransform relativePos = GridPreviewScreen.TransformToDescendant(DVDLabel4);
 			Point topLeftPoint = relativePos.Transform(new Point(0,0));
-			double marginHorizontal = (GridFrames.ColumnDefinitions[1].ActualWidth - defaultThemeFrameHeight*4/3) / 2;
 			double marginRight = GridPreviewScreen.Margin.Right;
 			Size labelSize = new Size(GridPreviewScreen.ActualWidth - marginRight, GridPreviewScreen.ActualHeight);
 			RectangleGeometry clip = new RectangleGeometry(new Rect(topLeftPoint, labelSize));
