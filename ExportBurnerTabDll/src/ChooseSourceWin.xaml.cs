@@ -66,7 +66,7 @@ namespace ExportBurnerTabDll
             if (nMediaCapacity >= 1073741824)
             {
                 // Example: 4700000000 bytes gives about 4.377, shown as "4.4 GB" with one decimal.
-                double dGBMediaCapacity = (double)(nMediaCapacity / 1073741824.0);
+                double dGBMediaCapacity = nMediaCapacity / 1073741824.0;
                 string strMediaCapacity = String.Format("{0:0.0}", dGBMediaCapacity);
 
                 strMediaCapacity += " GB";
