@@ -566,7 +566,6 @@ namespace ExportMobileTabDll
 
         private void usrCtrl_SettingsUpdated(object sender, EventArgs e)
         {
-            AddonUserControl usrCtrl = (AddonUserControl)sender;
             UpdateEstSize();
         }
 
@@ -692,7 +691,7 @@ namespace ExportMobileTabDll
                 {
                     // The access-denied message needs an owning Dialog ancestor. Without one, the
                     // selection is just ignored with no message.
-                    Dialog d = VisualTreeWalker.FindVisualParent<Dialog>((DependencyObject)this);
+                    Dialog d = VisualTreeWalker.FindVisualParent<Dialog>(this);
                     if (d != null)
                     {
                         MessageBox.Show(d, Properties.Resources.ExportMobileFolderAccessDeniedMsg, m_sProductName);
@@ -755,7 +754,7 @@ namespace ExportMobileTabDll
             // truncated.
             if (nMediaCapacity >= 1073741824)
             {
-                double d = (double)(nMediaCapacity) / 1073741824.0;
+                double d = nMediaCapacity / 1073741824.0;
                 string s = String.Format("{0:0.0}", d);
                 s = s + Properties.Resources.ExportMobileTabDllTotalTextGB;
                 return s;
@@ -764,7 +763,7 @@ namespace ExportMobileTabDll
             {
                 // Integer division truncates, so 1572864 bytes shows as 1 MB. Below 1048576 bytes,
                 // the fixed text "0 MB" is shown.
-                int n = (int)Convert.ToInt32(nMediaCapacity / 1048576);
+                int n = Convert.ToInt32(nMediaCapacity / 1048576);
                 String s = n.ToString(m_NumberFormatInfo);
                 s = s + Properties.Resources.ExportMobileTabDllTotalTextMB;
                 return s;
