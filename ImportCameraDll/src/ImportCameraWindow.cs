@@ -174,9 +174,8 @@ namespace ImportCameraDll
                 cboDeviceList.Items.Add(cbItem);
             }
 
-            string strItemName = Properties.Resources.ImportCameraDllcboxitem2Content;
             ComboBoxItem cbSelect = new ComboBoxItem();
-            cbSelect.Content = strItemName;
+            cbSelect.Content = Properties.Resources.ImportCameraDllcboxitem2Content;
             // The placeholder is always appended last, and OnOK relies on that position.
             cboDeviceList.Items.Add(cbSelect);
 
@@ -287,8 +286,7 @@ namespace ImportCameraDll
             }
             if (dlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                string sFolder = dlg.SelectedPath;
-                txtSaveFolder.Text = sFolder;
+                txtSaveFolder.Text = dlg.SelectedPath;
             }
         }
 
