@@ -114,12 +114,12 @@ namespace ExportBurnerTabDll
         {
             // get the number of the themes in DVD
             int numOfFrames = 0;
-            ((ExportBurnerTabLib.IDualMVExportBurnerTab)BurnerEngine.m_ExportBurnerTab).GetThemesFrameCount(ref numOfFrames);
+            BurnerEngine.m_ExportBurnerTab.GetThemesFrameCount(ref numOfFrames);
 
             for (int i = 0; i < numOfFrames; i++)
             {
                 String themeFramename = "";
-                ((ExportBurnerTabLib.IDualMVExportBurnerTab)BurnerEngine.m_ExportBurnerTab).GetThemeFrameNameAt(i, ref themeFramename);
+                BurnerEngine.m_ExportBurnerTab.GetThemeFrameNameAt(i, ref themeFramename);
                 this.ComboFrameStyle.Items.Add(themeFramename);
             }
         }
@@ -165,7 +165,7 @@ namespace ExportBurnerTabDll
 
             // The default preview path is stored so that later steps can tell a custom background
             // from the default one and return to it with Delete.
-            this.sPreviewDefaultPath = ((ExportBurnerTabLib.IDualMVExportBurnerTab)BurnerEngine.m_ExportBurnerTab).GetThemePreviewFilePath(intDefaultThemeIndex);
+            this.sPreviewDefaultPath = BurnerEngine.m_ExportBurnerTab.GetThemePreviewFilePath(intDefaultThemeIndex);
             this.TxtBoxBackgroundPath.Text = this.sPreviewDefaultPath;
             Visualsrc.ThumbPath = this.sPreviewDefaultPath;
             ImgThemePreview.DataContext = Visualsrc;
@@ -333,16 +333,16 @@ namespace ExportBurnerTabDll
                 return;
             }
 
-            int intThemeLayout = ((ExportBurnerTabLib.IDualMVExportBurnerTab)BurnerEngine.m_ExportBurnerTab).GetThemeLayout();
+            int intThemeLayout = BurnerEngine.m_ExportBurnerTab.GetThemeLayout();
             switch (intThemeLayout)
             {
-                case 0: //align left
+                case (int)ExportBurnerTabLib._MVBURNER_THEME_LAYOUT.MVBURNER_THEME_LAYOUT_LEFT_ANCHOR:
                     this.GridDVDFrames.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
                     break;
-                case 1: //align Center
+                case (int)ExportBurnerTabLib._MVBURNER_THEME_LAYOUT.MVBURNER_THEME_LAYOUT_CENTER:
                     this.GridDVDFrames.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
                     break;
-                case 2: //align right
+                case (int)ExportBurnerTabLib._MVBURNER_THEME_LAYOUT.MVBURNER_THEME_LAYOUT_RIGHT_ANCHOR:
                     this.GridDVDFrames.HorizontalAlignment = System.Windows.HorizontalAlignment.Right;
                     break;
                 default:
@@ -351,7 +351,7 @@ namespace ExportBurnerTabDll
             }
 
             String themeFrameThumbFolder = "";
-            ((ExportBurnerTabLib.IDualMVExportBurnerTab)BurnerEngine.m_ExportBurnerTab).GetThemeFrameThumbFolder(ref themeFrameThumbFolder);
+            BurnerEngine.m_ExportBurnerTab.GetThemeFrameThumbFolder(ref themeFrameThumbFolder);
             DirectoryInfo themefrmThumbFolder = new DirectoryInfo(themeFrameThumbFolder);
             if (!themefrmThumbFolder.Exists)
             {
@@ -366,7 +366,7 @@ namespace ExportBurnerTabDll
 
             //get the theme frame information
             String themeFrameImage = "";
-            ((ExportBurnerTabLib.IDualMVExportBurnerTab)BurnerEngine.m_ExportBurnerTab).GetThemeFrameDisplayFileAt(intSelectedFrameStyle, ref themeFrameImage);
+            BurnerEngine.m_ExportBurnerTab.GetThemeFrameDisplayFileAt(intSelectedFrameStyle, ref themeFrameImage);
 
             //theme frame image doesn't exists
             if ((themeFrameImage == null) || (themeFrameImage.Trim() == ""))
@@ -565,7 +565,7 @@ namespace ExportBurnerTabDll
 
                 // unsupported background file -> do nothing
                 bool bSupportedFile = false;
-                ((ExportBurnerTabLib.IDualMVExportBurnerTab)BurnerEngine.m_ExportBurnerTab).IsImageFile(filePath, out bSupportedFile);
+                BurnerEngine.m_ExportBurnerTab.IsImageFile(filePath, out bSupportedFile);
 
                 if (false == bSupportedFile)
                 {
@@ -710,7 +710,7 @@ namespace ExportBurnerTabDll
 
             // The alignment is always sent as 1, replacing any alignment that was passed in.
             parent.SetTitleFont(strFontName, this.txtBoxDiscTitle.FontFamily.ToString(),
-                                    (uint)ConvertColorValueToInt(this.txtBoxDiscTitle.Foreground),
+                                    ConvertColorValueToInt(this.txtBoxDiscTitle.Foreground),
                                     (int)this.txtBoxDiscTitle.FontSize,
                                     bStyle, intWeight, 1);
         }
@@ -782,27 +782,27 @@ namespace ExportBurnerTabDll
             }
 
             parent.SetLabelFont(strFontName, this.txtBox.FontFamily.ToString(),
-                                    (uint)ConvertColorValueToInt(this.txtBox.Foreground),
+                                    ConvertColorValueToInt(this.txtBox.Foreground),
                                     (int)this.txtBox.FontSize,
                                     bStyle, intWeight, 1);
         }
 
         private void DVDLable2_SizeChanged(object sender, RoutedEventArgs e)
         {
-            double xMargin;
-            double yMargin;
+            double leftMargin;
+            double rightMargin;
             // When the column is wider than the label, both side margins are zero. Otherwise the
             // margins are half of a difference that is zero or less, so they come out negative or
             // zero, which shifts the label evenly to both sides.
             if (this.GridDVDFrames.ColumnDefinitions[1].ActualWidth > this.DVDLabel2.ActualWidth)
             {
-                xMargin = 0;
-                yMargin = 0;
+                leftMargin = 0;
+                rightMargin = 0;
             }
             else
             {
-                xMargin = (this.GridDVDFrames.ColumnDefinitions[1].ActualWidth - this.DVDLabel2.ActualWidth) / 2;
-                yMargin = (this.GridDVDFrames.ColumnDefinitions[1].ActualWidth - this.DVDLabel2.ActualWidth) / 2;
+                leftMargin = (this.GridDVDFrames.ColumnDefinitions[1].ActualWidth - this.DVDLabel2.ActualWidth) / 2;
+                rightMargin = (this.GridDVDFrames.ColumnDefinitions[1].ActualWidth - this.DVDLabel2.ActualWidth) / 2;
             }
 
             // The label sits one frame height below the top of the cell, just under the thumbnail.
@@ -815,24 +815,24 @@ namespace ExportBurnerTabDll
             else
                 bottomMargin = this.GridDVDFrames.RowDefinitions[0].ActualHeight - this.DVDLabel2.ActualHeight - this.defaultThemeFrameHeight;
 
-            this.DVDLabel2.Margin = new Thickness(xMargin, topMargin, yMargin, bottomMargin);
+            this.DVDLabel2.Margin = new Thickness(leftMargin, topMargin, rightMargin, bottomMargin);
             ClipDVDLabel2();
         }
 
         private void DVDLable1_SizeChanged(object sender, RoutedEventArgs e)
         {
-            double xMargin;
-            double yMargin;
+            double leftMargin;
+            double rightMargin;
 
             if (this.GridDVDFrames.ColumnDefinitions[0].ActualWidth > this.DVDLabel1.ActualWidth)
             {
-                xMargin = 0;
-                yMargin = 0;
+                leftMargin = 0;
+                rightMargin = 0;
             }
             else
             {
-                xMargin = (this.GridDVDFrames.ColumnDefinitions[0].ActualWidth - this.DVDLabel1.ActualWidth) / 2;
-                yMargin = (this.GridDVDFrames.ColumnDefinitions[0].ActualWidth - this.DVDLabel1.ActualWidth) / 2;
+                leftMargin = (this.GridDVDFrames.ColumnDefinitions[0].ActualWidth - this.DVDLabel1.ActualWidth) / 2;
+                rightMargin = (this.GridDVDFrames.ColumnDefinitions[0].ActualWidth - this.DVDLabel1.ActualWidth) / 2;
             }
 
             double topMargin = this.defaultThemeFrameHeight;
@@ -842,24 +842,24 @@ namespace ExportBurnerTabDll
             else
                 bottomMargin = this.GridDVDFrames.RowDefinitions[0].ActualHeight - this.DVDLabel1.ActualHeight - this.defaultThemeFrameHeight;
 
-            this.DVDLabel1.Margin = new Thickness(xMargin, topMargin, yMargin, bottomMargin);
+            this.DVDLabel1.Margin = new Thickness(leftMargin, topMargin, rightMargin, bottomMargin);
             ClipDVDLabel1();
         }
 
         private void DVDLable3_SizeChanged(object sender, RoutedEventArgs e)
         {
-            double xMargin;
-            double yMargin;
+            double leftMargin;
+            double rightMargin;
 
             if (this.GridDVDFrames.ColumnDefinitions[0].ActualWidth > this.DVDLabel3.ActualWidth)
             {
-                xMargin = 0;
-                yMargin = 0;
+                leftMargin = 0;
+                rightMargin = 0;
             }
             else
             {
-                xMargin = (this.GridDVDFrames.ColumnDefinitions[0].ActualWidth - this.DVDLabel3.ActualWidth) / 2;
-                yMargin = (this.GridDVDFrames.ColumnDefinitions[0].ActualWidth - this.DVDLabel3.ActualWidth) / 2;
+                leftMargin = (this.GridDVDFrames.ColumnDefinitions[0].ActualWidth - this.DVDLabel3.ActualWidth) / 2;
+                rightMargin = (this.GridDVDFrames.ColumnDefinitions[0].ActualWidth - this.DVDLabel3.ActualWidth) / 2;
             }
 
             // The bottom-row labels are also pushed down by 57.2, the fixed height of the first
@@ -872,24 +872,24 @@ namespace ExportBurnerTabDll
             else
                 bottomMargin = this.GridDVDFrames.RowDefinitions[0].ActualHeight - this.DVDLabel3.ActualHeight - this.defaultThemeFrameHeight - 57.2;
 
-            this.DVDLabel3.Margin = new Thickness(xMargin, topMargin, yMargin, bottomMargin);
+            this.DVDLabel3.Margin = new Thickness(leftMargin, topMargin, rightMargin, bottomMargin);
             ClipDVDLabel3();
         }
 
         private void DVDLable4_SizeChanged(object sender, RoutedEventArgs e)
         {
-            double xMargin;
-            double yMargin;
+            double leftMargin;
+            double rightMargin;
 
             if (this.GridDVDFrames.ColumnDefinitions[1].ActualWidth > this.DVDLabel4.ActualWidth)
             {
-                xMargin = 0;
-                yMargin = 0;
+                leftMargin = 0;
+                rightMargin = 0;
             }
             else
             {
-                xMargin = (this.GridDVDFrames.ColumnDefinitions[1].ActualWidth - this.DVDLabel4.ActualWidth) / 2;
-                yMargin = (this.GridDVDFrames.ColumnDefinitions[1].ActualWidth - this.DVDLabel4.ActualWidth) / 2;
+                leftMargin = (this.GridDVDFrames.ColumnDefinitions[1].ActualWidth - this.DVDLabel4.ActualWidth) / 2;
+                rightMargin = (this.GridDVDFrames.ColumnDefinitions[1].ActualWidth - this.DVDLabel4.ActualWidth) / 2;
             }
 
             double topMargin = this.defaultThemeFrameHeight + 57.2;
@@ -900,7 +900,7 @@ namespace ExportBurnerTabDll
             else
                 bottomMargin = this.GridDVDFrames.RowDefinitions[0].ActualHeight - this.DVDLabel4.ActualHeight - this.defaultThemeFrameHeight - 57.2;
 
-            this.DVDLabel4.Margin = new Thickness(xMargin, topMargin, yMargin, bottomMargin);
+            this.DVDLabel4.Margin = new Thickness(leftMargin, topMargin, rightMargin, bottomMargin);
             ClipDVDLabel4();
         }
 
@@ -953,16 +953,16 @@ namespace ExportBurnerTabDll
             // The transform goes from the preview grid into the label, so the point is the preview
             // grid's origin in label coordinates. The clip therefore stops the label from drawing
             // outside the preview screen.
-            GeneralTransform childToParentTransform = this.GridPreviewScreen.TransformToDescendant(this.DVDLabel1);
-            Point topLeftInParent = childToParentTransform.Transform(new Point(0, 0));
+            GeneralTransform parentToChildTransform = this.GridPreviewScreen.TransformToDescendant(this.DVDLabel1);
+            Point topLeftInChild = parentToChildTransform.Transform(new Point(0, 0));
 
             double rightMargin = this.GridPreviewScreen.Margin.Right;
             // The clip size is taken from the actual size, so before layout it is zero; the
             // ContentRendered handler clips again once the window has rendered.
             Size newSize = new Size(this.GridPreviewScreen.ActualWidth - rightMargin, this.GridPreviewScreen.ActualHeight);
 
-            RectangleGeometry rectGeo = new RectangleGeometry(new Rect(topLeftInParent, newSize));
-            DVDLabel1.Clip = (System.Windows.Media.Geometry)rectGeo;// this clips the label
+            RectangleGeometry rectGeo = new RectangleGeometry(new Rect(topLeftInChild, newSize));
+            DVDLabel1.Clip = rectGeo;// this clips the label
         }
 
         /// <summary>
@@ -970,14 +970,14 @@ namespace ExportBurnerTabDll
         /// </summary>
         private void ClipDVDLabel2()
         {
-            GeneralTransform childToParentTransform = this.GridPreviewScreen.TransformToDescendant(this.DVDLabel2);
-            Point topLeftInParent = childToParentTransform.Transform(new Point(0, 0));
+            GeneralTransform parentToChildTransform = this.GridPreviewScreen.TransformToDescendant(this.DVDLabel2);
+            Point topLeftInChild = parentToChildTransform.Transform(new Point(0, 0));
 
             double rightMargin = this.GridPreviewScreen.Margin.Right;
             Size newSize = new Size(this.GridPreviewScreen.ActualWidth - rightMargin, this.GridPreviewScreen.ActualHeight);
 
-            RectangleGeometry rectGeo = new RectangleGeometry(new Rect(topLeftInParent, newSize));
-            DVDLabel2.Clip = (System.Windows.Media.Geometry)rectGeo;// this clips the label
+            RectangleGeometry rectGeo = new RectangleGeometry(new Rect(topLeftInChild, newSize));
+            DVDLabel2.Clip = rectGeo;// this clips the label
         }
 
         /// <summary>
@@ -985,14 +985,14 @@ namespace ExportBurnerTabDll
         /// </summary>
         private void ClipDVDLabel3()
         {
-            GeneralTransform childToParentTransform = this.GridPreviewScreen.TransformToDescendant(this.DVDLabel3);
-            Point topLeftInParent = childToParentTransform.Transform(new Point(0, 0));
+            GeneralTransform parentToChildTransform = this.GridPreviewScreen.TransformToDescendant(this.DVDLabel3);
+            Point topLeftInChild = parentToChildTransform.Transform(new Point(0, 0));
 
             double rightMargin = this.GridPreviewScreen.Margin.Right;
             Size newSize = new Size(this.GridPreviewScreen.ActualWidth - rightMargin, this.GridPreviewScreen.ActualHeight);
 
-            RectangleGeometry rectGeo = new RectangleGeometry(new Rect(topLeftInParent, newSize));
-            DVDLabel3.Clip = (System.Windows.Media.Geometry)rectGeo;// this clips the label
+            RectangleGeometry rectGeo = new RectangleGeometry(new Rect(topLeftInChild, newSize));
+            DVDLabel3.Clip = rectGeo;// this clips the label
         }
 
         /// <summary>
@@ -1000,14 +1000,14 @@ namespace ExportBurnerTabDll
         /// </summary>
         private void ClipDVDLabel4()
         {
-            GeneralTransform childToParentTransform = this.GridPreviewScreen.TransformToDescendant(this.DVDLabel4);
-            Point topLeftInParent = childToParentTransform.Transform(new Point(0, 0));
+            GeneralTransform parentToChildTransform = this.GridPreviewScreen.TransformToDescendant(this.DVDLabel4);
+            Point topLeftInChild = parentToChildTransform.Transform(new Point(0, 0));
 
             double rightMargin = this.GridPreviewScreen.Margin.Right;
             Size newSize = new Size(this.GridPreviewScreen.ActualWidth - rightMargin, this.GridPreviewScreen.ActualHeight);
 
-            RectangleGeometry rectGeo = new RectangleGeometry(new Rect(topLeftInParent, newSize));
-            DVDLabel4.Clip = (System.Windows.Media.Geometry)rectGeo;// this clips the label
+            RectangleGeometry rectGeo = new RectangleGeometry(new Rect(topLeftInChild, newSize));
+            DVDLabel4.Clip = rectGeo;// this clips the label
         }
 
         /// <summary>

@@ -228,17 +228,15 @@ namespace ExportBurnerTabDll
 					{
 						//The "include source" option is preset
 						//open source choose window to let user select the source to save
-						ulong talmedorSize = BurnerEngine.m_ExportBurnerTab.GetTotalSourceSize();
-						// The name is the reverse of the content here: smallFreeSpace is the size
-						// without sources, that is the output estimate alone, and talmedorSize is
-						// the source total.
-						ulong smallFreeSpace = totalFileSize - talmedorSize;			
-						Toolbox.Utils.MVLOG("Source size = " + talmedorSize);
-						Toolbox.Utils.MVLOG("talmedor size = " + smallFreeSpace);
+						ulong sourceSize = BurnerEngine.m_ExportBurnerTab.GetTotalSourceSize();
+						// The size without sources, that is the output estimate alone.
+						ulong talmedorSize = totalFileSize - sourceSize;			
+						Toolbox.Utils.MVLOG("Source size = " + sourceSize);
+						Toolbox.Utils.MVLOG("talmedor size = " + talmedorSize);
 
 						// If the output alone fits, the user can drop sources in ChooseSourceWin.
 						// If even the output alone is too big, only the message box is shown.
-						if (mediaCapacity >= smallFreeSpace)
+						if (mediaCapacity >= talmedorSize)
 						{
 							Toolbox.Utils.MVLOG("Open Choose Source Win");
 							ChooseSourceWin chooseSourceWin = new ChooseSourceWin();
@@ -350,10 +348,9 @@ namespace ExportBurnerTabDll
 							{
 								bFoundBurnFolder = true;
 								m_sSaveFolder = tmpInfo.RootDirectory.ToString();
-								ulong PartitionFreeSpace = (ulong)tmpInfo.AvailableFreeSpace;
 							
 								Toolbox.Utils.MVLOG("Drive " + m_sSaveFolder + " used for saving burning temp files");
-								Toolbox.Utils.MVLOG("Free space on drive is " + PartitionFreeSpace);
+								Toolbox.Utils.MVLOG("Free space on drive is " + tmpInfo.AvailableFreeSpace);
 
 								// SetNewFolderToEngine deletes the previous temp folder and
 								// creates a new timestamped subfolder under this root. A failure
@@ -972,8 +969,7 @@ namespace ExportBurnerTabDll
 		private void UpdateSpaceInfoDuration()
 		{
 			UInt32 nVideoSec = (UInt32)(BurnerEngine.m_ExportBurnerTab.GetTotalTalmedorDuration());
-			string strDuration = SecondsToTimeStr(nVideoSec);
-			TxtSpaceInfoDuration.Text = strDuration;
+			TxtSpaceInfoDuration.Text = SecondsToTimeStr(nVideoSec);
 		}
 
 		/// <summary>
@@ -1682,7 +1678,7 @@ namespace ExportBurnerTabDll
 			
 			if(uVideoSeconds >= 60)
 			{
-				uMinute = (uint)(uVideoSeconds/60);
+				uMinute = uVideoSeconds/60;
 			}
 			uTemp = uMinute*60;			
 			uVideoSeconds = uVideoSeconds - uTemp;
@@ -1873,12 +1869,12 @@ namespace ExportBurnerTabDll
 				m_progressTimer.Stop();
 
 				// the temp files are kept only in the debug burn-from-disk or direct MPEG modes
-				bool bNeedKeep = true;
+				bool bNeedDelete = true;
 				if(File.Exists(BURN_FROMHDD) || File.Exists(BURN_DIRECTMPEG))
 				{
-					bNeedKeep = false;
+					bNeedDelete = false;
 				}
-				if (bNeedKeep)
+				if (bNeedDelete)
 				{
 					BurnerEngine.m_ExportBurnerTab.DeleteSaveFolder();
 				}
@@ -2020,8 +2016,7 @@ namespace ExportBurnerTabDll
 				{
 					//burning not completed yet						
 					m_isBurnTerminated = false;
-					double d_progPercent = BurnerEngine.m_ExportBurnerTab.GetOverallProgressPercentage();			
-					m_dProgressPercent = d_progPercent;
+					m_dProgressPercent = BurnerEngine.m_ExportBurnerTab.GetOverallProgressPercentage();
 
 					//disable close button and cancel button at media eject stage, otherwise will crash
 					ExportBurnerTabLib._MVBURNER_BURN_MESSAGE mgKind;
@@ -2214,8 +2209,8 @@ namespace ExportBurnerTabDll
 
 		private UInt32 ConvertColorValueToInt(Brush FontColor)
 		{
-			SolidColorBrush redBrush = (SolidColorBrush)FontColor;
-			System.Windows.Media.Color color = redBrush.Color;
+			SolidColorBrush solidBrush = (SolidColorBrush)FontColor;
+			System.Windows.Media.Color color = solidBrush.Color;
 			byte nColorR = color.R;
 			byte nColorG = color.G;
 			byte nColorB = color.B;
@@ -2257,7 +2252,6 @@ namespace ExportBurnerTabDll
 		{
 			GeneralTransform relativePos = GridPreviewScreen.TransformToDescendant(DVDLabel1);
 			Point topLeftPoint = relativePos.Transform(new Point(0,0));
-			double marginHorizontal = (GridFrames.ColumnDefinitions[1].ActualWidth - defaultThemeFrameHeight*4/3) / 2;
 			double marginRight = GridPreviewScreen.Margin.Right;
 			Size labelSize = new Size(GridPreviewScreen.ActualWidth - marginRight, GridPreviewScreen.ActualHeight);
 			RectangleGeometry clip = new RectangleGeometry(new Rect(topLeftPoint, labelSize));
@@ -2268,8 +2262,6 @@ namespace ExportBurnerTabDll
 		{
 			GeneralTransform relativePos = GridPreviewScreen.TransformToDescendant(DVDLabel2);
 			Point topLeftPoint = relativePos.Transform(new Point(0,0));
-			double marginHorizontal = (GridFrames.ColumnDefinitions[1].ActualWidth
-								- defaultThemeFrameHeight*4/3 ) / 2;
 			double marginRight = GridPreviewScreen.Margin.Right;
 			Size labelSize = new Size(GridPreviewScreen.ActualWidth - marginRight, GridPreviewScreen.ActualHeight);
 			RectangleGeometry clip = new RectangleGeometry(new Rect(topLeftPoint, labelSize));
@@ -2280,7 +2272,6 @@ namespace ExportBurnerTabDll
 		{
 			GeneralTransform relativePos = GridPreviewScreen.TransformToDescendant(DVDLabel3);
 			Point topLeftPoint = relativePos.Transform(new Point(0,0));
-			double marginHorizontal = (GridFrames.ColumnDefinitions[1].ActualWidth - defaultThemeFrameHeight*4/3) / 2;
 			double marginRight = GridPreviewScreen.Margin.Right;
 			Size labelSize = new Size(GridPreviewScreen.ActualWidth - marginRight, GridPreviewScreen.ActualHeight);
 			RectangleGeometry clip = new RectangleGeometry(new Rect(topLeftPoint, labelSize));
@@ -2291,7 +2282,6 @@ namespace ExportBurnerTabDll
 		{
 			GeneralTransform relativePos = GridPreviewScreen.TransformToDescendant(DVDLabel4);
 			Point topLeftPoint = relativePos.Transform(new Point(0,0));
-			double marginHorizontal = (GridFrames.ColumnDefinitions[1].ActualWidth - defaultThemeFrameHeight*4/3) / 2;
 			double marginRight = GridPreviewScreen.Margin.Right;
 			Size labelSize = new Size(GridPreviewScreen.ActualWidth - marginRight, GridPreviewScreen.ActualHeight);
 			RectangleGeometry clip = new RectangleGeometry(new Rect(topLeftPoint, labelSize));
