@@ -550,7 +550,7 @@ namespace telviVel
             // scrolled out of view. In that case the popup is left as it is.
             if (visualListBoxItem == null)
             {
-                //Bug 41456 - [Steps to reproduce : 1.Use any HD footage.  2.Double click one(or more) of the HD footage.  3.Then quickly hover over the footage.]
+                //This happens when HD footage is double-clicked and then quickly hovered over.
                 return;
             }
 
@@ -802,7 +802,7 @@ namespace telviVel
             return newVs;
         }
 
-        // special handler for multiple-shot-split case (bug 43599)
+        // special handler for multiple-shot-split case
         private void DistributeShotBoundary(VisualSource oldVs, VisualSource newVs, double dblLoc)
         {
             if (null == oldVs || null == oldVs.ShotBoundaryList)

@@ -5829,7 +5829,7 @@ namespace telviVel
 		}
     #endregion
 
-    #region Upload Debug Logs, UFSDK and Alpha3 #1043, Since Big-1225
+    #region Upload Debug Logs, UFSDK
 
     /// <summary>
     /// Get the crash report upload URL
@@ -5852,7 +5852,7 @@ namespace telviVel
 
     #endregion
 
-    #region Window position recall, Alpha3 #848, SDK task 1054, Since Big-1225
+    #region Window position recall
 
     /// <summary>
     /// Returns true only when a saved position exists and the saved state was normal. winState is

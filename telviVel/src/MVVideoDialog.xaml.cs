@@ -2638,7 +2638,7 @@ namespace telviVel
                         
                         App.mvEngine._bReady2Split = true;
 
-                        /* BUG FIX M07189
+                        /* BUG FIX
                          * Use the popup after analysis then select split
                          * Current Issue: the preview does not move to the branched video until the main window
                          *	is clicked thus blank preview screen on the popup

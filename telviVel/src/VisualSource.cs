@@ -23,7 +23,7 @@ namespace telviVel
     public class VisualSource : System.ComponentModel.INotifyPropertyChanged
     {
         // ANE. New thumbnail type. Lo-res is fast thumb. Hi-res is slow fullscreen thumbnail.
-        // Epsilon. Adjust for M1 for high-end single thread performance on 22 Sep 2013.
+        // Adjust for M1 for high-end single thread performance on 22 Sep 2013.
         // Can't go further than 160 as sensor is 4:3. Memory hit is too great.
         const int _thumbDecodePixelWidth = 160;
 
@@ -31,8 +31,8 @@ namespace telviVel
         // This reasonably gives a sharp nice image for max resolution.
         const int _thumbDecodeHiResWidth = 400;
 
-        // SC3. New lo-res thumbs are 160px wide which is insufficient. But we don't want too high either. We'll do a compromise.
-        // Beta0.evo. We need max at most 278px, when online wiki does not contain any aspect that is larger than 16:9.
+        // New lo-res thumbs are 160px wide which is insufficient. But we don't want too high either. We'll do a compromise.
+        // We need max at most 278px, when online wiki does not contain any aspect that is larger than 16:9.
         // creating thumb preview nav list.
         const int _thumbMaxDisplayWidth = 278;
 
@@ -185,7 +185,7 @@ namespace telviVel
             set { _fileSize = value; }
         }
 
-        // SC1.Bug Log5.alpha.Missing Files. Warning on missing files. Mark unused files as missing.
+        // Warning on missing files. Mark unused files as missing.
         bool _isMissing = false;
         public bool IsMissing
         {
@@ -364,7 +364,7 @@ namespace telviVel
 
         string _thumbPath;
 
-        // SC3. Attempt extract thumbnail if jpeg's Exif thumbnail exists.
+        // Attempt extract thumbnail if jpeg's Exif thumbnail exists.
         public string ThumbPath
         {
             get { return _thumbPath; }
@@ -405,7 +405,7 @@ namespace telviVel
 
                 if (bIsLoresThumb /* when lores flag is set */)
                 {
-                    // SC3. Extract EXIF thumb. We already called getThumb.
+                    // Extract EXIF thumb. We already called getThumb.
                     App.mvEngine.GetCachedImageThumbnail(_thumbPath, out _sCachedLores, out isExifThumb);
                     if (bExtractExifThumb && (!isExifThumb))
                     {
@@ -434,7 +434,7 @@ namespace telviVel
 
                     if (this.IsVideo)
                     {
-                        // Beta0.evo. Scaled to max 278x156.
+                        // Scaled to max 278x156.
                         imgSource.DecodePixelWidth = VisualSource._thumbMaxDisplayWidth;
                     }
 
@@ -464,7 +464,7 @@ namespace telviVel
             catch (Exception ex)
             {
                 ex.ToString(); // remove warning. do nothing
-                // SC2. Thumbnail will not be just invisible. Just display an XXX image for failed items.
+                // Thumbnail will not be just invisible. Just display an XXX image for failed items.
                 // NOTE: we do this so to allow user value add removal themselves.
                 ThumbImg = (BitmapImage)Application.Current.Resources["UnsupportedThumbnailBrush"];
                 // With an empty path, LoadThumbImg and CreateTransformImg return early until a new
@@ -549,7 +549,7 @@ namespace telviVel
             catch (Exception ex1)
             {
                 ex1.ToString(); // remove warning. do nothing
-                // SC3. Currently caller will catch this exception
+                // Currently caller will catch this exception
                 ex = ex1;
                 bRetVal = false;
             }
@@ -577,7 +577,7 @@ namespace telviVel
 
 
         /// <summary>
-        /// SC8. Wrap up thumbnail rendering if this thumbnail has been mapped to a renderable control and computed. (eg. in Preview text blocker in editor view.)
+        /// Wrap up thumbnail rendering if this thumbnail has been mapped to a renderable control and computed. (eg. in Preview text blocker in editor view.)
         /// </summary>
         string _thumbPathBack;
         public string ThumbPathBack
@@ -632,7 +632,7 @@ namespace telviVel
             _isThumbLoaded = true;
         }
 
-        // SC1.BugLog4.beta1.Source reorder rotate pivot to centre, not top-left. Rotation and flipping thumbs.
+        // Source reorder rotate pivot to centre, not top-left. Rotation and flipping thumbs.
         int _rotateOrder; // keep track of order
         /// <summary>
         /// Counts quarter turns. The angle is RotateOrder * 90, clockwise in WPF, so 3 gives 270
@@ -724,7 +724,7 @@ namespace telviVel
             set { _rcUsrEnd = value; }
         }
 
-        // SC4. Red eyes.
+        // Red eyes.
         int _redEye;
         public int RedEye
         {
@@ -732,7 +732,7 @@ namespace telviVel
             set { _redEye = value; }
         }
 
-        // SC4. Enhance.
+        // Enhance.
         int _autoEnhance;
         public int AutoEnhance
         {
@@ -740,7 +740,7 @@ namespace telviVel
             set { _autoEnhance = value; }
         }
 
-        // SC4. Noise remove.
+        // Noise remove.
         int _noiseRemove;
         public int NoiseRemove
         {
@@ -748,7 +748,7 @@ namespace telviVel
             set { _noiseRemove = value; }
         }
 
-        // SC1.BugLog5.beta0. Stitch NoiseRemoval + 3rdPartyCrop.
+        // Stitch NoiseRemoval + 3rdPartyCrop.
         string _enhancedFile;
         public string EnhancedFile
         {
@@ -787,7 +787,7 @@ namespace telviVel
         #endregion
         #endregion
 
-        // SC1.BugLog4.beta1.Upgrade Source to have a render property: Transform 
+        // Upgrade Source to have a render property: Transform 
         public bool IsLoresThumb
         {
             get { return _isLoresThumb; }
@@ -799,14 +799,14 @@ namespace telviVel
                     // keeps the current image.
                     _isLoresThumb = value;
 
-                    // ANE. Backwards compatible for SC2. But this entire process should really be done elsewhere. Reload if hires.
+                    // ANE. Backwards compatible. But this entire process should really be done elsewhere. Reload if hires.
                     if (!_isLoresThumb)
                         ThumbImg = CreateHiRes();
                 }
             }
         }
 
-        // SC3. Caching fast lowres should be done rendering thumbview screen to thumbs if needed. Set this flag if not hires.
+        // Caching fast lowres should be done rendering thumbview screen to thumbs if needed. Set this flag if not hires.
         bool _bCacheLores;
         string _sCachedLores;
         public bool NeedToCacheThumb
@@ -820,7 +820,7 @@ namespace telviVel
         {
             get
             {
-                // SC3. Lazy load transform.
+                // Lazy load transform.
                 if (_thumbTransImg == null)
                 {
                     // This can still be null when there is no ThumbImg or path, and each later
@@ -858,7 +858,7 @@ namespace telviVel
             {
                 tb = new TransformedBitmap();
 
-                // SC3. Load hi-res if it's not
+                // Load hi-res if it's not
                 if (bHiRes && _isLoresThumb)
                 {
                     ThumbImg = CreateHiRes();
@@ -872,7 +872,7 @@ namespace telviVel
             }
             catch (Exception)
             {
-                // SC2. Thumbnail will not be just invisible. Just display an XXX image for failed items.
+                // Thumbnail will not be just invisible. Just display an XXX image for failed items.
                 // NOTE: we do this so to allow user value add removal themselves.
                 ThumbImg = (BitmapImage)Application.Current.Resources["UnsupportedThumbnailBrush"];
                 _thumbPath = ""; // path is invalid.
@@ -1022,7 +1022,7 @@ namespace telviVel
             set { this._shotBoundaryList = value; }
         }
 
-        // SC5. This is the corresponding RenderBox currently playback/preview/seek in vsourceItem control. This value
+        // This is the corresponding RenderBox currently playback/preview/seek in vsourceItem control. This value
         // could be a progress time in TimeSpan, which can be mapped to audio and video renderboxes in editor, but normally
         // current control shows an image providing only a snapshot for particular timecode. For seek in editor periodic 
         // image snapshots can be used as an approximation of media frames.

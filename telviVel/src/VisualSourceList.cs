@@ -17,7 +17,7 @@ namespace telviVel
         /// <summary>
         /// This flag is only stored; nothing here sets it from the items.
         /// </summary>
-        private bool _hasMissingItem = false;                                                                       // Beta0.evo; check for missing items if found, disable next page button.
+        private bool _hasMissingItem = false;                                                                       // check for missing items if found, disable next page button.
         /// <summary>
         /// Every read checks the disk for each item and stops at the first hit. A null or empty
         /// FilePath counts as invalid, since File.Exists returns false for it.
@@ -338,7 +338,7 @@ namespace telviVel
 		        break;
 
 		        case System.Collections.Specialized.NotifyCollectionChangedAction.Remove: {
-					// SC6. Called 6/7 more times.
+					// Called 6/7 more times.
 					foreach (VisualSource vsItem in e.OldItems) 
 					{
 						if (vsItem.IsVideo) {

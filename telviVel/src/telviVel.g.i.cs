@@ -618,7 +618,7 @@ namespace telviVel
         }
 
         /*
-         * bug 2614 The option has dirty flag even if we just save project
+         * Compares with the saved project, so the option has no dirty flag when we just saved the project
          */
         private bool IsProjNeedSave()
         {
@@ -627,7 +627,7 @@ namespace telviVel
             if (sCurrentProj == null || sCurrentProj == "")
             {
                 /*
-                 * bug 3730 test step 1-1,you can see that the menu have two lamps when entering the application;
+                 * Without this check the menu shows two lamps when entering the application;
                  */
                 if (_visualSourceList == null || _visualSourceList.Count == 0)
                     return false;
@@ -912,7 +912,7 @@ namespace telviVel
                 }
                 if (bMissing)
                 {
-                    if (visualSource != null)//bug 2540 in case 3,it's empty at first, so after loading a project, it will be possible to be null.
+                    if (visualSource != null)//it's empty at first, so after loading a project, it will be possible to be null.
                     {
                         if (AskLocateMissingFiles())
                         {
