@@ -26,7 +26,7 @@ namespace telviVel
         /// </summary>
         void listboxMainMusic_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            DragDropListBox music = (DragDropListBox)listboxMainMusic;
+            DragDropListBox music = listboxMainMusic;
             if (music.IsLoaded)
             {
                 // To close the visual popup if it is open

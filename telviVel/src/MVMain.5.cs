@@ -492,7 +492,7 @@ namespace telviVel
 
         void ShowTrialLockOnShareButton (Button shareBtn, bool bShow)
         {
-            ControlTemplate ctp = (ControlTemplate) shareBtn.Template;
+            ControlTemplate ctp = shareBtn.Template;
             if (ctp != null)
             {
                 Canvas trialLockPath = (Canvas) ctp.FindName ("pathTrialLock", shareBtn);

@@ -175,7 +175,7 @@ namespace telviVel
 
         private int FindTheClosestPhoto()
         {
-            int nVisualCount = (int)(listboxMainVisual.Items.Count);
+            int nVisualCount = listboxMainVisual.Items.Count;
 
             if (nVisualCount > 0)
             {

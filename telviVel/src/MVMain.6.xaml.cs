@@ -712,7 +712,7 @@ namespace telviVel
                 if (ulShortcut == 0)
                 {
                     MVAddShortcut dlg = new MVAddShortcut();
-                    dlg.Owner = (Window)this;
+                    dlg.Owner = this;
                     dlg.ShowDialog();
                     App.mvEngine.SetAskForCreateShortcut(++ulShortcut);
                 }

@@ -91,7 +91,7 @@ namespace telviVel
 
                 // This runs after any of the catch paths too, so whatever NotifyChoice the dialog
                 // holds is stored as the new preference.
-                App.mvEngine.SetCallinPreference((uint)dlg.NotifyChoice);
+                App.mvEngine.SetCallinPreference(dlg.NotifyChoice);
             }
             else if (bNotifyNoUpdates)
             {

@@ -223,7 +223,7 @@ namespace telviVel
             // the run is re-added as the first inline.
             Run tempRun = runDurUsrDetailsVid1;             // remember it now, as the three lines below will remove it
             tbkDurUsrDetailsVid.Inlines.Clear();
-            tbkDurUsrDetailsVid.Inlines.Add((Inline)tempRun);
+            tbkDurUsrDetailsVid.Inlines.Add(tempRun);
             tbkDurUsrDetailsVid.Inlines.Add(new LineBreak());
 
             // now find and replace the hyperlinks

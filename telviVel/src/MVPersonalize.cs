@@ -29,7 +29,7 @@ namespace telviVel
             if (_bAllowCopyright)
             {
                 _curCopyrightData.nEnabled = (bool)this.chkCopyrightInclude.IsChecked ? 1 : 0;
-                _curCopyrightData.txtInfo.sText = ((TextBox)this.txtCopyright).Text;
+                _curCopyrightData.txtInfo.sText = this.txtCopyright.Text;
                 _curCopyrightData.nTextEffectType =
                     (uint)MapToSDKCopyrightEffect((COPYRIGHT_EFFECT)
                     this.cmbCopyrightAnima.SelectedIndex);

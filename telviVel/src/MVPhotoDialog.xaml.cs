@@ -641,7 +641,7 @@ namespace telviVel
             {
                 TransformedBitmap interBMP = new TransformedBitmap();
                 interBMP.BeginInit();
-                interBMP.Source = (BitmapSource)_curPicture.ThumbImg.Clone();
+                interBMP.Source = _curPicture.ThumbImg.Clone();
                 // RotateOrder counts quarter turns; 3 gives 270 degrees.
                 interBMP.Transform = new RotateTransform(_curPicture.RotateOrder * 90);
                 interBMP.EndInit();
@@ -782,7 +782,7 @@ namespace telviVel
             //never mind the above rotation since the source bitmap has changed
             TransformedBitmap interBMP = new TransformedBitmap();
             interBMP.BeginInit();
-            interBMP.Source = (BitmapSource)(_picDisplay.Source.Clone());
+            interBMP.Source = _picDisplay.Source.Clone();
             interBMP.Transform = new RotateTransform(_curPicture.RotateOrder * 90);
             interBMP.EndInit();
             _picDisplay = interBMP;
@@ -835,7 +835,7 @@ namespace telviVel
 
             MenuItem senderItem = sender as MenuItem;
             // A checkable item has already toggled before Click, so IsChecked is the new state.
-            int checkState = (bool)(senderItem.IsChecked) ? 1 : 0;
+            int checkState = senderItem.IsChecked ? 1 : 0;
             switch (senderItem.Name)
             {
                 case "miEnhanceRedEye":

@@ -918,7 +918,7 @@ namespace telviVel
 
 		public void SetMuveeDurationSetting(uint nType, int nDur, int nPicMinDur) {
 			int nResult=0;
-			m_mvAppCoord.SetDurationSettings( (uint)nType, nDur, nPicMinDur, out	nResult );
+			m_mvAppCoord.SetDurationSettings( nType, nDur, nPicMinDur, out	nResult );
 			if (nResult == 0)
 				return ;
 		}

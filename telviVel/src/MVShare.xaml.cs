@@ -271,7 +271,7 @@ namespace telviVel
                 if (_mvShareList.Count == 1)
                 {
                     // select the only item
-                    talmedorShare vWinTalmedor = (talmedorShare)_mvShareList[0];
+                    talmedorShare vWinTalmedor = _mvShareList[0];
                     DragDropListBoxItem container = (DragDropListBoxItem)listboxSaveList.ItemContainerGenerator.ContainerFromItem(vWinTalmedor);
                     if (container != null)
                     {

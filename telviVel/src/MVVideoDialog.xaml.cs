@@ -2371,7 +2371,7 @@ namespace telviVel
                 fontScaleFactor = _videoOverlay.ActualHeight / 349.2;
             }
 
-            BasicFontDialog fontDlg = new BasicFontDialog((FrameworkElement)_videoOverlay.tbkVidCaption, fontScaleFactor);
+            BasicFontDialog fontDlg = new BasicFontDialog(_videoOverlay.tbkVidCaption, fontScaleFactor);
             fontDlg.DialogApplied += new DialogAppliedEventHandler(fontDlg_DialogApplied);
 
             if (Application.Current.TryFindResource("FontPreviewBoxBackgroundColor") != null)

@@ -328,7 +328,7 @@ namespace telviVel
                 fs = File.Open(_sCachedLores, FileMode.Open, FileAccess.ReadWrite, FileShare.None);
 
                 JpegBitmapEncoder encoder = new JpegBitmapEncoder();
-                BitmapFrame bmpFrame = BitmapFrame.Create(ThumbImg as BitmapSource);
+                BitmapFrame bmpFrame = BitmapFrame.Create(ThumbImg);
                 encoder.Frames.Add(bmpFrame);
                 encoder.Save(fs);
                 // Cleared only after Save succeeds, so any earlier exception makes finally delete
@@ -487,7 +487,7 @@ namespace telviVel
                     // about 100 ms later, on the dispatcher of the calling thread.
                     DispatcherTimer timer = new DispatcherTimer();
                     timer.Interval = new TimeSpan(0, 0, 0, 0, 100);
-                    timer.Tick += (EventHandler)delegate(object obj, EventArgs _e)
+                    timer.Tick += delegate(object obj, EventArgs _e)
                     {
                         timer.Stop();
                         ThumbTransImg = this.CreateTransformImg(false);

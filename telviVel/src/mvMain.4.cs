@@ -38,7 +38,7 @@ namespace telviVel
             string sStill = "";
             int nIsLoadedVideo = 0;
             int nSplitParentId = -1;
-            App.mvEngine.GetVisSrcInProj((uint)m_lCounter, out nIsVideo, out path, out id, out dblStart, out dblEnd,
+            App.mvEngine.GetVisSrcInProj(m_lCounter, out nIsVideo, out path, out id, out dblStart, out dblEnd,
                 out nIsLoadedVideo, out sStill, out nSplitParentId);
 
             bool bIsVideo = (nIsVideo == 1);
