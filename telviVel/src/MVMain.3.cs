@@ -963,9 +963,9 @@ namespace telviVel
 			{
 				return;
 			}
-			// Arranging runs only when the thumbnail manager is in state 0. Otherwise the choice
+			// Arranging runs only when the thumbnail manager is idle. Otherwise the choice
 			// is undone.
-			if ((int)App.mvThumbManager.CurState != 0)
+			if (App.mvThumbManager.CurState != ThumbManagerState.IDLE)
 			{
 				cmb.SelectedIndex = -1;
 				return;

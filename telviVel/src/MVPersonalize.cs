@@ -252,10 +252,10 @@ namespace telviVel
             else
             {
                 Utils.MVLOG("just make VO timeline");
-                // Thumb-manager Progress equal to exactly 2 with CurState 0 is taken as media
+                // Thumb-manager Progress equal to exactly 2 with CurState IDLE is taken as media
                 // fully loaded. Any other value defers making to mvThumbManager_evTimerUpdate
                 // through _bLoadBeforeMake.
-                if ((double)2 != App.mvThumbManager.Progress || App.mvThumbManager.CurState != 0)
+                if (2 != App.mvThumbManager.Progress || App.mvThumbManager.CurState != ThumbManagerState.IDLE)
                 {
                     SetupBlockingProgressBar(telviVel.Properties.Resources.MVMainMsgLoadingMedia);
                     _bLoadBeforeMake = true;
@@ -324,7 +324,7 @@ namespace telviVel
                 return;
             }
 
-            if ((double)2 != App.mvThumbManager.Progress || App.mvThumbManager.CurState != 0)
+            if (2 != App.mvThumbManager.Progress || App.mvThumbManager.CurState != ThumbManagerState.IDLE)
             {
                 SetupBlockingProgressBar(telviVel.Properties.Resources.MVMainMsgLoadingMedia);
                 _bLoadBeforeMake = true;
