@@ -26,7 +26,7 @@ namespace telviVel
         {
             // Enabled only when the stored flag is exactly 1.
             chkCreditsInclude.IsChecked = (_origCreditsData.nEnabled == (uint)1);
-            if (_origCreditsData.nFontType == 0)
+            if (_origCreditsData.nFontType == (uint)TC_FONT_TYPE.TC_FONT_DEFAULT)
                 rdoCreditsFontDefault.IsChecked = true;
             else
                 rdoCreditsFontUsr.IsChecked = true;
@@ -102,7 +102,7 @@ namespace telviVel
         {
             _curCreditsData.txtInfo.sText = txtCredits.Text;
             // 1 means user font and 0 means default font.
-            _curCreditsData.nFontType = (rdoCreditsFontUsr.IsChecked.Value)? (uint)1: (uint)0;
+            _curCreditsData.nFontType = (rdoCreditsFontUsr.IsChecked.Value)? (uint)TC_FONT_TYPE.TC_FONT_USER: (uint)TC_FONT_TYPE.TC_FONT_DEFAULT;
             _curCreditsData.nTextEffectType = (uint)MapToSDKTextEffect((TEXT_EFEECT)cmbCreditsAnima.SelectedIndex);
             // Derived from the mapped effect, not from the combo index.
             _curCreditsData.nUseDefaultTE   = (_curCreditsData.nTextEffectType == 0xFFFFFFFF)? 1 : 0;
@@ -250,7 +250,7 @@ namespace telviVel
         {
             // Recorded even during initialization, though tabCreditsConclude rewrites it from the
             // radio buttons.
-            _curCreditsData.nFontType = (uint)0;
+            _curCreditsData.nFontType = (uint)TC_FONT_TYPE.TC_FONT_DEFAULT;
             if (_isCreditInitializing == true)
                 return;
 
