@@ -25,7 +25,7 @@ namespace telviVel
         private void tabCreditsInit()
         {
             // Enabled only when the stored flag is exactly 1.
-            chkCreditsInclude.IsChecked = (_origCreditsData.nEnabled == (uint)1);
+            chkCreditsInclude.IsChecked = (_origCreditsData.nEnabled == 1);
             if (_origCreditsData.nFontType == (uint)TC_FONT_TYPE.TC_FONT_DEFAULT)
                 rdoCreditsFontDefault.IsChecked = true;
             else
@@ -47,7 +47,7 @@ namespace telviVel
             }
 
             // Index 0 of the animation combo stands for the default effect.
-            if (_origCreditsData.nUseDefaultTE == (uint)1)
+            if (_origCreditsData.nUseDefaultTE == 1)
             {
                 cmbCreditsAnima.SelectedIndex = 0;
             }

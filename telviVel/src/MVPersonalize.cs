@@ -280,7 +280,7 @@ namespace telviVel
                 return;
             // Once loading reaches 1.0, a deferred make starts here exactly once: the flag is
             // cleared so later ticks just return.
-            if (App.mvThumbManager.Progress >= (double)1.0)
+            if (App.mvThumbManager.Progress >= 1.0)
             {
                 if (_bLoadBeforeMake)
                 {
