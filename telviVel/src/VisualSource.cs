@@ -23,7 +23,7 @@ namespace telviVel
     public class VisualSource : System.ComponentModel.INotifyPropertyChanged
     {
         // ANE. New thumbnail type. Lo-res is fast thumb. Hi-res is slow fullscreen thumbnail.
-        // Adjust for M1 for high-end single thread performance on 22 Sep 2013.
+        // Epsilon. Adjust for M1 for high-end single thread performance on 22 Sep 2013.
         // Can't go further than 160 as sensor is 4:3. Memory hit is too great.
         const int _thumbDecodePixelWidth = 160;
 
