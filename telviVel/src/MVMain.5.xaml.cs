@@ -854,7 +854,7 @@ namespace telviVel
 
         private void btnMainShare_Click(object sender, RoutedEventArgs e)
         {
-            // defect : 2269 - pause thumb generation while in share screen
+            // pause thumb generation while in share screen
             App.mvThumbManager.PauseThumbGenerating();
 
             OpenMVShare();

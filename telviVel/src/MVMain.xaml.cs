@@ -138,7 +138,7 @@ namespace telviVel
             }
         }
 
-        // We put clean up in Closed handler to fix 14482
+        // We put clean up in Closed handler
         private void MVMain_Closed(object sender, EventArgs e)
         {
             Utils.MVLOG("Closed MVMain");

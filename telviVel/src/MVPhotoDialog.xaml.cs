@@ -868,21 +868,21 @@ namespace telviVel
             {
                 case mvAppSDKLib.TARGET_TYPE.TARGET_TYPE_PERSON_DETECT:
                 case mvAppSDKLib.TARGET_TYPE.TARGET_TYPE_SMART_CROP:
-                    // Fix for US1214
+                    // The Checked handler is unhooked while IsChecked is set.
                     rdoAutoMSpot.Checked -= rdoAutoMSpot_Checked;
                     rdoAutoMSpot.IsChecked = true;
                     CheckAutoMode();
                     rdoAutoMSpot.Checked += rdoAutoMSpot_Checked;
                     break;
                 case mvAppSDKLib.TARGET_TYPE.TARGET_TYPE_NONE:
-                    // Fix for US1214
+                    // The Checked handler is unhooked while IsChecked is set.
                     rdoManualMSpot.Checked -= rdoManualMSpot_Checked;
                     rdoManualMSpot.IsChecked = true;
                     CheckManualMode();
                     rdoManualMSpot.Checked += rdoManualMSpot_Checked;
                     break;
                 case mvAppSDKLib.TARGET_TYPE.TARGET_TYPE_USER:
-                    // Fix for US1214
+                    // The Checked handler is unhooked while IsChecked is set.
                     rdoTurnOffMSpot.Checked -= rdoTurnOffMSpot_Checked;
                     rdoTurnOffMSpot.IsChecked = true;
                     CheckNoZoomMode();

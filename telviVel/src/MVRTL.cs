@@ -3918,7 +3918,7 @@ namespace telviVel
 		}
   #endregion
 
-  #region Missing File API, Since V1b
+  #region Missing File API
   /// <summary>
   /// Check if any source missing in the loadedGroup/StoryBoard project
   /// </summary>
@@ -4882,7 +4882,7 @@ namespace telviVel
 		}
 		#endregion
 
-		#region License API, Since Big-1124
+		#region License API
     /// <summary>
     /// License calls treat only nResult == 1 as success.
     /// </summary>
@@ -5273,7 +5273,7 @@ namespace telviVel
 			m_mvAppCoord.UploadEventsLog(out nResult);
 		}
 		
-    #region FUE && Upsels, Since BIG-1204
+    #region FUE && Upsels
 
     /// <summary>
     /// Retrieve the aspect ratio of the muvee file that is loaded (used for FUE)
@@ -5517,7 +5517,7 @@ namespace telviVel
 		#endregion
 		#endregion
 
-    #region OEM OR Family Spec Control, Since Big-10
+    #region OEM OR Family Spec Control
 
     private FAMILY_TYPE m_nFamily;
     private FOR_WHOM m_nWhom = FOR_WHOM.IS_UNDEFINED;
@@ -5697,7 +5697,7 @@ namespace telviVel
       }
     }
     #endregion
-    #region MRU - Most Recently Used Projects, Since Big1225
+    #region MRU - Most Recently Used Projects
 
     /// <summary>
     /// Get MRU count.
@@ -5741,7 +5741,7 @@ namespace telviVel
 			m_mvAppCoord.AddMRUToList(bsProjPath, out nResult);
     }
     #endregion
-    #region Folder for Writing, Since Big1225
+    #region Folder for Writing
 
     /// <summary>
     /// Check if target folder is OK for writing, create if necessary.
@@ -5784,7 +5784,7 @@ namespace telviVel
 			m_mvAppCoord.GuideToUpgradeGraphics(out nResult);
 		}
 
-    #region Crash Recovery, UFSDK, Since Big1225
+    #region Crash Recovery, UFSDK
 
     /// <summary>
     /// Enable Crash recovery

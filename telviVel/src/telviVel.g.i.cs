@@ -753,7 +753,7 @@ namespace telviVel
                 btnCancelAnalyse.Visibility = Visibility.Visible;
                 lblMainPreviewProgress.Content = telviVel.Properties.Resources.MVMainMsgLoadingMedia;
 
-                // make talmedor after done, and we assume that make talmedor would not fail 3900
+                // make talmedor after done, and we assume that make talmedor would not fail
                 m_bLoadBeforeMake = true;
             }
             else
@@ -798,7 +798,7 @@ namespace telviVel
                 VisualSource vsMissing = null;
                 foreach (VisualSource vsTmp in _visualSourceList)
                 {
-                    if (vsTmp.IsMissing || !System.IO.File.Exists(vsTmp.FilePath))  //3509
+                    if (vsTmp.IsMissing || !System.IO.File.Exists(vsTmp.FilePath))
                     {
                         vsTmp.IsMissing = true;
                         vsTmp.ThumbImg = _missingThumb;
