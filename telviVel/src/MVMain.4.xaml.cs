@@ -415,22 +415,22 @@ namespace telviVel
             if (null != _mainUIFramesVisibility)
                 nLengthOfVisibility = _mainUIFramesVisibility.GetLength(0);
 
-            int nLenghtOfChilren = gridMain.Children.Count;
+            int nLengthOfChildren = gridMain.Children.Count;
             int i;
 
             // The snapshot is retaken only when the child count differs from the stored one. Only
             // Visible children are hidden, so Collapsed or Hidden ones keep their state.
             if (isShow == false)
             {
-                if (nLenghtOfChilren > 0)
+                if (nLengthOfChildren > 0)
                 {
-                    if (nLengthOfVisibility != nLenghtOfChilren)
+                    if (nLengthOfVisibility != nLengthOfChildren)
                     {
-                        _mainUIFramesVisibility = new Visibility[nLenghtOfChilren];
+                        _mainUIFramesVisibility = new Visibility[nLengthOfChildren];
 
                         i = 0;
 
-                        for (i = 0; i < nLenghtOfChilren; i++)
+                        for (i = 0; i < nLengthOfChildren; i++)
                         {
                             UIElement ui = gridMain.Children[i];
                             _mainUIFramesVisibility[i] = ui.Visibility;
@@ -451,10 +451,10 @@ namespace telviVel
                     // Exact restore needs the same child count as at hiding time. The callers keep
                     // the preview host out of gridMain at both points for this reason. On a
                     // mismatch every child is simply made Visible.
-                    if (nLengthOfVisibility == nLenghtOfChilren)
+                    if (nLengthOfVisibility == nLengthOfChildren)
                     {
                         i = 0;
-                        for (i = 0; i < nLenghtOfChilren; i++)
+                        for (i = 0; i < nLengthOfChildren; i++)
                         {
                             UIElement ui = gridMain.Children[i];
                             ui.Visibility = _mainUIFramesVisibility[i];

@@ -990,16 +990,16 @@ namespace telviVel
                 headerActualWidth = GetMVMainFramePartWidth(frameMainMusic.Header);
             }
 
-            double topActial;
+            double topActual;
             // BASIC & NETBOOK main frame has no header
             if (App.mvEngine.IsNetbookTheme || App.mvEngine.IsBasicTheme)
             {
                 if (frameMainStyle.Header != null)
                 {
-                    topActial = GetMVMainFramePartWidth(frameMainStyle.Header);
-                    if (topActial > headerActualWidth)
+                    topActual = GetMVMainFramePartWidth(frameMainStyle.Header);
+                    if (topActual > headerActualWidth)
                     {
-                        headerActualWidth = topActial;
+                        headerActualWidth = topActual;
                     }
                 }
                 headerActualWidth += 2 * border;

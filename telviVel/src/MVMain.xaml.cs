@@ -895,15 +895,15 @@ namespace telviVel
                         if (App.mvEngine.m_bInitDone)
                         {
                             //...Style then music track...
-                            String styleInProjeName;
-                            App.mvEngine.GetStyleInProj(out styleInProjeName);
+                            String styleInProjName;
+                            App.mvEngine.GetStyleInProj(out styleInProjName);
                             int lStyleCount = listboxStyle.Items.Count;
                             int cnt = 0;
                             setProjStyTimer.Stop();
                             for (cnt = 0; cnt < lStyleCount; cnt++)
                             {
                                 Styles style = listboxStyle.Items.GetItemAt(cnt) as Styles;
-                                if (style.InternalName == styleInProjeName)
+                                if (style.InternalName == styleInProjName)
                                 {
                                     listboxStyle.SelectedIndex = cnt;
                                     listboxStyle.ScrollIntoView(listboxStyle.SelectedItem);

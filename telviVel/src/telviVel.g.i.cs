@@ -268,8 +268,8 @@ namespace telviVel
             else
             {
                 _curStyleGroup = cmbMainStyleGroup.SelectedIndex;
-                ComboBoxItem seletedGroupComboboxItem = cBox.SelectedItem as ComboBoxItem;
-                string sSelectedStyleGroup = seletedGroupComboboxItem.Content as string;
+                ComboBoxItem selectedGroupComboboxItem = cBox.SelectedItem as ComboBoxItem;
+                string sSelectedStyleGroup = selectedGroupComboboxItem.Content as string;
                 App.mvEngine.MVStylesList.RefreshStylesByGroup(sSelectedStyleGroup);
 
                 //This cannot be placed in xaml
