@@ -471,13 +471,13 @@ namespace telviVel
                 TextBlock tblk = new TextBlock();
                 tblk.Text = sTip;
                 tblk.TextWrapping = TextWrapping.Wrap;
-                ToolTip whereAreU = new ToolTip();
-                whereAreU.MaxWidth = listboxStyle != null ? stackShareNet.ActualWidth : 200.0;
-                whereAreU.Placement = System.Windows.Controls.Primitives.PlacementMode.Custom;
-                whereAreU.Content = tblk;
-                tipTargetElement.ToolTip = whereAreU;
+                ToolTip toolTip = new ToolTip();
+                toolTip.MaxWidth = listboxStyle != null ? stackShareNet.ActualWidth : 200.0;
+                toolTip.Placement = System.Windows.Controls.Primitives.PlacementMode.Custom;
+                toolTip.Content = tblk;
+                tipTargetElement.ToolTip = toolTip;
 
-                whereAreU.CustomPopupPlacementCallback += place_ShareToolTip;
+                toolTip.CustomPopupPlacementCallback += place_ShareToolTip;
             }
 
         }

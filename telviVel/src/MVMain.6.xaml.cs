@@ -171,12 +171,12 @@ namespace telviVel
                     for (i = 0; i < count; i++)
                     {
                         int nmediaid = 0;
-                        string smediafilen;
-                        int irc2;
-                        App.mvEngine.GetFailedAnalysisMedia(i, out nmediaid, out smediafilen, out irc2);
+                        string sMediaFileName;
+                        int nErrHR;
+                        App.mvEngine.GetFailedAnalysisMedia(i, out nmediaid, out sMediaFileName, out nErrHR);
 
                         sampledMediaDisplay = sampledMediaDisplay + "\n";
-                        sampledMediaDisplay = sampledMediaDisplay + smediafilen;
+                        sampledMediaDisplay = sampledMediaDisplay + sMediaFileName;
                     }
 
                     Forms::DialogResult results = Forms::MessageBox.Show(sampledMediaDisplay, telviVel.Properties.Resources.MVRTLMsgAnalysingMedia, Forms::MessageBoxButtons.YesNo);
@@ -185,9 +185,9 @@ namespace telviVel
                         for (i = 0; i < count; i++)
                         {
                             int nmediaid = 0;
-                            string smediafilen;
-                            int irc2;
-                            App.mvEngine.GetFailedAnalysisMedia(i, out nmediaid, out smediafilen, out irc2);
+                            string sMediaFileName;
+                            int nErrHR;
+                            App.mvEngine.GetFailedAnalysisMedia(i, out nmediaid, out sMediaFileName, out nErrHR);
 
                             for (int j = 0; j < _visualSourceList.Count; j++)
                             {

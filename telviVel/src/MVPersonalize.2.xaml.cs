@@ -438,7 +438,7 @@ namespace telviVel
 
             // Tells tabctrlPersonalize_SelectionChanged to accept the first selection even if it
             // equals _curTab.
-            _nJustload = true;
+            _bJustLoaded = true;
 
             // Initialize before selecting. Setting SelectedIndex raises SelectionChanged, which
             // calls InitTab again, and the visited flags keep the first-visit setup from
@@ -590,14 +590,14 @@ namespace telviVel
 
             // The tab control's SelectionChanged also receives the bubbled SelectionChanged of any
             // ComboBox inside a tab. Because the tab is read from tabctrlPersonalize, such an
-            // event shows the tab already current and stops here. _nJustload lets the first change
+            // event shows the tab already current and stops here. _bJustLoaded lets the first change
             // after loading through even when it names the same tab.
-            if (_curTab == selTab && !_nJustload)
+            if (_curTab == selTab && !_bJustLoaded)
             {
                 e.Handled = true;
                 return;
             }
-            _nJustload = false;
+            _bJustLoaded = false;
             _upgradeTimer.Stop();
             // record the last used tab if it is one of (duration, settigns, voice-over)
             // to achieve:

@@ -381,7 +381,7 @@ namespace telviVel
 		#endregion
 
 		#region enter/leave flows
-		private bool _nJustload = true;
+		private bool _bJustLoaded = true;
 		private bool _isTitleInitializing = true;
 		private bool _isCreditInitializing = true;
 		private bool _isCancelCloseHandled = false;

@@ -278,16 +278,16 @@ namespace telviVel
                 m_dblPosAfterMake = value;
             }
         }
-	    private bool _setupPreviewForV0 = false;
+	    private bool _setupPreviewForVO = false;
 	    public bool SetupPreviewForVO
         {
             get
             {
-                return _setupPreviewForV0;
+                return _setupPreviewForVO;
             }
             set
             {
-                _setupPreviewForV0 = value;
+                _setupPreviewForVO = value;
             }
         }
         private bool _launchAddonAfterMake = false;
@@ -4025,7 +4025,7 @@ namespace telviVel
     {
       double dblProgress = 0;
       UInt32 pnState = 0;
-      double dblProgresFP = 0;
+      double dblPreviewDuration = 0;
       int nResult = 0;
       bool ret = false;
 
@@ -4552,7 +4552,7 @@ namespace telviVel
             return;
           }
 
-          m_mvAppCoord.GetMuveeForPreviewDuration(out	dblProgresFP, out	nResult);
+          m_mvAppCoord.GetMuveeForPreviewDuration(out	dblPreviewDuration, out	nResult);
           if (nResult == 0)
           {
             TimerStop();
@@ -4561,7 +4561,7 @@ namespace telviVel
 
           // The voice-over position is scaled by the preview movie length: 30 s of 120 s gives
           // 0.25.
-          dblProgress /= dblProgresFP;
+          dblProgress /= dblPreviewDuration;
           if ((dblProgress >= 1) || (pnState == (uint)PREVIEW_STATUS_TYPE.PREVIEW_END))
           {
             m_bPreviewStopped = true;

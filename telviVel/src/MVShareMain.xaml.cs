@@ -477,12 +477,12 @@ namespace telviVel
                         {
                             if ( strFeature == "HdSaveAddOnLimit" )
                             {
-                                MVInstallHDDialog xx = new MVInstallHDDialog()
+                                MVInstallHDDialog installHDDlg = new MVInstallHDDialog()
                                 {
                                     Owner = this,
                                     WindowStartupLocation = WindowStartupLocation.CenterOwner
                                 };
-                                xx.ShowDialog();
+                                installHDDlg.ShowDialog();
                                 Utils.MVLOG("- exit, err= HD addon not exist");
                                 return;
                             }
