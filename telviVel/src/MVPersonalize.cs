@@ -131,7 +131,7 @@ namespace telviVel
             // user's slider values, and _origAudiomixData keeps the first read.
             if (!_isVolSlidersSetup)
             {
-                App.mvEngine.GetAudioMix(0,
+                App.mvEngine.GetAudioMix((int)MVSTYLE_MIX.MIX_BASIC,
                                         out _curAudiomixData.dMusic,
                                         out _curAudiomixData.dSoundtrack,
                                         out _curAudiomixData.dEffects,
