@@ -2998,7 +2998,7 @@ namespace telviVel
     /// if there is no Muvee, setup the preview.
     /// </summary>
     public void InitializeMainPreview() {
-      // Access type 0 here, while SetupPreview passes ACCESS_MAIN.
+      // Same access type as SetupPreview (ACCESS_MAIN).
       if (0 == (int)m_hPreviewWnd)
         return; // no valid area yet
 
@@ -3006,7 +3006,7 @@ namespace telviVel
 
 			int nResult=0;
 
-      m_mvAppCoord.SetupPreview(0, (uint)m_hPreviewWnd, m_nPreviewWinX, m_nPreviewWinY, m_nPreviewWinW, m_nPreviewWinH, 0, out nResult);
+      m_mvAppCoord.SetupPreview((uint)telviVel.API_TYPE.ACCESS_MAIN, (uint)m_hPreviewWnd, m_nPreviewWinX, m_nPreviewWinY, m_nPreviewWinW, m_nPreviewWinH, 0, out nResult);
 			if (nResult == 0)
 				return;
 		}
