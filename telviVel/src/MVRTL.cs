@@ -2889,7 +2889,7 @@ namespace telviVel
 					return;
 			} else if (m_nCurState == ENGINE_STATE.PLAYING_TALMEDOR ||
 						m_nCurState == ENGINE_STATE.PAUSED_PLAYING_TALMEDOR ||
-						m_nCurState == 0) {
+						m_nCurState == ENGINE_STATE.IDLE) {
 				m_mvAppCoord.RefreshPreview((uint)telviVel.API_TYPE.ACCESS_MAIN, (uint)m_hPreviewWnd, m_nPreviewWinX, m_nPreviewWinY, m_nPreviewWinW, m_nPreviewWinH, 0, out nResult);
 				if (nResult == 0)
 					return;
