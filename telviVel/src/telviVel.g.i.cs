@@ -575,7 +575,7 @@ namespace telviVel
 
         private bool IsSessionDiffFromLastMake()
         {
-            {//case 7: dirty check is awlays to the last made one
+            {//dirty check is awlays to the last made one
                 string sProjLastMade;
                 App.mvEngine.GetLastMadeMuveeProject(out sProjLastMade);
                 return IsSessionDiffFromProject(sProjLastMade, true);
