@@ -585,7 +585,7 @@ namespace telviVel
         private bool IsSessionDiffFromProject(string sProject, bool bCompareLastMake)
         {
             if (sProject != null)
-                Toolbox.Utils.MVLOG("sProject = " + sProject.ToString());
+                Toolbox.Utils.MVLOG("sProject = " + sProject);
             else
                 Toolbox.Utils.MVLOG("sProject is null!");
 
@@ -609,7 +609,7 @@ namespace telviVel
             DeleteFolder(_sDirtyCompareVOFolder);
 
             if (sOriginalProject != null)
-                Toolbox.Utils.MVLOG("reset cached project = " + sOriginalProject.ToString());
+                Toolbox.Utils.MVLOG("reset cached project = " + sOriginalProject);
             else
                 Toolbox.Utils.MVLOG("reset cached project is null");
 
