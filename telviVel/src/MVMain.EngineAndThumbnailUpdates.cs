@@ -171,12 +171,12 @@ namespace telviVel
                     for (i = 0; i < count; i++)
                     {
                         int nmediaid = 0;
-                        string smediafilen;
-                        int irc2;
-                        App.mvEngine.GetFailedAnalysisMedia(i, out nmediaid, out smediafilen, out irc2);
+                        string sMediaFileName;
+                        int nErrHR;
+                        App.mvEngine.GetFailedAnalysisMedia(i, out nmediaid, out sMediaFileName, out nErrHR);
 
                         sampledMediaDisplay = sampledMediaDisplay + "\n";
-                        sampledMediaDisplay = sampledMediaDisplay + smediafilen;
+                        sampledMediaDisplay = sampledMediaDisplay + sMediaFileName;
                     }
 
                     Forms::DialogResult results = Forms::MessageBox.Show(sampledMediaDisplay, telviVel.Properties.Resources.MVRTLMsgAnalysingMedia, Forms::MessageBoxButtons.YesNo);
@@ -185,9 +185,9 @@ namespace telviVel
                         for (i = 0; i < count; i++)
                         {
                             int nmediaid = 0;
-                            string smediafilen;
-                            int irc2;
-                            App.mvEngine.GetFailedAnalysisMedia(i, out nmediaid, out smediafilen, out irc2);
+                            string sMediaFileName;
+                            int nErrHR;
+                            App.mvEngine.GetFailedAnalysisMedia(i, out nmediaid, out sMediaFileName, out nErrHR);
 
                             for (int j = 0; j < _visualSourceList.Count; j++)
                             {
@@ -712,7 +712,7 @@ namespace telviVel
                 if (ulShortcut == 0)
                 {
                     MVAddShortcut dlg = new MVAddShortcut();
-                    dlg.Owner = (Window)this;
+                    dlg.Owner = this;
                     dlg.ShowDialog();
                     App.mvEngine.SetAskForCreateShortcut(++ulShortcut);
                 }
@@ -990,16 +990,16 @@ namespace telviVel
                 headerActualWidth = GetMVMainFramePartWidth(frameMainMusic.Header);
             }
 
-            double topActial;
+            double topActual;
             // BASIC & NETBOOK main frame has no header
             if (App.mvEngine.IsNetbookTheme || App.mvEngine.IsBasicTheme)
             {
                 if (frameMainStyle.Header != null)
                 {
-                    topActial = GetMVMainFramePartWidth(frameMainStyle.Header);
-                    if (topActial > headerActualWidth)
+                    topActual = GetMVMainFramePartWidth(frameMainStyle.Header);
+                    if (topActual > headerActualWidth)
                     {
-                        headerActualWidth = topActial;
+                        headerActualWidth = topActual;
                     }
                 }
                 headerActualWidth += 2 * border;

@@ -175,7 +175,7 @@ namespace telviVel
 
         private int FindTheClosestPhoto()
         {
-            int nVisualCount = (int)(listboxMainVisual.Items.Count);
+            int nVisualCount = listboxMainVisual.Items.Count;
 
             if (nVisualCount > 0)
             {
@@ -471,13 +471,13 @@ namespace telviVel
                 TextBlock tblk = new TextBlock();
                 tblk.Text = sTip;
                 tblk.TextWrapping = TextWrapping.Wrap;
-                ToolTip whereAreU = new ToolTip();
-                whereAreU.MaxWidth = listboxStyle != null ? stackShareNet.ActualWidth : 200.0;
-                whereAreU.Placement = System.Windows.Controls.Primitives.PlacementMode.Custom;
-                whereAreU.Content = tblk;
-                tipTargetElement.ToolTip = whereAreU;
+                ToolTip toolTip = new ToolTip();
+                toolTip.MaxWidth = listboxStyle != null ? stackShareNet.ActualWidth : 200.0;
+                toolTip.Placement = System.Windows.Controls.Primitives.PlacementMode.Custom;
+                toolTip.Content = tblk;
+                tipTargetElement.ToolTip = toolTip;
 
-                whereAreU.CustomPopupPlacementCallback += place_ShareToolTip;
+                toolTip.CustomPopupPlacementCallback += place_ShareToolTip;
             }
 
         }
@@ -854,7 +854,7 @@ namespace telviVel
 
         private void btnMainShare_Click(object sender, RoutedEventArgs e)
         {
-            // defect : 2269 - pause thumb generation while in share screen
+            // pause thumb generation while in share screen
             App.mvThumbManager.PauseThumbGenerating();
 
             OpenMVShare();

@@ -268,8 +268,8 @@ namespace telviVel
             else
             {
                 _curStyleGroup = cmbMainStyleGroup.SelectedIndex;
-                ComboBoxItem seletedGroupComboboxItem = cBox.SelectedItem as ComboBoxItem;
-                string sSelectedStyleGroup = seletedGroupComboboxItem.Content as string;
+                ComboBoxItem selectedGroupComboboxItem = cBox.SelectedItem as ComboBoxItem;
+                string sSelectedStyleGroup = selectedGroupComboboxItem.Content as string;
                 App.mvEngine.MVStylesList.RefreshStylesByGroup(sSelectedStyleGroup);
 
                 //This cannot be placed in xaml
@@ -575,7 +575,7 @@ namespace telviVel
 
         private bool IsSessionDiffFromLastMake()
         {
-            {//case 7: dirty check is awlays to the last made one
+            {//dirty check is awlays to the last made one
                 string sProjLastMade;
                 App.mvEngine.GetLastMadeMuveeProject(out sProjLastMade);
                 return IsSessionDiffFromProject(sProjLastMade, true);
@@ -585,7 +585,7 @@ namespace telviVel
         private bool IsSessionDiffFromProject(string sProject, bool bCompareLastMake)
         {
             if (sProject != null)
-                Toolbox.Utils.MVLOG("sProject = " + sProject.ToString());
+                Toolbox.Utils.MVLOG("sProject = " + sProject);
             else
                 Toolbox.Utils.MVLOG("sProject is null!");
 
@@ -609,7 +609,7 @@ namespace telviVel
             DeleteFolder(_sDirtyCompareVOFolder);
 
             if (sOriginalProject != null)
-                Toolbox.Utils.MVLOG("reset cached project = " + sOriginalProject.ToString());
+                Toolbox.Utils.MVLOG("reset cached project = " + sOriginalProject);
             else
                 Toolbox.Utils.MVLOG("reset cached project is null");
 
@@ -618,7 +618,7 @@ namespace telviVel
         }
 
         /*
-         * bug 2614 The option has dirty flag even if we just save project
+         * Compares with the saved project, so the option has no dirty flag when we just saved the project
          */
         private bool IsProjNeedSave()
         {
@@ -627,7 +627,7 @@ namespace telviVel
             if (sCurrentProj == null || sCurrentProj == "")
             {
                 /*
-                 * bug 3730 test step 1-1,you can see that the menu have two lamps when entering the application;
+                 * Without this check the menu shows two lamps when entering the application;
                  */
                 if (_visualSourceList == null || _visualSourceList.Count == 0)
                     return false;
@@ -753,7 +753,7 @@ namespace telviVel
                 btnCancelAnalyse.Visibility = Visibility.Visible;
                 lblMainPreviewProgress.Content = telviVel.Properties.Resources.MVMainMsgLoadingMedia;
 
-                // make talmedor after done, and we assume that make talmedor would not fail 3900
+                // make talmedor after done, and we assume that make talmedor would not fail
                 m_bLoadBeforeMake = true;
             }
             else
@@ -798,7 +798,7 @@ namespace telviVel
                 VisualSource vsMissing = null;
                 foreach (VisualSource vsTmp in _visualSourceList)
                 {
-                    if (vsTmp.IsMissing || !System.IO.File.Exists(vsTmp.FilePath))  //3509
+                    if (vsTmp.IsMissing || !System.IO.File.Exists(vsTmp.FilePath))
                     {
                         vsTmp.IsMissing = true;
                         vsTmp.ThumbImg = _missingThumb;
@@ -912,7 +912,7 @@ namespace telviVel
                 }
                 if (bMissing)
                 {
-                    if (visualSource != null)//bug 2540 in case 3,it's empty at first, so after loading a project, it will be possible to be null.
+                    if (visualSource != null)//it's empty at first, so after loading a project, it will be possible to be null.
                     {
                         if (AskLocateMissingFiles())
                         {

@@ -138,7 +138,7 @@ namespace telviVel
             }
         }
 
-        // We put clean up in Closed handler to fix 14482
+        // We put clean up in Closed handler
         private void MVMain_Closed(object sender, EventArgs e)
         {
             Utils.MVLOG("Closed MVMain");
@@ -895,15 +895,15 @@ namespace telviVel
                         if (App.mvEngine.m_bInitDone)
                         {
                             //...Style then music track...
-                            String styleInProjeName;
-                            App.mvEngine.GetStyleInProj(out styleInProjeName);
+                            String styleInProjName;
+                            App.mvEngine.GetStyleInProj(out styleInProjName);
                             int lStyleCount = listboxStyle.Items.Count;
                             int cnt = 0;
                             setProjStyTimer.Stop();
                             for (cnt = 0; cnt < lStyleCount; cnt++)
                             {
                                 Styles style = listboxStyle.Items.GetItemAt(cnt) as Styles;
-                                if (style.InternalName == styleInProjeName)
+                                if (style.InternalName == styleInProjName)
                                 {
                                     listboxStyle.SelectedIndex = cnt;
                                     listboxStyle.ScrollIntoView(listboxStyle.SelectedItem);

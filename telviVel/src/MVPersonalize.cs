@@ -29,7 +29,7 @@ namespace telviVel
             if (_bAllowCopyright)
             {
                 _curCopyrightData.nEnabled = (bool)this.chkCopyrightInclude.IsChecked ? 1 : 0;
-                _curCopyrightData.txtInfo.sText = ((TextBox)this.txtCopyright).Text;
+                _curCopyrightData.txtInfo.sText = this.txtCopyright.Text;
                 _curCopyrightData.nTextEffectType =
                     (uint)MapToSDKCopyrightEffect((COPYRIGHT_EFFECT)
                     this.cmbCopyrightAnima.SelectedIndex);
@@ -131,7 +131,7 @@ namespace telviVel
             // user's slider values, and _origAudiomixData keeps the first read.
             if (!_isVolSlidersSetup)
             {
-                App.mvEngine.GetAudioMix(0,
+                App.mvEngine.GetAudioMix((int)MVSTYLE_MIX.MIX_BASIC,
                                         out _curAudiomixData.dMusic,
                                         out _curAudiomixData.dSoundtrack,
                                         out _curAudiomixData.dEffects,
@@ -252,10 +252,10 @@ namespace telviVel
             else
             {
                 Utils.MVLOG("just make VO timeline");
-                // Thumb-manager Progress equal to exactly 2 with CurState 0 is taken as media
+                // Thumb-manager Progress equal to exactly 2 with CurState IDLE is taken as media
                 // fully loaded. Any other value defers making to mvThumbManager_evTimerUpdate
                 // through _bLoadBeforeMake.
-                if ((double)2 != App.mvThumbManager.Progress || App.mvThumbManager.CurState != 0)
+                if (2 != App.mvThumbManager.Progress || App.mvThumbManager.CurState != ThumbManagerState.IDLE)
                 {
                     SetupBlockingProgressBar(telviVel.Properties.Resources.MVMainMsgLoadingMedia);
                     _bLoadBeforeMake = true;
@@ -280,7 +280,7 @@ namespace telviVel
                 return;
             // Once loading reaches 1.0, a deferred make starts here exactly once: the flag is
             // cleared so later ticks just return.
-            if (App.mvThumbManager.Progress >= (double)1.0)
+            if (App.mvThumbManager.Progress >= 1.0)
             {
                 if (_bLoadBeforeMake)
                 {
@@ -324,7 +324,7 @@ namespace telviVel
                 return;
             }
 
-            if ((double)2 != App.mvThumbManager.Progress || App.mvThumbManager.CurState != 0)
+            if (2 != App.mvThumbManager.Progress || App.mvThumbManager.CurState != ThumbManagerState.IDLE)
             {
                 SetupBlockingProgressBar(telviVel.Properties.Resources.MVMainMsgLoadingMedia);
                 _bLoadBeforeMake = true;

@@ -641,7 +641,7 @@ namespace telviVel
             {
                 TransformedBitmap interBMP = new TransformedBitmap();
                 interBMP.BeginInit();
-                interBMP.Source = (BitmapSource)_curPicture.ThumbImg.Clone();
+                interBMP.Source = _curPicture.ThumbImg.Clone();
                 // RotateOrder counts quarter turns; 3 gives 270 degrees.
                 interBMP.Transform = new RotateTransform(_curPicture.RotateOrder * 90);
                 interBMP.EndInit();
@@ -782,7 +782,7 @@ namespace telviVel
             //never mind the above rotation since the source bitmap has changed
             TransformedBitmap interBMP = new TransformedBitmap();
             interBMP.BeginInit();
-            interBMP.Source = (BitmapSource)(_picDisplay.Source.Clone());
+            interBMP.Source = _picDisplay.Source.Clone();
             interBMP.Transform = new RotateTransform(_curPicture.RotateOrder * 90);
             interBMP.EndInit();
             _picDisplay = interBMP;
@@ -835,7 +835,7 @@ namespace telviVel
 
             MenuItem senderItem = sender as MenuItem;
             // A checkable item has already toggled before Click, so IsChecked is the new state.
-            int checkState = (bool)(senderItem.IsChecked) ? 1 : 0;
+            int checkState = senderItem.IsChecked ? 1 : 0;
             switch (senderItem.Name)
             {
                 case "miEnhanceRedEye":
@@ -868,21 +868,21 @@ namespace telviVel
             {
                 case mvAppSDKLib.TARGET_TYPE.TARGET_TYPE_PERSON_DETECT:
                 case mvAppSDKLib.TARGET_TYPE.TARGET_TYPE_SMART_CROP:
-                    // Fix for US1214
+                    // The Checked handler is unhooked while IsChecked is set.
                     rdoAutoMSpot.Checked -= rdoAutoMSpot_Checked;
                     rdoAutoMSpot.IsChecked = true;
                     CheckAutoMode();
                     rdoAutoMSpot.Checked += rdoAutoMSpot_Checked;
                     break;
                 case mvAppSDKLib.TARGET_TYPE.TARGET_TYPE_NONE:
-                    // Fix for US1214
+                    // The Checked handler is unhooked while IsChecked is set.
                     rdoManualMSpot.Checked -= rdoManualMSpot_Checked;
                     rdoManualMSpot.IsChecked = true;
                     CheckManualMode();
                     rdoManualMSpot.Checked += rdoManualMSpot_Checked;
                     break;
                 case mvAppSDKLib.TARGET_TYPE.TARGET_TYPE_USER:
-                    // Fix for US1214
+                    // The Checked handler is unhooked while IsChecked is set.
                     rdoTurnOffMSpot.Checked -= rdoTurnOffMSpot_Checked;
                     rdoTurnOffMSpot.IsChecked = true;
                     CheckNoZoomMode();

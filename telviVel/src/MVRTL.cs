@@ -278,16 +278,16 @@ namespace telviVel
                 m_dblPosAfterMake = value;
             }
         }
-	    private bool _setupPreviewForV0 = false;
+	    private bool _setupPreviewForVO = false;
 	    public bool SetupPreviewForVO
         {
             get
             {
-                return _setupPreviewForV0;
+                return _setupPreviewForVO;
             }
             set
             {
-                _setupPreviewForV0 = value;
+                _setupPreviewForVO = value;
             }
         }
         private bool _launchAddonAfterMake = false;
@@ -918,7 +918,7 @@ namespace telviVel
 
 		public void SetMuveeDurationSetting(uint nType, int nDur, int nPicMinDur) {
 			int nResult=0;
-			m_mvAppCoord.SetDurationSettings( (uint)nType, nDur, nPicMinDur, out	nResult );
+			m_mvAppCoord.SetDurationSettings( nType, nDur, nPicMinDur, out	nResult );
 			if (nResult == 0)
 				return ;
 		}
@@ -2889,7 +2889,7 @@ namespace telviVel
 					return;
 			} else if (m_nCurState == ENGINE_STATE.PLAYING_TALMEDOR ||
 						m_nCurState == ENGINE_STATE.PAUSED_PLAYING_TALMEDOR ||
-						m_nCurState == 0) {
+						m_nCurState == ENGINE_STATE.IDLE) {
 				m_mvAppCoord.RefreshPreview((uint)telviVel.API_TYPE.ACCESS_MAIN, (uint)m_hPreviewWnd, m_nPreviewWinX, m_nPreviewWinY, m_nPreviewWinW, m_nPreviewWinH, 0, out nResult);
 				if (nResult == 0)
 					return;
@@ -2998,7 +2998,7 @@ namespace telviVel
     /// if there is no Muvee, setup the preview.
     /// </summary>
     public void InitializeMainPreview() {
-      // Access type 0 here, while SetupPreview passes ACCESS_MAIN.
+      // Same access type as SetupPreview (ACCESS_MAIN).
       if (0 == (int)m_hPreviewWnd)
         return; // no valid area yet
 
@@ -3006,7 +3006,7 @@ namespace telviVel
 
 			int nResult=0;
 
-      m_mvAppCoord.SetupPreview(0, (uint)m_hPreviewWnd, m_nPreviewWinX, m_nPreviewWinY, m_nPreviewWinW, m_nPreviewWinH, 0, out nResult);
+      m_mvAppCoord.SetupPreview((uint)telviVel.API_TYPE.ACCESS_MAIN, (uint)m_hPreviewWnd, m_nPreviewWinX, m_nPreviewWinY, m_nPreviewWinW, m_nPreviewWinH, 0, out nResult);
 			if (nResult == 0)
 				return;
 		}
@@ -3918,7 +3918,7 @@ namespace telviVel
 		}
   #endregion
 
-  #region Missing File API, Since V1b
+  #region Missing File API
   /// <summary>
   /// Check if any source missing in the loadedGroup/StoryBoard project
   /// </summary>
@@ -4025,7 +4025,7 @@ namespace telviVel
     {
       double dblProgress = 0;
       UInt32 pnState = 0;
-      double dblProgresFP = 0;
+      double dblPreviewDuration = 0;
       int nResult = 0;
       bool ret = false;
 
@@ -4552,7 +4552,7 @@ namespace telviVel
             return;
           }
 
-          m_mvAppCoord.GetMuveeForPreviewDuration(out	dblProgresFP, out	nResult);
+          m_mvAppCoord.GetMuveeForPreviewDuration(out	dblPreviewDuration, out	nResult);
           if (nResult == 0)
           {
             TimerStop();
@@ -4561,7 +4561,7 @@ namespace telviVel
 
           // The voice-over position is scaled by the preview movie length: 30 s of 120 s gives
           // 0.25.
-          dblProgress /= dblProgresFP;
+          dblProgress /= dblPreviewDuration;
           if ((dblProgress >= 1) || (pnState == (uint)PREVIEW_STATUS_TYPE.PREVIEW_END))
           {
             m_bPreviewStopped = true;
@@ -4882,7 +4882,7 @@ namespace telviVel
 		}
 		#endregion
 
-		#region License API, Since Big-1124
+		#region License API
     /// <summary>
     /// License calls treat only nResult == 1 as success.
     /// </summary>
@@ -5273,7 +5273,7 @@ namespace telviVel
 			m_mvAppCoord.UploadEventsLog(out nResult);
 		}
 		
-    #region FUE && Upsels, Since BIG-1204
+    #region FUE && Upsels
 
     /// <summary>
     /// Retrieve the aspect ratio of the muvee file that is loaded (used for FUE)
@@ -5517,7 +5517,7 @@ namespace telviVel
 		#endregion
 		#endregion
 
-    #region OEM OR Family Spec Control, Since Big-10
+    #region OEM OR Family Spec Control
 
     private FAMILY_TYPE m_nFamily;
     private FOR_WHOM m_nWhom = FOR_WHOM.IS_UNDEFINED;
@@ -5697,7 +5697,7 @@ namespace telviVel
       }
     }
     #endregion
-    #region MRU - Most Recently Used Projects, Since Big1225
+    #region MRU - Most Recently Used Projects
 
     /// <summary>
     /// Get MRU count.
@@ -5741,7 +5741,7 @@ namespace telviVel
 			m_mvAppCoord.AddMRUToList(bsProjPath, out nResult);
     }
     #endregion
-    #region Folder for Writing, Since Big1225
+    #region Folder for Writing
 
     /// <summary>
     /// Check if target folder is OK for writing, create if necessary.
@@ -5784,7 +5784,7 @@ namespace telviVel
 			m_mvAppCoord.GuideToUpgradeGraphics(out nResult);
 		}
 
-    #region Crash Recovery, UFSDK, Since Big1225
+    #region Crash Recovery, UFSDK
 
     /// <summary>
     /// Enable Crash recovery
@@ -5829,7 +5829,7 @@ namespace telviVel
 		}
     #endregion
 
-    #region Upload Debug Logs, UFSDK and Alpha3 #1043, Since Big-1225
+    #region Upload Debug Logs, UFSDK
 
     /// <summary>
     /// Get the crash report upload URL
@@ -5852,7 +5852,7 @@ namespace telviVel
 
     #endregion
 
-    #region Window position recall, Alpha3 #848, SDK task 1054, Since Big-1225
+    #region Window position recall
 
     /// <summary>
     /// Returns true only when a saved position exists and the saved state was normal. winState is
