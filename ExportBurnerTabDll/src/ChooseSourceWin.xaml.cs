@@ -190,10 +190,6 @@ namespace ExportBurnerTabDll
             }
 
             UpdateSpaceInfo();
-
-            // Restored right after display so the stored value matches the engine estimate
-            // again.
-            ulFileSize = BurnerEngine.m_ExportBurnerTab.GetEstimateFileSize();
         }
 
     }
