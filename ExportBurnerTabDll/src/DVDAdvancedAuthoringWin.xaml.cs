@@ -360,8 +360,7 @@ namespace ExportBurnerTabDll
             }
 
             // Thumbnails are matched to items purely by their position in the folder listing, so
-            // item n uses the nth file. With fewer files than items, indexing themeFrameThumbs
-            // throws.
+            // item n uses the nth file. An item past the last file keeps the empty thumbnail.
             FileInfo[] themeFrameThumbs = themefrmThumbFolder.GetFiles();
 
             //get the theme frame information
@@ -394,6 +393,7 @@ namespace ExportBurnerTabDll
             for (movee = 1; movee <= nTalmedorCount; movee++)
             {
                 string newTalmedorName = "";
+                string thumbPath = (movee <= themeFrameThumbs.Length) ? themeFrameThumbs[movee - 1].FullName : "C:\\nopath.nopath";
                 // Slot n is the (n-1)th item: frames 1 and 2 fill the top row, frames 3 and 4 the
                 // bottom row.
                 switch (movee - 1)
@@ -401,7 +401,7 @@ namespace ExportBurnerTabDll
                     case 0:
                         newTalmedorName = GetTalmedorName((string)strTalmedorNames[movee - 1]);
                         DVDFrame1.LabelText = newTalmedorName;
-                        DVDFrame1.ThumbPath = themeFrameThumbs[movee - 1].FullName;
+                        DVDFrame1.ThumbPath = thumbPath;
                         DVDFrame1.FramePreviewPath = themeFrameImage;
 
                         DVDFrame1.FrameHeight = defaultThemeFrameHeight;
@@ -420,7 +420,7 @@ namespace ExportBurnerTabDll
                     case 1:
                         newTalmedorName = GetTalmedorName((string)strTalmedorNames[movee - 1]);
                         DVDFrame2.LabelText = newTalmedorName;
-                        DVDFrame2.ThumbPath = themeFrameThumbs[movee - 1].FullName;
+                        DVDFrame2.ThumbPath = thumbPath;
                         DVDFrame2.FramePreviewPath = themeFrameImage;
 
                         DVDFrame2.FrameHeight = defaultThemeFrameHeight;
@@ -439,7 +439,7 @@ namespace ExportBurnerTabDll
                     case 2:
                         newTalmedorName = GetTalmedorName((string)strTalmedorNames[movee - 1]);
                         DVDFrame3.LabelText = newTalmedorName;
-                        DVDFrame3.ThumbPath = themeFrameThumbs[movee - 1].FullName;
+                        DVDFrame3.ThumbPath = thumbPath;
                         DVDFrame3.FramePreviewPath = themeFrameImage;
 
                         DVDFrame3.FrameHeight = defaultThemeFrameHeight;
@@ -458,7 +458,7 @@ namespace ExportBurnerTabDll
                     case 3:
                         newTalmedorName = GetTalmedorName((string)strTalmedorNames[movee - 1]);
                         DVDFrame4.LabelText = newTalmedorName;
-                        DVDFrame4.ThumbPath = themeFrameThumbs[movee - 1].FullName;
+                        DVDFrame4.ThumbPath = thumbPath;
                         DVDFrame4.FramePreviewPath = themeFrameImage;
 
                         DVDFrame4.FrameHeight = defaultThemeFrameHeight;

@@ -1107,12 +1107,14 @@ namespace ExportBurnerTabDll
 			for(int i=1; i<=nTalmedorCount; i++)
 			{
 				tmpLabelName = "";
+				// An output past the last thumbnail file keeps the empty thumbnail.
+				string tmpThumbPath = (i <= fileInfo.Length) ? fileInfo[i-1].FullName : "C:\\nopath.nopath";
 				// Outputs past the fourth match no case and are not shown.
 				switch(i-1)
 				{
 					case 0: tmpLabelName = GetTalmedorName((string)strmuveeNames[i-1]);
 							DVDFrame1.LabelText = tmpLabelName;
-							DVDFrame1.ThumbPath = fileInfo[i-1].FullName;
+							DVDFrame1.ThumbPath = tmpThumbPath;
 							DVDFrame1.FramePreviewPath = strSelectedFramePath;
 							DVDFrame1.FrameHeight = defaultThemeFrameHeight;
 							DVDFrame1.FrameWidth = (defaultThemeFrameHeight) * 80/66;
@@ -1126,7 +1128,7 @@ namespace ExportBurnerTabDll
 							break;
 					case 1: tmpLabelName = GetTalmedorName((string)strmuveeNames[i-1]);
 							DVDFrame2.LabelText = tmpLabelName;
-							DVDFrame2.ThumbPath = fileInfo[i-1].FullName;
+							DVDFrame2.ThumbPath = tmpThumbPath;
 							DVDFrame2.FramePreviewPath = strSelectedFramePath;
 							DVDFrame2.FrameHeight = defaultThemeFrameHeight;
 							DVDFrame2.FrameWidth = (defaultThemeFrameHeight) * 80/66;
@@ -1140,7 +1142,7 @@ namespace ExportBurnerTabDll
 							break;
 					case 2: tmpLabelName = GetTalmedorName((string)strmuveeNames[i-1]);
 							DVDFrame3.LabelText = tmpLabelName;
-							DVDFrame3.ThumbPath = fileInfo[i-1].FullName;
+							DVDFrame3.ThumbPath = tmpThumbPath;
 							DVDFrame3.FramePreviewPath = strSelectedFramePath;
 							DVDFrame3.FrameHeight = defaultThemeFrameHeight;
 							DVDFrame3.FrameWidth = (defaultThemeFrameHeight) * 80/66;
@@ -1154,7 +1156,7 @@ namespace ExportBurnerTabDll
 							break;
 					case 3: tmpLabelName = GetTalmedorName((string)strmuveeNames[i-1]);
 							DVDFrame4.LabelText = tmpLabelName;
-							DVDFrame4.ThumbPath = fileInfo[i-1].FullName;
+							DVDFrame4.ThumbPath = tmpThumbPath;
 							DVDFrame4.FramePreviewPath = strSelectedFramePath;
 							DVDFrame4.FrameHeight = defaultThemeFrameHeight;
 							DVDFrame4.FrameWidth = (defaultThemeFrameHeight) * 80/66;
@@ -1477,7 +1479,7 @@ namespace ExportBurnerTabDll
 			}
 			else
 			{
-				// The remaining DivX entry maps to the home-theater-with-subtitles format.
+				// The remaining DivX entry, HD 1080p, maps to the HD format.
 				LabLabel.Visibility = Visibility.Hidden;
 				HintedTxtBoxLabel.Visibility = Visibility.Hidden;
 				hypTVSys.Visibility = Visibility.Hidden;
@@ -1485,7 +1487,7 @@ namespace ExportBurnerTabDll
 				StkPanelTheme.Visibility = Visibility.Hidden;
 				GridPreviewScreen.Visibility = Visibility.Hidden;
 
-				BurnerEngine.m_ExportBurnerTab.SetDivxFormat(ExportBurnerTabLib._MVBURNER_DIVX_FORMAT.MVBURNER_DIVX_FORMAT_HOME_THEATER_WITH_SUBTITLES);	
+				BurnerEngine.m_ExportBurnerTab.SetDivxFormat(ExportBurnerTabLib._MVBURNER_DIVX_FORMAT.MVBURNER_DIVX_FORMAT_HD);	
 				BurnerEngine.m_ExportBurnerTab.SetBurnerFormat(ExportBurnerTabLib._MVBURNER_BURNER_FORMAT.MVBURNER_BURNER_FORMAT_DIVX);
 				ComboDiscType.ToolTip = "";
 				UpdateSpaceInfoSpaceAvailable();

@@ -394,6 +394,9 @@ namespace ImportCameraDll
                         {
                             // Show Not Supported MessageBox
                             System.Windows.MessageBox.Show(Properties.Resources.ImportCameraDllCameraNotSupportedMessage, m_sProductName);
+                            m_lFileCount = 0;
+                            m_lCounter = 0;
+                            m_ProgressDialog.Close();
                             return;
                         }
 

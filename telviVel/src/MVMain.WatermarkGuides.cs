@@ -364,10 +364,14 @@ namespace telviVel
                 this.gridMainVisual.PreviewMouseDown -= gridMainVisual_PreviewMouseDown;
                 this.gridMainVisual.PreviewDragEnter -= gridMainVisual_PreviewDragEnter;
 
-                _visualWatermarkGuide.FadeOutCompleted += (e, i) =>
+                // The handler works on the guide that fades, as the field may hold a rebuilt one
+                // by the time the fade completes.
+                WatermarkGuide fadingGuide = _visualWatermarkGuide;
+                fadingGuide.FadeOutCompleted += (e, i) =>
                 {
-                    this.gridMainVisual.Children.Remove(_visualWatermarkGuide);
-                    _visualWatermarkGuide = null;
+                    this.gridMainVisual.Children.Remove(fadingGuide);
+                    if (fadingGuide == _visualWatermarkGuide)
+                        _visualWatermarkGuide = null;
                 };
             }
 
@@ -391,16 +395,18 @@ namespace telviVel
                 _styleWatermarkGuide.FadeOut();
                 this.gridMainStyle.PreviewMouseDown -= gridMainStyle_PreviewMouseDown;
 
-                _styleWatermarkGuide.FadeOutCompleted += (e, i) =>
+                WatermarkGuide fadingGuide = _styleWatermarkGuide;
+                fadingGuide.FadeOutCompleted += (e, i) =>
                 {
                     // The guide is removed from whichever panel holds it, because the theme
                     // decides which grid it was inserted into.
-                    Panel parentPanel = _styleWatermarkGuide.Parent as Panel;
+                    Panel parentPanel = fadingGuide.Parent as Panel;
                     if (null != parentPanel)
                     {
-                        parentPanel.Children.Remove(_styleWatermarkGuide);
+                        parentPanel.Children.Remove(fadingGuide);
                     }
-                    _styleWatermarkGuide = null;
+                    if (fadingGuide == _styleWatermarkGuide)
+                        _styleWatermarkGuide = null;
 
                     // SelectedIndex is -1 when nothing is selected. ContainerFromIndex returns
                     // null when no container has been generated for that item.
@@ -431,14 +437,16 @@ namespace telviVel
                 this.gridMainMusic.PreviewDragEnter -= gridMainMusic_PreviewDragEnter;
                 this.gridMainMusic.PreviewMouseDown -= gridMainMusic_PreviewMouseDown;
 
-                _musicWatermarkGuide.FadeOutCompleted += (e, i) =>
+                WatermarkGuide fadingGuide = _musicWatermarkGuide;
+                fadingGuide.FadeOutCompleted += (e, i) =>
                 {
-                    Panel parentPanel = _musicWatermarkGuide.Parent as Panel;
+                    Panel parentPanel = fadingGuide.Parent as Panel;
                     if (null != parentPanel)
                     {
-                        parentPanel.Children.Remove(_musicWatermarkGuide);
+                        parentPanel.Children.Remove(fadingGuide);
                     }
-                    _musicWatermarkGuide = null;
+                    if (fadingGuide == _musicWatermarkGuide)
+                        _musicWatermarkGuide = null;
                 };
             }
         }
@@ -450,10 +458,12 @@ namespace telviVel
                 _talmedorPreviewWatermarkGuide.FadeOut();
                 this.gridMainPreview.PreviewMouseDown -= gridMainPreview_PreviewMouseDown;
 
-                _talmedorPreviewWatermarkGuide.FadeOutCompleted += (e, i) =>
+                WatermarkGuide fadingGuide = _talmedorPreviewWatermarkGuide;
+                fadingGuide.FadeOutCompleted += (e, i) =>
                 {
-                    this.gridMainPreview.Children.Remove(_talmedorPreviewWatermarkGuide);
-                    _talmedorPreviewWatermarkGuide = null;
+                    this.gridMainPreview.Children.Remove(fadingGuide);
+                    if (fadingGuide == _talmedorPreviewWatermarkGuide)
+                        _talmedorPreviewWatermarkGuide = null;
 
                     if (App.mvEngine.IsBasicTheme)
                     {
